@@ -1,0 +1,72 @@
+namespace selvaRex.Mobile.Lib.Helpers
+{
+    public static class Icons
+    {
+        public const string Clock = "\ue800";
+        public const string User = "\ue801";
+        public const string Tag = "\ue802";
+        public const string Settings = "\ue803";
+        public const string Share = "\ue804";
+        public const string Check = "\ue805";
+        public const string Cancel = "\ue806";
+        public const string Print = "\ue807";
+        public const string Lock = "\ue808";
+        public const string LockOpen = "\ue809";
+        public const string Home = "\ue80a";
+        public const string Lamp = "\ue80c";
+        public const string Send = "\ue80d";
+        public const string Search = "\ue80e";
+        public const string Plus = "\ue80f";
+        public const string Minus = "\ue810";
+        public const string DownOpen = "\ue811";
+        public const string LeftOpen = "\ue812";
+        public const string RightOpen = "\ue813";
+        public const string UpOpen = "\ue814";
+        public const string Refresh = "\ue815";
+        public const string Undo = "\ue816";
+        public const string Redo = "\ue817";
+        public const string UserAdd = "\ue818";
+        public const string Star = "\ue819";
+        public const string Download = "\uf02e";
+        public const string Upload = "\uf02f";
+        public const string LikeIt = "\ue81a";
+        public const string LikeItEmpty = "\ue81b";
+        public const string Facebook = "\uf301";
+        public const string Phone = "\ue81d";
+        public const string Instagram = "\uf32d";
+        public const string Youtube = "\ue81c";
+        public const string Location = "\uf031";
+        public const string Web = "\uf04f";
+        public const string Logout = "\uf02d";
+        public const string News = "\ue80b";
+        public const string Links = "\ue839";
+        public const string Accounts = "\ue81f";
+        public const string Menu = "\ue820";
+        public const string Eye = "\ue821";
+        public const string Mailbox = "\ue822";
+        public const string Outbox = "\ue823";
+        public const string Attach = "\ue824";
+        public const string Delete = "\ue825";
+        public const string Bottom = "\ue826";
+        public const string Left = "\ue827";
+        public const string Right = "\ue828";
+        public const string Top = "\ue829";
+        public const string Transfer = "\ue82a";
+        public const string Info = "\ue82b";
+        public const string Message = "\ue82c";
+        public const string Poeple = "\ue82d";
+        public const string Mobile = "\ue82e";
+        public const string Link = "\ue82f";
+        public const string SettingsFill = "\ue830";
+        public const string Image = "\ue831";
+        public const string Pdf = "\ue832";
+        public const string Document = "\ue833";
+        public const string Profile = "\ue834";
+        public const string IconLeft = "\ue835";
+        public const string IconRight = "\ue836";
+        public const string Account = "\ue837";
+        public const string About = "\ue81e";
+        public const string NewDocument = "\ue838";
+        public const string Clipboard = "\ue83a";
+    }
+}

@@ -1,0 +1,7 @@
+namespace selvaRex.Mobile.Lib.IServices;
+
+public interface IDeviceIdProvider
+{
+    string GetDeviceId();
+    string GetInstallationId();
+}

@@ -1,0 +1,23 @@
+namespace selvaRex.Mobile.Lib.Models;
+
+/// <summary>
+/// Measures that the Inbox messages<br/>
+/// for the authenticated parent.<br/>
+/// PARENTS_ONLY
+/// </summary>
+/// <param name="Version">
+/// If Version is lower that 0, all data is deleted and items are updated with the provided data.<br/>
+/// Else if higher than current version then an update is made, otherwise nothing happens.
+/// </param>
+/// <param name="Items">
+/// Messages inbox items to update/insert the records.<br/>
+/// If null, no rows are updated.<br/>
+/// It will update even if the Version is the same/old.
+/// </param>
+/// <param name="DeleteItems">
+/// Id of the messages inbox to be deleted.<br/>
+/// If null, no rows are deleted.<br/>
+/// It will delete even if the Version is the same/old.<br/>
+/// However, if <paramref name="Version"/> is lower that 0, Inbox messages are deleted and updated with <paramref name="Items"/>.
+/// </param>
+public record MessagesInboxResponse(int Version, IEnumerable<MessageInbox> Items, IEnumerable<Guid> DeleteItems);

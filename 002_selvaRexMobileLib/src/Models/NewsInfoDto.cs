@@ -1,0 +1,19 @@
+namespace selvaRex.Mobile.Lib.Models;
+
+/// <summary>
+/// Date is the only member here that stays settable after initialization.
+/// </summary>
+public record NewsInfoDto
+{
+    public required Guid UId { get; init; }
+    public int Category { get; init; }
+    public DateTime Date { get; set; }
+    public bool Unread { get; init; }
+    public bool? Likeit { get; init; }
+    public string Url { get; init; }
+}
+
+public record NewsKey {
+    public required Guid Id { get; init; }
+    public Guid UId { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace selvaRex.Mobile.Lib.Models
+{
+    public enum NotificationSource
+    {
+        Schoolgram,
+        Circular
+    }
+}

@@ -1,0 +1,81 @@
+using Microsoft.Maui.Controls;
+
+using Syncfusion.Maui.Core;
+
+using System;
+using System.Collections.Generic;
+
+namespace selvaRex.Mobile.Lib.Models;
+
+/// <summary>
+/// Person
+/// </summary>
+public record Person : IEquatable<Person>
+{
+    private ImageSource? picture;
+    private ContentType contentType;
+    /// <summary>
+    /// Display names, picture and content type are derived once here from the constructor
+    /// arguments.
+    /// </summary>
+    public Person(Guid id, string firstName, string lastName, string arabicFirstName, string arabicLastName, byte[] photo, IEnumerable<ExtraData> extraData)
+    {
+        Id = id;
+        FirstName = firstName;
+        LastName = lastName;
+        ArabicFirstName = arabicFirstName;
+        ArabicLastName = arabicLastName;
+        Photo = photo;
+        ExtraData = extraData;
+
+        // Last name comes first, so "Doe" and "Jane" give "Doe Jane". A with-expression that
+        // changes the names copies this field unchanged.
+        fullName = lastName + ' ' + firstName;
+        arabicFullName = arabicLastName + ' ' + arabicFirstName;
+        picture = Photo.ToImage();
+        // A photo that IsNullOrEmpty reports as empty falls back to initials; any other photo is
+        // shown as an avatar.
+        contentType = Photo.IsNullOrEmpty() ? ContentType.Initials : ContentType.AvatarCharacter;
+    }
+
+    /// <summary>
+    /// Person Id
+    /// </summary>
+    public Guid Id { get; init; }
+    /// <summary>
+    /// First Name
+    /// </summary>
+    public string FirstName { get; init; }
+    /// <summary>
+    /// Last Name
+    /// </summary>
+    public string LastName { get; init; }
+    /// <summary>
+    /// Arabic First Name
+    /// </summary>
+    public string ArabicFirstName { get; init; }
+    /// <summary>
+    /// Arabic Last Name
+    /// </summary>
+    public string ArabicLastName { get; init; }
+    /// <summary>
+    /// Person photo
+    /// </summary>
+    public byte[] Photo { get; init; }
+    public IEnumerable<ExtraData> ExtraData { get; set; }
+
+    private string fullName;
+    /// <summary>
+    /// Full name (LastName FirstName)
+    /// </summary>
+	public string FullName => fullName;
+
+    private string arabicFullName;
+    public string ArabicFullName => arabicFullName;
+
+    /// <summary>
+    /// Picture Db or initials 
+    /// </summary>
+    public virtual ImageSource? Picture => picture;
+    public ContentType ContentType => contentType;
+}

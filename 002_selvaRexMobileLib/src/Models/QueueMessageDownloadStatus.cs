@@ -1,0 +1,10 @@
+namespace selvaRex.Mobile.Lib.Models
+{
+    public enum QueueMessageDownloadStatus
+    {
+        None,
+        RequiredDownload,
+        Downloaded,
+        Error
+    }
+}

@@ -1,0 +1,27 @@
+namespace selvaRex.Mobile.Lib.Models;
+
+/// <summary>
+/// Measures that the Schoolbag<br/>
+/// for the authenticated parent.<br/>
+/// PARENTS_ONLY
+/// </summary>
+/// <param name="Version">
+/// If Version is lower that 0, all data is deleted and items are updated with the provided data.<br/>
+/// Else if higher than current version then an update is made, otherwise nothing happens.
+/// </param>
+/// <param name="TruncateAndUpdate">
+/// If <see langword="true"/>, all data is deleted and Items are updated with the provided data.<br/>
+/// This overrides both <paramref name="DeleteItems"/>.
+/// </param>
+/// <param name="UpdateItems">
+/// Schoolbag items to update/insert the records.<br/>
+/// If null, no rows are updated.<br/>
+/// It will update even if the Version is the same/old.
+/// </param>
+/// <param name="DeleteItems">
+/// Id of the schoolbag items to be deleted.<br/>
+/// If null, no rows are deleted.<br/>
+/// It will delete even if the Version is the same/old.<br/>
+/// However, if <paramref name="Version"/> is lower that 0, Schoolbag items are deleted and updated with <paramref name="UpdateItems"/>.
+/// </param>
+public record SchoolbagResponse(int Version, bool TruncateAndUpdate, IEnumerable<Schoolbag> UpdateItems, IEnumerable<SchoolbagKey> DeleteItems);

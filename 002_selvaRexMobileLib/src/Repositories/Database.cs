@@ -1,0 +1,8 @@
+namespace selvaRex.Mobile.Lib.Repositories;
+
+public  class Database
+{
+	public Database()
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace selvaRex.Mobile.Lib.Services;
+
+public interface ITokenProvider
+{
+    public Token GetToken();
+    Task<string?> RefreshTokenAsync();
+}

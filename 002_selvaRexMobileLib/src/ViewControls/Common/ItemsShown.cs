@@ -1,0 +1,7 @@
+namespace selvaRex.Mobile.Lib.ViewControls.Common;
+
+public enum ItemsShown
+{
+    Public = 0,
+    Private,
+}

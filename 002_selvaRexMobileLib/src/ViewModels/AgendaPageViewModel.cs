@@ -1,0 +1,96 @@
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Nexsoft.Mobile.Framework.MVVM;
+using Syncfusion.Maui.Scheduler;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using CommunityToolkit.Maui.Views;
+using selvaRex.Mobile.Lib.Services;
+using selvaRex.Mobile.Lib.Views;
+using CommunityToolkit.Maui.Core.Extensions;
+using System.Runtime.CompilerServices;
+
+namespace selvaRex.Mobile.Lib.ViewModels
+{
+    public partial class AgendaPageViewModel : AppViewModelBase
+    {
+        public AgendaPageViewModel()
+        {
+            Events = [];
+        }
+
+        public override async Task OnInitializedAsync()
+        {
+            Title = Session.CurrentSubscription?.GetFeatureTitle(Models.FeatureEnum.Agenda);
+            QueryAppointmentsCommand = new Command<object>(LoadMoreAppointments, CanLoadMoreAppointments);
+        }
+
+        [ObservableProperty]
+        DateTime? selectedDate;
+
+        [ObservableProperty]
+        bool showBusyIndicator;
+
+        [ObservableProperty]
+        Models.EventData model;
+
+        [ObservableProperty]
+        private bool popupIsOpen;
+
+
+        public ObservableCollection<SchedulerAppointment> Events { get; init; }
+        public ICommand QueryAppointmentsCommand { get; set; }
+
+        private bool CanLoadMoreAppointments(object obj)
+        {
+            return true;
+        }
+
+        private async void LoadMoreAppointments(object obj)
+        {
+            ShowBusyIndicator = true;
+            ReadOnlyCollection<DateTime> dateTimeCollection = (obj as SchedulerQueryAppointmentsEventArgs).VisibleDates;
+            var events = await Repositories.Events.GetList(Session.CurrentSubscription.Id, dateTimeCollection).ConfigureAwait(false);
+            foreach (var data in events)
+            {
+                if (!Events.Any(x => Equals(x.Id, data.Id)))
+                {
+                    Events.Add(new SchedulerAppointment
+                    {
+                        Id = data.Id,
+                        StartTime = data.StartTime,
+                        EndTime = data.EndTime,
+                        Subject = data.Subject,
+                        Background = data.Type == null ? Brush.DarkBlue : data.Type.Color.GetBrush(Brush.DarkBlue),
+                        IsAllDay = data.IsAllDay,
+                        RecurrenceRule = data.RecurrenceRule,
+                        IsReadOnly = data.IsReadonly,
+                        TextColor = Colors.White
+                    });
+                }
+            }
+            ShowBusyIndicator = false;
+        }
+
+        [RelayCommand]
+        private async Task AddNewEvent()
+        {
+            Model = new()
+            {
+                StartTime = SelectedDate.HasValue ? SelectedDate.GetValueOrDefault() : DateTime.Now.Date,
+                EndTime = SelectedDate.HasValue ? SelectedDate.GetValueOrDefault() : DateTime.Now.Date,
+                IsAllDay = false,
+            };
+
+            this.PopupIsOpen = true;
+        }
+
+        [RelayCommand]
+        private async Task UpdateEvent()
+        {
+
+        }
+    }
+}

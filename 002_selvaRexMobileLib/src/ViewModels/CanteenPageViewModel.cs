@@ -1,0 +1,13 @@
+namespace selvaRex.Mobile.Lib.ViewModels;
+
+public class CanteenPageViewModel : AppViewModelBase
+{
+    public CanteenPageViewModel()
+    {
+    }
+
+    public override void OnInitialized()
+    {
+        Title = Session.CurrentSubscription?.GetFeatureTitle(FeatureEnum.Canteen);
+    }
+}

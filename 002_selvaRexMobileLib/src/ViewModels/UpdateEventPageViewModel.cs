@@ -1,0 +1,6 @@
+namespace selvaRex.Mobile.Lib.ViewModels;
+
+public partial class UpdateEventPageViewModel : AppViewModelBase
+{
+    public UpdateEventPageViewModel() { }
+}

@@ -1,0 +1,27 @@
+using selvaRex.Mobile.Lib.Helpers;
+using Syncfusion.Maui.DataForm;
+
+namespace selvaRex.Mobile.Lib.Views;
+
+public partial class LoginPage
+{
+    public LoginPage()
+    {
+        InitializeComponent();
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+    }
+
+    private void WebView_Navigating(object sender, WebNavigatingEventArgs e)
+    {
+        e.Cancel = true;
+        Task.Run(() => { LauncherHelper.Launch(e.Url); });
+    }
+
+    private void dataForm_Focused(object sender, FocusEventArgs e)
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace selvaRex.Mobile.Lib.Views;
+
+public partial class ShowTranscriptPage : ContentPage
+{
+
+    public ShowTranscriptPage()
+    {
+        InitializeComponent();
+    }
+
+}

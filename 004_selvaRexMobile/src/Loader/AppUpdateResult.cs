@@ -1,0 +1,8 @@
+namespace selvaRex.Mobile.Loader;
+public enum AppUpdateResult
+{
+    Ok,
+    UpdateFromStoreRequired,
+    LibUpdated,
+    Error
+}
