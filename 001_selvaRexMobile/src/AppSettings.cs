@@ -1,5 +1,3 @@
-using selvaRex.Mobile.Lib.IModels;
-
 namespace selvaRex.Mobile;
 
 public class AppSettings : IAppSettings
@@ -11,7 +9,11 @@ public class AppSettings : IAppSettings
 
     public string ApplicationId => "YOUR_APPLICATION_ID";
 
-    public string ApiServiceBaseURL => "https://api.school.example";
+    public string AppleStoreId => "YOUR_APPLE_STORE_ID";
+
+    public string OldApplicationId => ApplicationId;
+
+    public string ApiServiceBaseURL => Environment.GetEnvironmentVariable("SELVAREX_API_URL") ?? "https://api.school.example";
 
     public int? ApiServicePort => null;
 

@@ -2,7 +2,7 @@ namespace selvaRex.Mobile;
 using banditoth.MAUI.DeviceId;
 using CommunityToolkit.Maui;
 using selvaRex.Mobile.Lib;
-using selvaRex.Mobile.Lib.IModels;
+using selvaRex.Mobile.Loader;
 using selvaRex.Mobile.Lib.Services;
 using selvaRex.Mobile.Platforms.Android;
 using Plugin.LocalNotification;

@@ -1,3 +1,11 @@
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Polly;
+
 namespace selvaRex.Mobile.Lib;
 
 public static class Extensions
@@ -94,11 +102,11 @@ public static class Extensions
         if (!registredPages.ContainsKey(tPage))
             throw new Exception($"{tPage.Name} not registred!");
 
-        if (ServiceContainer.GetService(tPage) is not Page page)
+        if (LibImpl.ServiceContainer.GetService(tPage) is not Page page)
             throw new Exception($"Name cant be created!");
 
         Type tViewModel = registredPages[tPage];
-        object viewModel = ServiceContainer.GetService(tViewModel);
+        object viewModel = LibImpl.ServiceContainer.GetService(tViewModel);
         if (viewModel == null)
             throw new Exception($"{tViewModel.Name} cant be created!");
 
@@ -106,9 +114,9 @@ public static class Extensions
         viewModel.SetPrivatePropertyValue("Page", page);
         if (viewModel is AppViewModelBase bw)
         {
-            bw.SetPrivatePropertyValue("Session", ServiceContainer.GetService<Session>());
-            bw.SetPrivatePropertyValue("Services", ServiceContainer.GetService<ServicesFactory>());
-            bw.SetPrivatePropertyValue("Repositories", ServiceContainer.GetService<RepositoriesFactory>());
+            bw.SetPrivatePropertyValue("Session", LibImpl.ServiceContainer.GetService<Session>());
+            bw.SetPrivatePropertyValue("Services", LibImpl.ServiceContainer.GetService<ServicesFactory>());
+            bw.SetPrivatePropertyValue("Repositories", LibImpl.ServiceContainer.GetService<RepositoriesFactory>());
         }
         if (clearNavigationHistory)
         {
@@ -128,11 +136,11 @@ public static class Extensions
         if (!registredPages.ContainsKey(typeof(TPage)))
             throw new Exception("TPage not registred!");
 
-        if (ServiceContainer.GetService<TPage>() is not TPage page)
+        if (LibImpl.ServiceContainer.GetService<TPage>() is not TPage page)
             throw new Exception($"TPage cant be created!");
 
         Type tViewModel = registredPages[typeof(TPage)];
-        object viewModel = ServiceContainer.GetService(tViewModel);
+        object viewModel = LibImpl.ServiceContainer.GetService(tViewModel);
         if (viewModel == null)
             throw new Exception($"{tViewModel.Name} cant be created!");
 
@@ -140,9 +148,9 @@ public static class Extensions
         viewModel.SetPrivatePropertyValue("Page", page);
         if (viewModel is AppViewModelBase bw)
         {
-            bw.SetPrivatePropertyValue("Session", ServiceContainer.GetService<Session>());
-            bw.SetPrivatePropertyValue("Services", ServiceContainer.GetService<ServicesFactory>());
-            bw.SetPrivatePropertyValue("Repositories", ServiceContainer.GetService<RepositoriesFactory>());
+            bw.SetPrivatePropertyValue("Session", LibImpl.ServiceContainer.GetService<Session>());
+            bw.SetPrivatePropertyValue("Services", LibImpl.ServiceContainer.GetService<ServicesFactory>());
+            bw.SetPrivatePropertyValue("Repositories", LibImpl.ServiceContainer.GetService<RepositoriesFactory>());
         }
 
         if (clearNavigationHistory)
@@ -163,20 +171,20 @@ public static class Extensions
         if (!registredPages.ContainsKey(typeof(TPage)))
             throw new Exception($"{nameof(TPage)} not registred!");
 
-        if (ServiceContainer.GetService<TPage>() is not TPage page)
+        if (LibImpl.ServiceContainer.GetService<TPage>() is not TPage page)
             throw new Exception($"{nameof(TPage)} cant be created!");
 
         Type tViewModel = registredPages[typeof(TPage)];
-        if (ServiceContainer.GetService(tViewModel) is not AppViewModelBase viewModel)
+        if (LibImpl.ServiceContainer.GetService(tViewModel) is not AppViewModelBase viewModel)
             throw new Exception($"{tViewModel.Name} cant be created!");
 
         page.BindingContext = viewModel;
         viewModel.SetPrivatePropertyValue("Page", page);
         if (viewModel is AppViewModelBase bw)
         {
-            bw.SetPrivatePropertyValue("Session", ServiceContainer.GetService<Session>());
-            bw.SetPrivatePropertyValue("Services", ServiceContainer.GetService<ServicesFactory>());
-            bw.SetPrivatePropertyValue("Repositories", ServiceContainer.GetService<RepositoriesFactory>());
+            bw.SetPrivatePropertyValue("Session", LibImpl.ServiceContainer.GetService<Session>());
+            bw.SetPrivatePropertyValue("Services", LibImpl.ServiceContainer.GetService<ServicesFactory>());
+            bw.SetPrivatePropertyValue("Repositories", LibImpl.ServiceContainer.GetService<RepositoriesFactory>());
         }
 
         if (param is not null)
@@ -204,19 +212,19 @@ public static class Extensions
         if (!registredPages.ContainsKey(typeof(TPage)))
             throw new Exception($"{nameof(TPage)} not registred!");
 
-        if (ServiceContainer.GetService<TPage>() is not TPage page)
+        if (LibImpl.ServiceContainer.GetService<TPage>() is not TPage page)
             throw new Exception($"{nameof(TPage)} cant be created!");
 
         Type tViewModel = registredPages[typeof(TPage)];
-        if (ServiceContainer.GetService(tViewModel) is not AppViewModelBase viewModel)
+        if (LibImpl.ServiceContainer.GetService(tViewModel) is not AppViewModelBase viewModel)
             throw new Exception($"{tViewModel.Name} cant be created!");
 
         page.BindingContext = viewModel;
         if (viewModel is AppViewModelBase bw)
         {
-            bw.SetPrivatePropertyValue("Session", ServiceContainer.GetService<Session>());
-            bw.SetPrivatePropertyValue("Services", ServiceContainer.GetService<ServicesFactory>());
-            bw.SetPrivatePropertyValue("Repositories", ServiceContainer.GetService<RepositoriesFactory>());
+            bw.SetPrivatePropertyValue("Session", LibImpl.ServiceContainer.GetService<Session>());
+            bw.SetPrivatePropertyValue("Services", LibImpl.ServiceContainer.GetService<ServicesFactory>());
+            bw.SetPrivatePropertyValue("Repositories", LibImpl.ServiceContainer.GetService<RepositoriesFactory>());
         }
         viewModel.SetPrivatePropertyValue("Page", page);
 

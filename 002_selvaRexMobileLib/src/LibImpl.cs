@@ -80,7 +80,7 @@ public class LibImpl : ILib
         string apiUrl;
 
         if (settings.ApiServiceBaseURL.Contains("localhost"))
-            apiUrl = $"{(DeviceInfo.Platform == DevicePlatform.Android ? "http://10.0.2.2" : settings.ApiServiceBaseURL ?? "")}";
+            apiUrl = $"{(Microsoft.Maui.Devices.DeviceInfo.Platform == DevicePlatform.Android ? "http://10.0.2.2" : settings.ApiServiceBaseURL ?? "")}";
         else
             apiUrl = $"{settings.ApiServiceBaseURL ?? ""}";
 
@@ -211,12 +211,12 @@ public class LibImpl : ILib
         if (Session == null)
             return RegistrationStatus.NotSet;
 
-        if (Session.RegistrationStatus == RegistrationStatus.Registered)
-            return RegistrationStatus.Registered;
+        if (Session.RegistrationStatus == RegistrationStatus.Authorized)
+            return RegistrationStatus.Authorized;
 
         await Session.CheckRegistrationAsync();
 
-        if (Session.RegistrationStatus == RegistrationStatus.Registered)
+        if (Session.RegistrationStatus == RegistrationStatus.Authorized)
         {
             var notificationService = ServiceContainer.GetService<INotificationService>();
 

@@ -147,6 +147,7 @@ namespace selvaRex.Mobile.Abstractions {
         string EmailAddress { get; }
         string ApplicationId { get; }
         string AppleStoreId { get; }
+        string OldApplicationId { get; }
         int? ServiceLifetime { get; }
     }
     public interface IFileLogger

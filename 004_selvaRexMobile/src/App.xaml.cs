@@ -169,16 +169,16 @@ namespace selvaRex.Mobile
 
             switch (status)
             {
-                case RegistrationStatus.Registred:
+                case RegistrationStatus.Authorized:
                     this.RegisterStyles(LibLoader.Assembly!);
                     MainPage = LibLoader.lib.AppShell;
                     break;
 
-                case RegistrationStatus.CheckConnectivity:
+                case RegistrationStatus.InternetNotAvailable:
                     await loadingPageVM.SetInternetNotAvailableIndicators();
                     break;
 
-                case RegistrationStatus.NotAllowed:
+                case RegistrationStatus.Unauthorized:
                     await loadingPageVM.SetErrorIndicator("Problème d'authorisation !", "Cet appareil n'est pas autorisé à utiliser cette application");
                     break;
                 default:

@@ -4,7 +4,7 @@ namespace selvaRex.Mobile.Lib.Helpers
 {
     internal class NotificationPermission : Permissions.BasePlatformPermission
     {
-        public override (string androidPermission, bool isRuntime)[] RequiredPermissions
+        public (string androidPermission, bool isRuntime)[] RequiredPermissions
         {
             get
             {

@@ -9,7 +9,7 @@ namespace selvaRex.Mobile.Lib.IServices
         Task<byte[]> DownloadFileAsBytesAsync(string fileUrl, CancellationToken token);
         Task<string> DownloadFileAsync(string fileUrl, IProgress<double> progress, CancellationToken token);
         Task<string> DownloadFileAsync(string fileUrl, CancellationToken token);
-        Task<T?> DownloadFileAsObjectAsync<T>(string fileUrl, CancellationToken token, bool retryIfForbidden = true) where T : class, new();
+        Task<T?> DownloadFileAsObjectAsync<T>(string fileUrl, CancellationToken token = default, bool retryIfForbidden = true) where T : class, new();
         Task<object?> DownloadFileAsObjectAsync(string fileUrl, Type objectType, CancellationToken token, bool retryIfForbidden = true);
     }
 }

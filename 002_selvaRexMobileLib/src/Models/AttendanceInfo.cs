@@ -1,4 +1,3 @@
-using selvaRex.Framework.Shared;
 using Humanizer;
 using System;
 

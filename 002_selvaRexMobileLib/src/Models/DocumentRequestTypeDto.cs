@@ -15,11 +15,13 @@ namespace selvaRex.Mobile.Lib.Models
         public required string Label_En { get; init; }
         public required string Label_Sp { get; init; }
         public required bool StudentRequired { get; init; }
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public DocumentRequestTypeDto() { }
         /// <summary>
         /// The label object is split into one column per language, since a row holds only scalar
         /// values.
         /// </summary>
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public DocumentRequestTypeDto(MessageDocumentRequestType m)
         {
             var (_code, _label_Fr, _label_Ar, _label_En, _label_Sp, _StudentRequired) =

@@ -1,4 +1,3 @@
-using selvaRex.Abstractions.Models;
 using SQLite;
 using System;
 
@@ -16,7 +15,9 @@ namespace selvaRex.Mobile.Lib.Models
         public string? Description { get; set; }
         public string? Detail { get; set; }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public EventLangDto() { }
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public EventLangDto(EventInfo m)
         {
             // New Id per construction, so building twice from one event makes two rows; Update

@@ -1,4 +1,3 @@
-using selvaRex.Abstractions.Models;
 using SQLite;
 
 namespace selvaRex.Mobile.Lib.Models
@@ -41,7 +40,9 @@ namespace selvaRex.Mobile.Lib.Models
             }
         }
         required public string Color { get; init; }
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public EventTypeDto() { }
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public EventTypeDto(EventType m)
         {
             (Code, Name, Color) = (m.Code, m.Name, m.Color);

@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Abstractions.Models;
 using SQLite;
 
 namespace selvaRex.Mobile.Lib.Models
@@ -14,7 +13,9 @@ namespace selvaRex.Mobile.Lib.Models
         required public string Name { get; init; }
         required public string Color { get; init; }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public MatiereDto() { }
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public MatiereDto(Subject m)
         {
             (Code, Name, Color) = (m.Code, m.Name, m.Color);

@@ -1,4 +1,4 @@
-using selvaRex.Mobile.Lib.Helpers.Styles;
+using static selvaRex.Mobile.Lib.Helpers.Styles;
 using Newtonsoft.Json;
 
 namespace selvaRex.Mobile.Lib.Models;

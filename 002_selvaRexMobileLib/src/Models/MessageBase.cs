@@ -15,7 +15,7 @@ public record MessageBase
 
     public string? Body { get; set; }
 
-    public MessagePriority Priority { get; init; } = MessagePriority.NONE;
+    public MessagePriority Priority { get; init; } = MessagePriority.Normal;
 
     public MessageCategory Type { get; init; }
 

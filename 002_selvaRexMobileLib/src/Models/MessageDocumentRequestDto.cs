@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Abstractions.Primitives.StandardJson;
 
 using System;
 using System.Reflection.Metadata;

@@ -17,10 +17,12 @@ namespace selvaRex.Mobile.Lib.Models
         public required string Year { get; init; }
         public required DateTime LimitDate { get; init; }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public MessageReregistrationDto() { }
         /// <summary>
         /// Mints a new Key on every call; the overload taking key keeps an existing row's identity.
         /// </summary>
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public MessageReregistrationDto(Guid sub, Guid id, MessageReregistration m)
         {
             var (_key, _sub, _id, _year, _limitDate) = (Guid.NewGuid(), sub, id, m.Year, m.LimitDate);
@@ -32,6 +34,7 @@ namespace selvaRex.Mobile.Lib.Models
             LimitDate = _limitDate;
         }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public MessageReregistrationDto(Guid key, Guid sub, Guid id, MessageReregistration m)
         {
             var (_key, _sub, _id, _year, _limitDate) = (key, sub, id, m.Year, m.LimitDate);

@@ -1,5 +1,4 @@
 using selvaRex.Mobile.Lib.Helpers;
-using selvaRex.Mobile.Lib.ViewModels.Popup;
 using selvaRex.Mobile.Lib.Views;
 
 namespace selvaRex.Mobile.Lib.Models;

@@ -6,7 +6,7 @@ namespace selvaRex.Mobile.Lib.Models
         Message = 100,
         MessageResponse = 101,
 
-        ReadMessage = 200,
+        MessageWasRead = 200,
         ReadCircular = 201,
         ReadNotice = 202,
         ReadAgenda = 203,

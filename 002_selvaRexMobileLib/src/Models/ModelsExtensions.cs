@@ -1,5 +1,4 @@
 namespace selvaRex.Mobile.Lib.Models;
-using selvaRex.Mobile.Lib.Dto;
 using Nexsoft.Core.Utilities;
 /// <summary>
 /// Builds Language values from per-language texts, falling back in the fixed order French, Arabic,

@@ -5,7 +5,7 @@ namespace selvaRex.Mobile.Lib.Models;
 /// </summary>
 public record NewsInfoDto
 {
-    public required Guid UId { get; init; }
+    public Guid UId { get; init; }
     public int Category { get; init; }
     public DateTime Date { get; set; }
     public bool Unread { get; init; }

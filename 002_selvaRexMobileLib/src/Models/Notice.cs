@@ -1,4 +1,3 @@
-using selvaRex.Framework.Core.Dtos;
 using Humanizer;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,3 @@
-using selvaRex.Framework.Core.Dtos;
 using System;
 
 namespace selvaRex.Mobile.Lib.Models

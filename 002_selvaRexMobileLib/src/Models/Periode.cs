@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Lib.Models.Dto;
 
 namespace selvaRex.Mobile.Lib.Models
 {

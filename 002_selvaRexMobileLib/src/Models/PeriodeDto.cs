@@ -43,8 +43,10 @@ namespace selvaRex.Mobile.Lib.Models
         /// <summary>
         /// Lets SQLite-net build instances when reading rows.
         /// </summary>
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public PeriodeDto() { }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public PeriodeDto(Periode m)
         {
             Code = m.Code;

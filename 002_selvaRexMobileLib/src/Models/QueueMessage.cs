@@ -69,6 +69,7 @@ public record QueueMessage
         MessageType.UpdateSettings => typeof(ClientSettings),
         MessageType.UpdateFeatures => typeof(SubFeatures),
         MessageType.Subscription => typeof(Subscription),
+        MessageType.MessageResponse => typeof(MessageResponse),
         _ => typeof(string)
     };
 

@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Abstractions.Models;
 
 namespace selvaRex.Mobile.Lib.Models;
 

@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Lib.Aggregates.Common;
 using Humanizer;
 
 namespace selvaRex.Mobile.Lib.Models;

@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Lib.Models.School;
 
 namespace selvaRex.Mobile.Lib.Models;
 

@@ -1,5 +1,3 @@
-using selvaRex.Mobile.Lib.Converters;
-using selvaRex.Mobile.Lib.Models.Abstract;
 using Newtonsoft.Json;
 using SQLite;
 using System;

@@ -49,8 +49,10 @@ namespace selvaRex.Mobile.Lib.Models
         /// <summary>
         /// Parameterless constructor lets SQLite-net create instances when reading rows.
         /// </summary>
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookTypeDto() { }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookTypeDto(TextbookType m)
         {
             Code = m.Code;
@@ -72,11 +74,13 @@ namespace selvaRex.Mobile.Lib.Models
         public required string Name { get; init; }
         public required bool CanShareContent { get; init; }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookDocumentDto() { }
 
         /// <summary>
         /// Keeps the caller's id, so an existing row keeps its key.
         /// </summary>
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookDocumentDto(Guid id, Guid textbookId, TextbookDocumentAttachment m)
         {
             Id = id;
@@ -88,6 +92,7 @@ namespace selvaRex.Mobile.Lib.Models
 
         }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookDocumentDto(Guid textbookId, TextbookDocumentAttachment m)
         {
             // A fresh Guid on every call, so each call yields a distinct row key.
@@ -111,8 +116,10 @@ namespace selvaRex.Mobile.Lib.Models
         public required Guid SchoolbagUId { get; init; }
         public required string Name { get; init; }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookDocumentSchoolbagDto() { }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookDocumentSchoolbagDto(Guid id, Guid textbookId, SchoolbagAttachment m)
         {
             Id = id;
@@ -123,6 +130,7 @@ namespace selvaRex.Mobile.Lib.Models
 
         }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookDocumentSchoolbagDto(Guid textbookId, SchoolbagAttachment m)
         {
             Id = Guid.NewGuid();
@@ -141,7 +149,7 @@ namespace selvaRex.Mobile.Lib.Models
 
     public record TextbookDocumentsCount
     {
-        public required Guid UId { get; init; }
-        public required int Count { get; init; }
+        public Guid UId { get; init; }
+        public int Count { get; init; }
     }
 }

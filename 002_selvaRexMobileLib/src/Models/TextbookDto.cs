@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Abstractions.Models;
 using SQLite;
 using System;
 
@@ -16,11 +15,13 @@ namespace selvaRex.Mobile.Lib.Models
         required public bool Done { get; init; }
         required public bool IsDownloaded { get; init; }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookDto() { }
         /// <summary>
         /// Keeps the caller's Id, so an existing row can be rewritten; the other overload creates a
         /// new Guid.
         /// </summary>
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookDto(Guid id, Guid subscriptionId, Guid studentId, Textbook m)
         {
             (Id, SubscriptionId, StudentId, UId) = (id, subscriptionId, studentId, m.UId);
@@ -38,6 +39,7 @@ namespace selvaRex.Mobile.Lib.Models
             IsDownloaded = false;
         }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         public TextbookDto(Guid subscriptionId, Guid studentId, Textbook m)
         {
             (Id, SubscriptionId, StudentId, UId) = (Guid.NewGuid(), subscriptionId, studentId, m.UId);

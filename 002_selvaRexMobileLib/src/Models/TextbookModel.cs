@@ -1,5 +1,3 @@
-using selvaRex.Mobile.Lib.Converters;
-using selvaRex.Mobile.Lib.Models.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;

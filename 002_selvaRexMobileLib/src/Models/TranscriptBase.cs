@@ -15,7 +15,7 @@ public record TranscriptBase : INotifyPropertyChanged
     }
 
     public string Year { get; set; }
-    public required int Code { get; init; }
+    public int Code { get; init; }
     public string? Name { get; set; }
     public DateTime? Date { get; init; }
     public bool Unread

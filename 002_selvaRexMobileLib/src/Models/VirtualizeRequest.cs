@@ -26,7 +26,7 @@ public class VirtualizeRequest<T> : VirtualizeRequest
     /// <summary>
     /// Params stays at the default of T, which is null for reference types.
     /// </summary>
-    public VirtualizeRequest(int startIndex, int limit, CancellationToken cancellationToken) : base(startIndex, limit, cancellationToken) { }
+    public VirtualizeRequest(int startIndex, int limit, CancellationToken cancellationToken = default) : base(startIndex, limit, cancellationToken) { }
     public VirtualizeRequest(int startIndex, int limit, T @params, CancellationToken cancellationToken) : base(startIndex, limit, cancellationToken) => Params = @params;
 
     public T Params { get; set; }

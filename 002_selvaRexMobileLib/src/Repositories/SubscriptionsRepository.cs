@@ -782,9 +782,9 @@ public class SubscriptionsRepository
             }
             try
             {
-                if (await TableExists("Circular"))
+                if (await TableExists("Circulars"))
                 {
-                    _ = await conn.ExecuteAsync("DELETE FROM Circular WHERE SubscriptionId = ?", id);
+                    _ = await conn.ExecuteAsync("DELETE FROM Circulars WHERE SubscriptionId = ?", id);
                 }
             }
             catch

@@ -1,3 +1,6 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+
 namespace selvaRex.Mobile.Lib.Services;
 
 internal static class HttpServicesExtensions

@@ -33,8 +33,12 @@ public class QueueMessageHandlerService
         if (queueInfo is null) return string.Empty;
         if (!queueInfo.IPAddress.StartsWith("127.0.0.1")) return queueInfo.IPAddress;
 
-        return DeviceInfo.Platform == DevicePlatform.Android ? "10.0.2.2" : "127.0.0.1";
+        return Microsoft.Maui.Devices.DeviceInfo.Platform == DevicePlatform.Android ? "10.0.2.2" : "127.0.0.1";
     }
+
+    public Task StartListeningAsync(QueueInfo queueInfo, Guid registrationId) => Task.Run(() => StartConsuming(queueInfo, registrationId));
+
+    public void StopListening() => StopConsuming();
 
     public void StartConsuming(QueueInfo queueInfo, Guid registrationId)
     {

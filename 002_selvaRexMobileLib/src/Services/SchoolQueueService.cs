@@ -1,5 +1,3 @@
-using selvaRex.Mobile.Abstractions.QueueModels.Base;
-using selvaRex.Mobile.Abstractions.Validator.Base;
 using selvaRex.Mobile.Lib.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Devices;
@@ -30,7 +28,7 @@ public class SchoolQueueService
         if (!this.Session.QueueInfo.IPAddress.StartsWith("127.0.0.1"))
             return this.Session.QueueInfo.IPAddress;
 
-        if (DeviceInfo.Platform == DevicePlatform.Android)
+        if (Microsoft.Maui.Devices.DeviceInfo.Platform == DevicePlatform.Android)
             return "10.0.2.2";
         return "127.0.0.1";
     }

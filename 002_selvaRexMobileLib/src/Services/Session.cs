@@ -87,7 +87,7 @@ public class Session : IDisposable
 
     public Guid? RegistrationId => registration?.Id;
 
-    public RegistrationStatus RegistrationStatus => registration?.Status ?? RegistrationStatus.NotRegistred;
+    public RegistrationStatus RegistrationStatus => registration?.Status ?? RegistrationStatus.NotSet;
 
     public IEnumerable<Guid> Subscriptions => subscriptions;
 
@@ -154,7 +154,7 @@ public class Session : IDisposable
 
                     if (registration.DeviceToken != deviceToken || QueueInfo is null || string.IsNullOrEmpty(QueueInfo.IPAddress))
                     {
-                        var dInfo = new DeviceInfo(deviceProvider.GetDeviceId(),
+                        var dInfo = new Models.DeviceInfo(deviceProvider.GetDeviceId(),
                           Microsoft.Maui.Devices.DeviceInfo.Current.Model,
                           Microsoft.Maui.Devices.DeviceInfo.Current.Manufacturer,
                           Microsoft.Maui.Devices.DeviceInfo.Name,
@@ -179,7 +179,7 @@ public class Session : IDisposable
                                 registration = new RegistrationInfo(rResult.Value !.Id!.Value,
                                    dInfo.Id,
                                    deviceToken,
-                                   RegistrationStatus.Ok);
+                                   RegistrationStatus.Authorized);
 
                                 Microsoft.Maui.Storage.Preferences.Set("registration",
                                       JsonConvert.SerializeObject(registration));
@@ -237,10 +237,10 @@ public class Session : IDisposable
                     else
                     {
                         //already registred
-                        if(registration.Status == RegistrationStatus.Ok)
+                        if(registration.Status == RegistrationStatus.Authorized)
                             return;
 
-                        if (registration.Status == RegistrationStatus.AuthorizationError)
+                        if (registration.Status == RegistrationStatus.Unauthorized)
                         {
                             try
                             {
@@ -248,7 +248,7 @@ public class Session : IDisposable
 
                                 if (rResult is not null && rResult.Ok)
                                 {
-                                    registration.Status = RegistrationStatus.Ok;
+                                    registration.Status = RegistrationStatus.Authorized;
 
                                     Microsoft.Maui.Storage.Preferences.Set("registration",
                                     JsonConvert.SerializeObject(registration));
@@ -268,7 +268,7 @@ public class Session : IDisposable
 
         if (connectivity.NetworkAccess != NetworkAccess.Internet)
         {
-            registration = new RegistrationInfo(RegistrationStatus.NetworkError);
+            registration = new RegistrationInfo(RegistrationStatus.InternetNotAvailable);
             Microsoft.Maui.Storage.Preferences.Set("registration", JsonConvert.SerializeObject(registration));
             return;
         }
@@ -283,7 +283,7 @@ public class Session : IDisposable
 
         var appVer = new Version(VersionTracking.CurrentVersion).ToString(2);
         var dataVersion = typeof(Session).Assembly.GetName().Version.ToString(3);
-        var deviceInfo = new DeviceInfo(deviceProvider.GetDeviceId(),
+        var deviceInfo = new Models.DeviceInfo(deviceProvider.GetDeviceId(),
           Microsoft.Maui.Devices.DeviceInfo.Current.Model,
           Microsoft.Maui.Devices.DeviceInfo.Current.Manufacturer,
           Microsoft.Maui.Devices.DeviceInfo.Name,
@@ -304,7 +304,7 @@ public class Session : IDisposable
                 registration = new RegistrationInfo(rResult.Value!.Id!.Value,
                   deviceInfo.Id,
                   deviceToken,
-                  RegistrationStatus.Ok);
+                  RegistrationStatus.Authorized);
 
                 Microsoft.Maui.Storage.Preferences.Set("registration",
                       JsonConvert.SerializeObject(registration));
@@ -378,12 +378,15 @@ public class Session : IDisposable
 
     public void Dispose()
     {
-        queueMessageService.StopConsuming();
+        if (LibImpl.ServiceContainer?.GetService(typeof(IBackgroudService)) is IBackgroudService background)
+            background.Stop(queueMessageService);
+        else
+            queueMessageService.StopConsuming();
     }
 
     public async Task Initialize()
     {
-        if (RegistrationStatus != RegistrationStatus.Ok || QueueInfo is null) return;
+        if (RegistrationStatus != RegistrationStatus.Authorized || QueueInfo is null) return;
 
         try
         {
@@ -414,7 +417,10 @@ public class Session : IDisposable
                 subscriptions.AddRange(arrIds);
             }
 
-            queueMessageService.StartConsuming(QueueInfo, (Guid)RegistrationId!);
+            if (LibImpl.ServiceContainer?.GetService(typeof(IBackgroudService)) is IBackgroudService background)
+                background.Start(QueueInfo, (Guid)RegistrationId!, queueMessageService);
+            else
+                queueMessageService.StartConsuming(QueueInfo, (Guid)RegistrationId!);
         }
         catch (Exception)
         {

@@ -57,10 +57,3 @@ public class Token
     public string AccessToken { get; set; }
     public string? RefreshToken { get; set; }
 }
-
-public interface ITokenProvider
-{
-    public Token? GetToken();
-
-    public Task<string> RefreshTokenAsync();
-}

@@ -11,8 +11,7 @@ using CommunityToolkit.Mvvm.Input;
 using selvaRex.Mobile.Lib.Models;
 using selvaRex.Mobile.Lib.Repositories;
 using selvaRex.Mobile.Lib.Services;
-using selvaRex.Mobile.Lib.Services.Interfaces;
-using Tellador.Mobile.Framework.Extensions;
+using Nexsoft.Mobile.Framework.Extensions;
 
 namespace selvaRex.Mobile.Lib.ViewModels;
 

@@ -3,7 +3,6 @@ using System.Text.Json;
 using CommunityToolkit.Mvvm.Input;
 using selvaRex.Mobile.Lib.Models;
 using selvaRex.Mobile.Lib.Services;
-using selvaRex.Mobile.Lib.Services.Interfaces;
 
 namespace selvaRex.Mobile.Lib.ViewModels;
 

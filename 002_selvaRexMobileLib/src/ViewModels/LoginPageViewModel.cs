@@ -7,7 +7,6 @@ using Microsoft.Maui.Networking;
 using Syncfusion.Maui.DataForm;
 using Syncfusion.Maui.Popup;
 using System.Diagnostics;
-using static selvaRex.Mobile.Lib.Command;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace selvaRex.Mobile.Lib.ViewModels
@@ -72,7 +71,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
                     {
                         var response = checkResponse.Value;
 
-                        if (checkResponse.Value.Result == SubscriptionCheckResult.New)
+                        if (checkResponse.Value.Result == SubscriptionCheckResponseResult.Ok)
                         {
                             if (await Repositories.Subscriptions.SubscriptionsExistsAsync(response.SubId.Value))
                             {

@@ -12,7 +12,7 @@ using System.Diagnostics;
 
 namespace selvaRex.Mobile.Lib.ViewModels;
 
-public class NewAccountPageViewModel : AppViewModelBase
+public partial class NewAccountPageViewModel : AppViewModelBase
 {
     public NewAccountPageViewModel()
     {
@@ -171,7 +171,7 @@ public class NewAccountPageViewModel : AppViewModelBase
 
                         if (response.Ok)
                         {
-                            if (response.Value.Result == CheckResult.ValidatedMinor)
+                            if (response.Value.Result == SubscriptionCheckResponseResult.Ok)
                             {
                                 var subExits = await Repositories.Subscriptions.SubscriptionsExistsAsync(response.Value.SubId.Value);
 
@@ -215,7 +215,7 @@ public class NewAccountPageViewModel : AppViewModelBase
 
                         if (response.Ok)
                         {
-                            if (response.Value.Result == CheckResult.ValidatedMinor)
+                            if (response.Value.Result == SubscriptionCheckResponseResult.Ok)
                             {
                                 var subExits = await Repositories.Subscriptions.SubscriptionsExistsAsync(response.Value.SubId.Value);
 

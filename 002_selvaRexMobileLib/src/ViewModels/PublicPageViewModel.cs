@@ -4,14 +4,12 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using selvaRex.Mobile.Lib.Models;
 using selvaRex.Mobile.Lib.Services;
-using selvaRex.Mobile.Lib.ViewModels.Base;
 using selvaRex.Mobile.Lib.Views;
 using Microsoft.Maui.Networking;
 using Nexsoft.Mobile.Framework.Extensions;
 using Syncfusion.Maui.ListView;
 using Syncfusion.Maui.ListView.Helpers;
 using Syncfusion.Maui.Popup;
-using static selvaRex.Mobile.Abstractions.Settings;
 using AppResources = selvaRex.Mobile.Lib.Resources.AppResources;
 
 namespace selvaRex.Mobile.Lib.ViewModels

@@ -4,7 +4,7 @@ using selvaRex.Mobile.Lib.Models;
 using selvaRex.Mobile.Lib.Repositories;
 using selvaRex.Mobile.Lib.Services;
 using selvaRex.Mobile.Lib.Views;
-using Tellador.Mobile.Framework.Extensions;
+using Nexsoft.Mobile.Framework.Extensions;
 using Syncfusion.Maui.ListView;
 using System.Collections.ObjectModel;
 

@@ -4,14 +4,11 @@ using CommunityToolkit.Mvvm.Input;
 using selvaRex.Mobile.Lib.Helpers;
 using selvaRex.Mobile.Lib.Models;
 using selvaRex.Mobile.Lib.Services;
-using selvaRex.Mobile.Lib.Services.Storages;
-using selvaRex.Mobile.Lib.Services.WebServices.Acp;
 using selvaRex.Mobile.Lib.Views;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 using Syncfusion.Maui.Popup;
-using static selvaRex.Mobile.Lib.Models.Constants;
 
 
 namespace selvaRex.Mobile.Lib.ViewModels;

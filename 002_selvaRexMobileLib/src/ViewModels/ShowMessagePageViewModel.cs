@@ -129,6 +129,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
             await Load();
         }
 
+        [RelayCommand]
         public async Task DownloadFile(MessageAttachmentInfo doc)
         {
             if (await StorageService.FileExists(doc.Path))

@@ -21,14 +21,6 @@ public partial class AttendancePage : ContentPage
     private CollectionView childrenCollectionView;
     private SfListView listView;
 
-    #region Constructor
-
-    public AttendancePage()
-    {
-        InitializeComponent();
-    }
-
-    #endregion
 
     #region Layout
 
@@ -99,7 +91,7 @@ public partial class AttendancePage : ContentPage
             {
                 ItemSpacing = 4d
             },
-            ItemTemplate = new DataTemplate(LoadChildTemplate)
+            ItemTemplate = CreateTileTemplate()
         };
         childrenCollectionView.SetBinding(ItemsView.ItemsSourceProperty, "Children");
         childrenCollectionView.SetBinding(VisualElement.IsVisibleProperty, "IsParent");
@@ -152,8 +144,8 @@ public partial class AttendancePage : ContentPage
         });
         listView.DataSource = dataSource;
 
-        listView.GroupHeaderTemplate = new DataTemplate(LoadGroupHeaderTemplate);
-        listView.ItemTemplate = new DataTemplate(LoadAttendanceItemTemplate);
+        listView.GroupHeaderTemplate = new DataTemplate(new GroupHeaderTemplate().LoadDataTemplate);
+        listView.ItemTemplate = new DataTemplate(CreateAttendanceItemView);
 
         listGrid.Children.Add(listView);
         scrollView.Content = listGrid;

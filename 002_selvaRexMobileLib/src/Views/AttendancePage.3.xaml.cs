@@ -1,6 +1,6 @@
 using selvaRex.Mobile.Lib.ViewModels;
 using Microsoft.Maui.Controls;
-using Tellador.Mobile.Framework.MVVM;
+using Nexsoft.Mobile.Framework.MVVM;
 
 namespace selvaRex.Mobile.Lib.Views;
 

@@ -25,16 +25,6 @@ public partial class AttendancePage : ContentPage
 		Array.Empty<Tick>(),
 		BindingMode.TwoWay);
 
-	/// <summary>
-	/// Initializes a new instance of the <see cref="AttendancePage"/> class.
-	/// </summary>
-	public AttendancePage()
-	{
-		this.InitializeComponent();
-		this.Loaded += this.OnAttendancePageLoaded;
-		this.Unloaded += this.OnAttendancePageUnloaded;
-	}
-
 	public Tick[] Ticks
 	{
 		get => (Tick[])this.GetValue(TicksProperty);

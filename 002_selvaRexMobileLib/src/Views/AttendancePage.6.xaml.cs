@@ -5,17 +5,8 @@ using Microsoft.Maui.Graphics;
 
 namespace selvaRex.Mobile.Lib.Views;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class AttendancePage : ContentPage
 {
-    public AttendancePage(MainViewModel mainViewModel, AttendancePageViewModel attendancePageViewModel)
-    {
-        // Set before InitializeComponent so both are already populated when the XAML is loaded.
-        AttendancePageViewModel = attendancePageViewModel;
-        MainViewModel = mainViewModel;
-
-        InitializeComponent();
-    }
 
     private Grid CreateAttendanceItemView()
     {
@@ -89,14 +80,5 @@ public partial class AttendancePage : ContentPage
         // Throws if either resource is not a Color.
         label.SetAppThemeColor(Label.TextColorProperty, (Color)FindResource(lightColorKey), (Color)FindResource(darkColorKey));
         return label;
-    }
-
-    private object FindResource(string key)
-    {
-        if (Resources.TryGetValue(key, out var value))
-            return value;
-
-        // Falls back to application-level resources; a key missing there too throws.
-        return Application.Current!.Resources[key];
     }
 }

@@ -1,4 +1,3 @@
-using selvaRex.Mobile.ApiAccess.MobileApp.ResponseModels;
 using selvaRex.Mobile.Lib.ViewControls.Common;
 using selvaRex.Mobile.Lib.ViewModels;
 using Syncfusion.Maui.DataSource.Extensions;

@@ -7,6 +7,12 @@ namespace selvaRex.Mobile.Lib.Views;
 
 public partial class ChildrenPage : ContentPage
 {
+	public ChildrenPage()
+	{
+		InitializeComponent();
+		childrenView.ItemTemplate = new DataTemplate(new StudentCardTemplate().LoadDataTemplate);
+	}
+
 	private sealed partial class StudentCardTemplate
 	{
 		internal object LoadDataTemplate()

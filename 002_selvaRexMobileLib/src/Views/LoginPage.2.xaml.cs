@@ -16,17 +16,6 @@ public partial class LoginPage : ContentPage
     private SfPopup popup;
     private SfDataForm dataForm;
 
-	#region Constructor
-	public LoginPage()
-	{
-        InitializeComponent();
-
-        BindingContext = new LoginPageViewModel(MauiProgram.ServiceProvider.GetService<LoginPageService>(),
-            MauiProgram.ServiceProvider.GetService<HealthPageService>());
-
-    }
-
-    #endregion
 
     #region Layout
     private void InitializeComponent()
@@ -49,7 +38,7 @@ public partial class LoginPage : ContentPage
             AnimationMode = PopupAnimationMode.Zoom,
             IsFullScreen = true,
             ShowCloseButton = true,
-            ContentTemplate = new DataTemplate(LoadPrivacyPolicyTemplate)
+            ContentTemplate = PrivacyContentTemplate
         };
         popup.SetBinding(SfPopup.HeaderTitleProperty, Translate("PrivacyPolicy"));
         popup.SetBinding(SfPopup.AcceptButtonTextProperty, Translate("Ok"));

@@ -8,11 +8,6 @@ namespace selvaRex.Mobile.Lib.Views;
 
 public partial class LoginPage : ContentPage
 {
-    public LoginPage()
-	{
-		InitializeComponent();
-    }
-
     /// <summary>
     /// Each read creates a new template, and each instantiation builds a new grid.
     /// </summary>

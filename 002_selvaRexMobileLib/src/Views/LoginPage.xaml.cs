@@ -20,8 +20,4 @@ public partial class LoginPage
         e.Cancel = true;
         Task.Run(() => { LauncherHelper.Launch(e.Url); });
     }
-
-    private void dataForm_Focused(object sender, FocusEventArgs e)
-    {
-    }
 }

@@ -13,7 +13,6 @@ using Grid = Microsoft.Maui.Controls.Grid;
 using Icon = selvaRex.Mobile.Lib.ViewControls.Common.Icon;
 using Syncfusion.Maui.Inputs;
 using Syncfusion.Maui.Buttons;
-using selvaRex.Mobile.Lib.Views.Common;
 
 namespace selvaRex.Mobile.Lib.Views;
 

@@ -7,19 +7,14 @@ using Microsoft.Maui.Storage;
 using Polly;
 using System.Runtime.CompilerServices;
 using Nexsoft.Core.Utilities;
-using selvaRex.Mobile.Lib.Base;
 using selvaRex.Mobile.Lib.ViewModels;
 using selvaRex.Mobile.Lib.ViewControls;
-using selvaRex.Mobile.Lib.ViewControls.ShellContents;
 using selvaRex.Mobile.Lib.ViewControls.Common;
 using selvaRex.Mobile.Lib;
-using selvaRex.Mobile.Lib.Cores;
 using selvaRex.Mobile.Lib.Models;
 using selvaRex.Mobile.Lib.Services;
-using selvaRex.Mobile.Lib.Repositories.PagerRepository;
 using selvaRex.Mobile.Lib.Helpers;
 using selvaRex.Mobile.Abstractions;
-using selvaRex.Mobile.Lib.ViewControls.Base;
 namespace selvaRex.Mobile.Lib.Views;
 public partial class MessagesPage : Microsoft.Maui.Controls.ContentPage {
 	private sealed partial class OutboxItemTemplate {

@@ -7,17 +7,11 @@ using Microsoft.Maui.Graphics;
 using Nexsoft.Mobile.Framework.Commands;
 using Nexsoft.Mobile.Framework.Services.Abstract;
 using Syncfusion.Maui.ListView;
-using static selvaRex.Mobile.Lib.Helpers.AppConstants;
 
 namespace selvaRex.Mobile.Lib.Views;
 
 public partial class MessagesPage : ContentPage
 {
-    public MessagesPage()
-    {
-        InitializeComponent();
-    }
-
     private DataTemplate CreateSwipeTemplate()
     {
         // The factory runs once per swiped row, so each row gets its own grid and tap handler.

@@ -14,6 +14,9 @@ public partial class MessagesPage : ContentPage
     public MessagesPage()
     {
         InitializeComponent();
+        lvOutbox.ItemTemplate = new DataTemplate(new OutboxItemTemplate().LoadDataTemplate);
+        lvOutbox.EndSwipeTemplate = CreateSwipeTemplate();
+        lvInbox.FooterTemplate = lvOutbox.FooterTemplate = new DataTemplate(new RowTemplate().LoadDataTemplate);
     }
 
     private MessagesPageViewModel viewModel => BindingContext as MessagesPageViewModel;

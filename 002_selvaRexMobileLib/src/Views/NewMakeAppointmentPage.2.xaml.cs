@@ -10,6 +10,7 @@ public partial class NewMakeAppointmentPage : ContentPage
 {
     public NewMakeAppointmentPage()
     {
+        Resources["SwipeRed"] = Color.FromArgb("#FFFF0000");
         InitializeComponent();
     }
 

@@ -4,11 +4,6 @@ namespace selvaRex.Mobile.Lib.Views;
 
 public partial class NewMakeAppointmentPage : ContentPage
 {
-	public NewMakeAppointmentPage()
-	{
-		InitializeComponent();
-    }
-
     private DataTemplate CreateChildsSelectionTemplate(DataTemplate childItemTemplate)
     {
         return new DataTemplate(() =>

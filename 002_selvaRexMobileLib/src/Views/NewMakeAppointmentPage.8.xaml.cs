@@ -6,12 +6,6 @@ namespace selvaRex.Mobile.Lib.Views;
 
 public partial class NewMakeAppointmentPage : ContentPage
 {
-    public NewMakeAppointmentPage(NewMakeAppointmentPageViewModel viewModel)
-	{
-        this.BindingContext = viewModel;
-        this.InitializeComponent();
-    }
-
     private DataTemplate CreateAvailabilityHeaderTemplate()
     {
         return new DataTemplate(() =>

@@ -163,4 +163,33 @@ public partial class NewMakeAppointmentPage
 		rootLayout.Children.Add(formGrid);
 		Content = rootLayout;
 	}
+
+	NewMakeAppointmentPageViewModel ViewModel => (NewMakeAppointmentPageViewModel)BindingContext;
+	object LoadConcernedTeachersTemplate() => CreateChildTeachersTemplate().CreateContent();
+	object LoadConcernedChildrenTemplate() => CreateChildsSelectionTemplate(CreateCheckedItemTemplate()).CreateContent();
+	object LoadAvailabilityPopupTemplate() => LoadDateTimePickerTemplate();
+	object LoadConcernedHeaderTemplate()
+	{
+		var grid = (Grid)CreateAvailabilityHeaderTemplate().CreateContent();
+		((Label)grid.Children[0]).Text = "Concernés";
+		((Icon)grid.Children[1]).SetBinding(Icon.TappedProperty, nameof(NewMakeAppointmentPageViewModel.OpenConcernedPopupCommand));
+		return grid;
+	}
+	object LoadConcernedItemTemplate() => CreateTextItemTemplate().CreateContent();
+	object LoadAvailabilityItemTemplate() => CreateTextItemTemplate().CreateContent();
+	object LoadConcernedEndSwipeTemplate() => CreateSwipeItemTemplate().CreateContent();
+	object LoadAvailabilityEndSwipeTemplate() => CreateSwipeItemTemplate().CreateContent();
+	DataTemplate CreateTeacherItemTemplate() => CreateCheckedItemTemplate();
+
+	static DataTemplate CreateTextItemTemplate() => new(() =>
+	{
+		var label = new Label { Margin = new Thickness(10, 5), VerticalOptions = LayoutOptions.Center };
+		label.SetBinding(Label.TextProperty, ".");
+		return label;
+	});
+
+	void SfComboBox_SelectionChanged(object sender, EventArgs e) => ViewModel.LoadChildTeachers();
+	void adtp_SelectionChanged(object sender, EventArgs e) => ViewModel.SelectedAvaibilityDate = ((Syncfusion.Maui.Picker.SfDateTimePicker)sender).SelectedDate;
+	void lvconcerned_SwipeEnded(object sender, Syncfusion.Maui.ListView.SwipeEndedEventArgs e) => ViewModel.ConcernedList.Remove(e.DataItem as string);
+	void lvavailability_SwipeEnded(object sender, Syncfusion.Maui.ListView.SwipeEndedEventArgs e) => ViewModel.AvailabilityList.Remove(e.DataItem as string);
 }

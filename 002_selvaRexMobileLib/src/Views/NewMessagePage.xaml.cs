@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Behaviors;
-using selvaRex.Mobile.Lib.Views.BehaviorExtensions;
 using selvaRex.Mobile.Lib.ViewModels;
 using selvaRex.Mobile.Lib.Models;
 using Syncfusion.Maui.Inputs;

@@ -1,9 +1,7 @@
 using CommunityToolkit.Mvvm.Messaging;
 using selvaRex.Mobile.Lib.Helpers;
 using selvaRex.Mobile.Lib.Models;
-using selvaRex.Mobile.Lib.Resources.Strings;
 using selvaRex.Mobile.Lib.Services;
-using selvaRex.Mobile.Lib.Services.Common;
 using Microsoft.Maui.Controls.Shapes;
 using Syncfusion.Maui.DataSource.Extensions;
 using Syncfusion.Maui.Inputs;
@@ -15,11 +13,6 @@ namespace selvaRex.Mobile.Lib.Views;
 public partial class NoticesPage : ContentPage
 {
 	public ObservableCollection<GroupResult> Groups { get; set; }
-
-	public NoticesPage()
-	{
-		InitializeComponent();
-	}
 
 	private object LoadGroupHeaderTemplate()
 	{

@@ -1,5 +1,5 @@
 using selvaRex.Mobile.Lib.ViewModels;
-using selvaRex.Mobile.Resources.Strings;
+using selvaRex.Mobile.Lib.Resources;
 
 namespace selvaRex.Mobile.Lib.Views;
 
@@ -11,6 +11,18 @@ public partial class NoticesPage : ContentPage
 
         _viewModel = viewModel;
         BindingContext = _viewModel;
+    }
+
+    private object LoadNoticeItemTemplate()
+    {
+        var tap = new TapGestureRecognizer();
+        tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(NoticesPageViewModel.ShowCommand), source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(NoticesPageViewModel))));
+        tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+        var content = new Label { TextType = TextType.Html, MaxLines = 3, LineBreakMode = LineBreakMode.TailTruncation };
+        content.SetBinding(Label.TextProperty, "Content");
+        var date = new Label { FontSize = 10 };
+        date.SetBinding(Label.TextProperty, new Binding("Date", stringFormat: "{0:dd/MM/yyyy}"));
+        return new VerticalStackLayout { Padding = new Thickness(5), Children = { content, date }, GestureRecognizers = { tap } };
     }
 
     protected override void OnAppearing()
@@ -32,7 +44,7 @@ public partial class NoticesPage : ContentPage
         if (_viewModel.Datasource.Count == 0 && !_viewModel.IsBusy)
         {
             _viewModel.IsBusy = true;
-            _viewModel.LoadingText = Labels.Page_LoadingText;
+            _viewModel.LoadingText = AppResources.Loading;
 
             if (_viewModel is null || !_viewModel.RefreshCommand.CanExecute(null))
             {

@@ -13,7 +13,7 @@ public partial class NoticesPage : ContentPage
 {
     #region Fields
 
-    private NoticesPageViewModel? _dataContext;
+    private NoticesPageViewModel _viewModel { get => (NoticesPageViewModel)BindingContext; set => BindingContext = value; }
 
     private BindableToolbarItem newMessageBarItem;
 
@@ -22,17 +22,6 @@ public partial class NoticesPage : ContentPage
     private SfListView listView;
 
     #endregion Fields
-
-    #region Constructors
-
-    public NoticesPage()
-    {
-        InitializeComponent();
-
-        _dataContext = (NoticesPageViewModel)BindingContext;
-    }
-
-    #endregion Constructors
 
     #region Layout
 
@@ -95,7 +84,7 @@ public partial class NoticesPage : ContentPage
             {
                 ItemSpacing = 4d
             },
-            ItemTemplate = new DataTemplate(new ChildrenItemTemplate { root = this }.LoadDataTemplate)
+            ItemTemplate = CreateNoticeTileTemplate()
         };
         childrenCollectionView.SetBinding(ItemsView.ItemsSourceProperty, "Children");
         childrenCollectionView.SetBinding(IsVisibleProperty, "IsParent");
@@ -155,9 +144,9 @@ public partial class NoticesPage : ContentPage
         listView.SetValue(SfListView.DataSourceProperty, dataSource);
         listView.SetValue(SfListView.EmptyViewProperty, emptyView);
         listView.SetValue(SfListView.ItemTemplateProperty,
-            new DataTemplate(new NoticeItemTemplate { root = this }.LoadDataTemplate));
+            new DataTemplate(LoadNoticeItemTemplate));
         listView.SetValue(SfListView.GroupHeaderTemplateProperty,
-            new DataTemplate(new NoticeGroupHeaderTemplate { root = this }.LoadDataTemplate));
+            new DataTemplate(LoadGroupHeaderTemplate));
         rootGrid.Children.Add(listView);
 
         var shortcutBar = new ShortcutBar();

@@ -12,16 +12,6 @@ public partial class PaymentPage : ContentPage
     private const string AmountFormat = "{0:#,##0} dhs";
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="PaymentPage"/> class.
-    /// </summary>
-    /// <param name="paymentViewModel">The payment view model.</param>
-    public PaymentPage(PaymentViewModel paymentViewModel)
-    {
-        InitializeComponent();
-        BindingContext = paymentViewModel;
-    }
-
-    /// <summary>
     /// Builds the content of a yearly payment summary item: a header with the year and
     /// column titles, the payment details and a totals row.
     /// </summary>

@@ -8,11 +8,6 @@ namespace selvaRex.Mobile.Lib.Views;
 
 public partial class PaymentPage : ContentPage
 {
-    public PaymentPage()
-    {
-        InitializeComponent();
-    }
-
     private static DataTemplate CreatePaymentPeriodeTemplate()
     {
         return new DataTemplate(() =>

@@ -5,18 +5,8 @@ namespace selvaRex.Mobile.Lib.Views;
 /// <summary>
 /// Interaction logic for PaymentPage.xaml
 /// </summary>
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class PaymentPage : ContentPage
 {
-    #region ctor
-    /// <summary>
-    /// Initializes a new instance of the <see cref="PaymentPage"/> page
-    /// </summary>
-    public PaymentPage()
-    {
-        InitializeComponent();
-    }
-    #endregion
 
     #region templates
     /// <summary>
@@ -84,15 +74,5 @@ public partial class PaymentPage : ContentPage
         });
     }
 
-    /// <summary>
-    /// Looks up a resource in the page, then in the application resources
-    /// </summary>
-    private object FindResource(string key)
-    {
-        if (Resources.TryGetValue(key, out var value))
-            return value;
-
-        return Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
-    }
     #endregion
 }

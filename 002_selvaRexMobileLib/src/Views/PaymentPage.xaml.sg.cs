@@ -3,13 +3,15 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Graphics;
-using Tellador.Mobile.Framework.Converters;
+using Nexsoft.Mobile.Framework.Converters;
 using Syncfusion.Maui.TabView;
 
 namespace selvaRex.Mobile.Lib.Views
 {
     public partial class PaymentPage : ContentPage
     {
+        private BindableToolbarItem newMessageBarItem;
+
         [System.Diagnostics.CodeAnalysis.MemberNotNull("newMessageBarItem")]
         private void InitializeComponent()
         {
@@ -71,14 +73,7 @@ namespace selvaRex.Mobile.Lib.Views
             {
                 VerticalOptions = LayoutOptions.Fill,
                 HorizontalOptions = LayoutOptions.Fill,
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    return new VerticalStackLayout()
-                    {
-                        Spacing = 0d,
-                        Padding = new Thickness(0d),
-                    };
-                }),
+                ItemTemplate = new DataTemplate(LoadPaymentSummaryPivotTemplate),
             };
             summaryCollection.SetBinding(ItemsView.ItemsSourceProperty, "Summaries");
             summaryCollection.SetBinding(VisualElement.IsVisibleProperty, "IsNotBusy");
@@ -136,14 +131,7 @@ namespace selvaRex.Mobile.Lib.Views
             {
                 VerticalOptions = LayoutOptions.Fill,
                 HorizontalOptions = LayoutOptions.Fill,
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    return new VerticalStackLayout()
-                    {
-                        Spacing = 0d,
-                        Padding = new Thickness(0d),
-                    };
-                }),
+                ItemTemplate = CreatePaymentPeriodeTemplate(),
             };
             periodsCollection.SetBinding(ItemsView.ItemsSourceProperty, "Summaries");
             periodsCollection.SetBinding(VisualElement.IsVisibleProperty, "IsNotBusy");
@@ -228,14 +216,7 @@ namespace selvaRex.Mobile.Lib.Views
             var invoicesCollection = new CollectionView()
             {
                 BackgroundColor = Colors.White,
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    return new VerticalStackLayout()
-                    {
-                        Spacing = 0d,
-                        Padding = new Thickness(0d),
-                    };
-                }),
+                ItemTemplate = CreatePaymentHistoryTemplate(),
             };
             invoicesCollection.SetBinding(ItemsView.ItemsSourceProperty, "InvoicesDatasource");
             invoicesCollection.SetBinding(VisualElement.IsVisibleProperty, "MessageEmptyVisible", converter: new InverseBooleanConverter());

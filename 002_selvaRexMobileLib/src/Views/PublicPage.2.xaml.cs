@@ -1,6 +1,5 @@
 using selvaRex.Mobile.Lib.Helpers;
 using selvaRex.Mobile.Lib.Models;
-using selvaRex.Mobile.Lib.Services.Validator;
 using selvaRex.Mobile.Lib.ViewControls.Common;
 using selvaRex.Mobile.Lib.ViewModels;
 using Syncfusion.Maui.ListView;
@@ -11,30 +10,16 @@ namespace selvaRex.Mobile.Lib.Views;
 public partial class PublicPage : ContentPage
 {
 
-    #region READ ONLY FIELDS
-    private readonly ResourceValidator resourceValidator = new ResourceValidator();
-    #endregion
-
     #region NAMED CONTROLS
     private SfPopup pwdPopup;
     private SfListView listView;
     #endregion
 
     #region BINDABLE PROPERTIES
-    [IgnorePropertyChanged]
     public MessageIndicator Indicator { get; set; } = new();
     #endregion
 
     #region CTOR
-    public PublicPage(PublicPageViewModel viewModel)
-    {
-        InitializeComponent();
-
-        this.BindingContext = viewModel;
-        this.Loaded += viewModel.OnLoaded;
-        this.Unloaded -= viewModel.OnUnloaded;
-        this.Unloaded += viewModel.OnUnloaded;
-    }
     #endregion
 
     #region LAYOUT
@@ -69,7 +54,7 @@ public partial class PublicPage : ContentPage
         pwdPopup.SetBinding(SfPopup.DeclineButtonTextProperty, Translate("Cancel"));
         pwdPopup.SetBinding(SfPopup.AcceptCommandProperty, "SubConnectCommand");
         pwdPopup.SetBinding(SfPopup.DeclineCommandProperty, "SubConnectCancelCommand");
-        pwdPopup.ContentTemplate = new DataTemplate(LoadPasswordTemplate);
+        pwdPopup.ContentTemplate = new DataTemplate(new gi().LoadDataTemplate);
         rootGrid.Children.Add(pwdPopup);
 
         // Background
@@ -140,7 +125,7 @@ public partial class PublicPage : ContentPage
             IsScrollingEnabled = true,
             ScrollBarVisibility = ScrollBarVisibility.Never,
             AutoFitMode = AutoFitMode.DynamicHeight,
-            ItemTemplate = new DataTemplate(LoadNewsTemplate)
+            ItemTemplate = new DataTemplate(new gk().LoadDataTemplate)
         };
         Grid.SetRow(listView, 2);
         listView.SetBinding(SfListView.LoadMoreCommandProperty, "LoadMoreItemsCommand");

@@ -34,6 +34,15 @@ public partial class PublicPage : ContentPage
 
     }
 
+    private static object LoadSubscriptionTemplate()
+    {
+        var ship = new ViewControls.Common.Ship();
+        ship.SetBinding(ViewControls.Common.Ship.TitleProperty, "Name");
+        ship.SetBinding(ViewControls.Common.Ship.KeyProperty, "Id");
+        ship.SetBinding(ViewControls.Common.Ship.CommandProperty, new Binding("OpenSubscriptionCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(PublicPageViewModel))));
+        return ship;
+    }
+
     private PublicPageViewModel viewModel => (BindingContext as PublicPageViewModel)!;
 
     protected override bool OnBackButtonPressed() => true;

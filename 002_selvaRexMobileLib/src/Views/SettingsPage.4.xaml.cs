@@ -6,22 +6,8 @@ using Nexsoft.Mobile.Framework.Converters;
 
 namespace selvaRex.Mobile.Lib.Views;
 
-[XamlFilePath("Views\\SettingsPage.xaml")]
 public partial class SettingsPage : ContentPage
 {
-	#region Constructor
-	public SettingsPage(SettingsPageViewModel viewModel)
-	{
-		InitializeComponent();
-
-        Shell.SetNavBarHasShadow(this, false);
-
-        BindingContext = viewModel;
-
-		Loaded += async (sender, args) => await LoadData();
-	}
-
-	#endregion
 
 	#region Templates
 	private object LoadChangePasswordTemplate()

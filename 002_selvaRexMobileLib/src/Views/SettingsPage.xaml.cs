@@ -13,9 +13,20 @@ namespace selvaRex.Mobile.Lib.Views;
 [XamlFilePath("Views\\SettingsPage.xaml")]
 public partial class SettingsPage : ContentPage
 {
+    private SfPopup confirmDeletionPopup, messagePopup, protectAccountPopup, unprotectAccountPopup, changePasswordPopup;
+
     public SettingsPage()
     {
         InitializeComponent();
+    }
+
+    private object LoadUnprotectAccountTemplate() => new gs().LoadDataTemplate();
+
+    private object LoadProtectAccountTemplate()
+    {
+        var grid = (Grid)new gs().LoadDataTemplate();
+        ((Label)grid.Children[0]).Text = "Souhaitez-vous sécuriser votre compte en activant la protection par mot de passe selvaRex ?";
+        return grid;
     }
 
     private void InitializeComponent()

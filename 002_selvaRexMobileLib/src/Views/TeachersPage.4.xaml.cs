@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Lib.ViewModels.Admin.Panel;
 
 namespace selvaRex.Mobile.Lib.Views;
 using selvaRex.Mobile.Lib.Models;
@@ -6,18 +5,13 @@ using selvaRex.Mobile.Lib.Helpers;
 using Syncfusion.Maui.Cards;
 using Syncfusion.Maui.Core;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class TeachersPage : ContentPage
 {
-    public TeachersPage()
-    {
-        InitializeComponent();
-        vm = BindingContext as TeachersViewModel;
-    }
     protected override void OnNavigatedTo(NavigatedToEventArgs args)
     {
         base.OnNavigatedTo(args);
-       
+        if (BindingContext is ViewModels.TeachersPageViewModel viewModel)
+            viewModel.RefreshCommand.Execute(null);
     }
 
     // Card shown for each TeacherWI item of the list.
@@ -106,7 +100,7 @@ public partial class TeachersPage : ContentPage
 
             var extraDataLayout = new VerticalStackLayout();
             extraDataLayout.SetBinding(BindableLayout.ItemsSourceProperty, "Teacher.ExtraData");
-            BindableLayout.SetItemTemplate(extraDataLayout, CreateExtraDataTemplate());
+            BindableLayout.SetItemTemplate(extraDataLayout, new DataTemplate(new ExtraDataTemplate().LoadDataTemplate));
             detailsLayout.Children.Add(extraDataLayout);
             grid.Children.Add(detailsLayout);
 

@@ -11,11 +11,6 @@ public partial class TeachersPage : ContentPage
     public TeachersPage()
     {
         InitializeComponent();
-        
-        if (BindingContext is TeachersPageViewModel viewModel)
-        {
-            viewModel.RefreshCommand.Execute(null);
-        }
     }
 
     private void InitializeComponent()
@@ -60,7 +55,7 @@ public partial class TeachersPage : ContentPage
             HeightRequest = 50d,
             VerticalOptions = LayoutOptions.Center,
             ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal) { ItemSpacing = 4d },
-            ItemTemplate = new DataTemplate(CreateChildTemplate)
+            ItemTemplate = CreateTeacherTileTemplate()
         };
         childrenCollectionView.SetBinding(ItemsView.ItemsSourceProperty, "Children");
         childrenCollectionView.SetBinding(VisualElement.IsVisibleProperty, "IsParent");
@@ -96,7 +91,7 @@ public partial class TeachersPage : ContentPage
         {
             HorizontalOptions = LayoutOptions.FillAndExpand,
             ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical) { ItemSpacing = 10d },
-            ItemTemplate = new DataTemplate(CreateTeacherTemplate)
+            ItemTemplate = CreateTeacherCardTemplate()
         };
         teachersCollectionView.SetBinding(ItemsView.ItemsSourceProperty, "Teachers");
 

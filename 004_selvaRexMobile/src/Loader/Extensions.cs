@@ -55,6 +55,9 @@ public static class Extensions
         return builder;
     }
 
+    public static MauiAppBuilder RegisterAppServices(this MauiAppBuilder builder)
+        => builder.ConfigureServices(typeof(Extensions).Assembly, new AppSettings());
+
     public static bool IsAppInstalled(this Context context, string packageName)
     {
         try

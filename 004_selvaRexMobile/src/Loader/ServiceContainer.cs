@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Abstractions.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 

@@ -1,4 +1,3 @@
-using selvaRex.Mobile.Lib.Validators;
 using FluentValidation.Validators;
 using System;
 

@@ -1,4 +1,4 @@
-using Tellador.Mobile.Framework.MVVM;
+using Nexsoft.Mobile.Framework.MVVM;
 using System.Windows.Input;
 
 namespace selvaRex.Mobile.Lib.ViewControls.Common;
