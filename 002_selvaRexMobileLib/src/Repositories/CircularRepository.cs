@@ -1,7 +1,7 @@
 using selvaRex.Mobile.Lib.IServices;
 using selvaRex.Mobile.Lib.Models;
-using Tellador.Mobile.Framework.Exceptions;
-using Tellador.Mobile.Framework.Helpers;
+using Nexsoft.Mobile.Framework.Exceptions;
+using Nexsoft.Mobile.Framework.Helpers;
 using SQLite;
 using System.Diagnostics;
 using selvaRex.Mobile.Lib.Services;

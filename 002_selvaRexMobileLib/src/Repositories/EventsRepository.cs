@@ -1,6 +1,7 @@
 using selvaRex.Mobile.Lib.Helpers;
 using selvaRex.Mobile.Lib.Models;
 using Plugin.Maui.CalendarStore;
+using Calendar = Plugin.Maui.CalendarStore.Calendar;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,8 @@
+using selvaRex.Mobile.Lib.IServices;
 using selvaRex.Mobile.Lib.Models;
 using selvaRex.Mobile.Lib.Services;
+using Microsoft.Maui.Networking;
+using Nexsoft.Mobile.Framework.Exceptions;
 using SQLite;
 using System.Diagnostics;
 
@@ -14,10 +17,16 @@ public class SchoolbagRepository
     private const string FolderName = StorageService.Folders.Schoolbag;
 
     private readonly SQLiteAsyncConnection conn;
+    private readonly SchoolQueueService schoolQueueService;
+    private readonly IDownloadFileService downloadService;
+    private readonly IConnectivity connectivity;
 
-    public SchoolbagRepository(SQLiteAsyncConnection database)
+    public SchoolbagRepository(SQLiteAsyncConnection database, SchoolQueueService schoolQueueService, IDownloadFileService downloadService, IConnectivity connectivity)
     {
         conn = database;
+        this.schoolQueueService = schoolQueueService;
+        this.downloadService = downloadService;
+        this.connectivity = connectivity;
     }
 
     private static string getContentFileName(Guid uid, Guid studentId) => $"h-{uid:N}-{studentId:N}";
@@ -75,6 +84,76 @@ public class SchoolbagRepository
             periodes.GetValueOrDefault(x.Periode) ?? new Periode { Code = x.Periode },
             types.GetValueOrDefault(x.Type) ?? new SchoolbagType { Code = x.Type },
             x.Category is int c ? categories.GetValueOrDefault(c) : null)).ToList();
+    }
+
+    public async Task<IEnumerable<(Guid student, int count)>> GetCountByStudent(Guid sub)
+    {
+        return await conn.QueryAsync<(Guid student, int count)>("select StudentId student, count(*) count from Schoolbag where SubscriptionId = ? GROUP BY StudentId", sub);
+    }
+
+    /// <summary>
+    /// One entry per subject and teacher of the student, with its counts.
+    /// </summary>
+    public async Task<IEnumerable<SchoolbagSummary>> GetSummaries(Guid sub, Guid studentId)
+    {
+        var list = await conn.QueryAsync<SchoolbagSummaryDto>("SELECT Matiere, Teacher, COUNT(*) Count, SUM(CASE Unread WHEN TRUE THEN 1 ELSE 0 END) Unread, " +
+            "SUM(CASE NotDone WHEN TRUE THEN 1 ELSE 0 END) NotDone FROM Schoolbag WHERE SubscriptionId = ? AND StudentId = ? GROUP BY Matiere, Teacher", sub, studentId);
+        var matieres = (await conn.QueryAsync<MatiereDto>("SELECT * FROM Matiere")).ToDictionary(x => x.Code, x => new Subject(x));
+        return list.Select(x => new SchoolbagSummary(x, matieres.GetValueOrDefault(x.Matiere) ?? new Subject { Code = x.Matiere })).ToList();
+    }
+
+    public async Task<SchoolbagModel?> Get(Guid sub, Guid studentId, Guid uid)
+    {
+        var id = await conn.ExecuteScalarAsync<Guid?>("SELECT Id FROM Schoolbag WHERE SubscriptionId = ? AND StudentId = ? AND UId = ?", sub, studentId, uid);
+        return id == null ? null : await Get(id.Value);
+    }
+
+    /// <summary>
+    /// Downloads the content when it is not stored yet (InternetConnectionException when offline),
+    /// marks the entry read and tells the school with its UId.
+    /// </summary>
+    public async Task<SchoolbagModel?> Get(Guid id)
+    {
+        var item = await conn.FindAsync<SchoolbagDto>(id);
+        if (item == null) return null;
+        var sub = item.SubscriptionId;
+
+        if ((!item.IsDownloaded || !await StorageService.FileExists(sub, FolderName, getContentFileName(item.UId, item.StudentId))) && !string.IsNullOrEmpty(item.DownloadUrl))
+        {
+            if (connectivity.NetworkAccess != NetworkAccess.Internet) throw new InternetConnectionException();
+            var data = await downloadService.DownloadFileAsObjectAsync<Schoolbag>(item.DownloadUrl, CancellationToken.None, true);
+            if (data != null)
+            {
+                await DeleteAttachments(sub, item.StudentId, id);
+                await SaveContent(sub, item.StudentId, id, item.UId, data);
+                await conn.ExecuteAsync("UPDATE Schoolbag Set IsDownloaded = true WHERE Id = ?", id);
+            }
+        }
+
+        if (item.Unread)
+        {
+            await conn.ExecuteAsync("UPDATE Schoolbag Set Unread = false WHERE Id = ?", id);
+            schoolQueueService.Post(MobileMessageType.ReadSchoolbag, item.UId.ToString());
+        }
+
+        var type = await conn.FindAsync<SchoolbagTypeDto>(item.Type);
+        var category = item.Category is int c ? await conn.FindAsync<SchoolbagCategoryDto>(c) : null;
+        var matiere = await conn.FindAsync<MatiereDto>(item.Matiere);
+        var periode = await conn.FindAsync<PeriodeDto>(item.Periode);
+        var content = await StorageService.ReadAllTextAsync(sub, FolderName, getContentFileName(item.UId, item.StudentId));
+        var docs = (await conn.QueryAsync<SchoolbagDocumentDto>("SELECT * FROM Schoolbag_Document WHERE SchoolbagId = ?", id))
+            .Select(d => new SchoolbagDocumentInfo
+            {
+                Id = d.Id, IsLink = d.IsLink, Link = d.Link, ContentType = d.ContentType, Name = d.Name,
+                Path = StorageService.GetFullName(sub, FolderName, getAttachmentFileName(d.Id, item.StudentId))
+            }).ToList();
+
+        return new SchoolbagModel(item with { Unread = false },
+            type == null ? new SchoolbagType { Code = item.Type } : new SchoolbagType(type),
+            category == null ? null : new SchoolbagCategory(category),
+            matiere == null ? new Subject { Code = item.Matiere } : new Subject(matiere),
+            periode == null ? new Periode { Code = item.Periode } : new Periode(periode),
+            content, docs);
     }
 
     public async Task<MessageProcessResult> DeleteAll(Guid sub, Guid studentId)
@@ -152,15 +231,7 @@ public class SchoolbagRepository
                 await DeleteAttachments(sub, studentId, row.Id);
             }
 
-            if (data.Content != null && data.Content.Length > 0)
-                await StorageService.WriteAllBytesAsync(sub, FolderName, getContentFileName(data.UId, studentId), data.Content);
-
-            if (data.Attachments != null && data.Attachments.Any())
-            {
-                await conn.InsertAllAsync(data.Attachments.Select(a => new SchoolbagDocumentDto(dto.Id, a)));
-                foreach (var a in data.Attachments.Where(a => a.Content != null && a.Content.Length > 0))
-                    await StorageService.WriteAllBytesAsync(sub, FolderName, getAttachmentFileName(a.Id, studentId), a.Content);
-            }
+            await SaveContent(sub, studentId, dto.Id, data.UId, data);
 
             return data.Unread ? MessageProcessResult.Changes(1) : MessageProcessResult.NoChanges;
         }
@@ -168,6 +239,19 @@ public class SchoolbagRepository
         {
             Debugger.Break();
             return MessageProcessResult.Error;
+        }
+    }
+
+    private async Task SaveContent(Guid sub, Guid studentId, Guid schoolbagId, Guid uid, Schoolbag data)
+    {
+        if (data.Content != null && data.Content.Length > 0)
+            await StorageService.WriteAllBytesAsync(sub, FolderName, getContentFileName(uid, studentId), data.Content);
+
+        if (data.Attachments != null && data.Attachments.Any())
+        {
+            await conn.InsertAllAsync(data.Attachments.Select(a => new SchoolbagDocumentDto(schoolbagId, a)));
+            foreach (var a in data.Attachments.Where(a => a.Content != null && a.Content.Length > 0))
+                await StorageService.WriteAllBytesAsync(sub, FolderName, getAttachmentFileName(a.Id, studentId), a.Content);
         }
     }
 

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
-using Tellador.Mobile.Framework.MVVM;
+using Nexsoft.Mobile.Framework.MVVM;
 
 namespace selvaRex.Mobile.Loader
 {
@@ -143,7 +143,7 @@ namespace selvaRex.Mobile.Loader
             {
                 Message = message;
                 MessageDescription = description;
-                MessageType = MessageType.Information;
+                MessageType = MessageType.Info;
                 IsBusy = false;
             });
 
@@ -167,7 +167,7 @@ namespace selvaRex.Mobile.Loader
             {
                 Message = "Internet non disponible !";
                 MessageDescription = "Une connexion Internet est requise";
-                MessageType = MessageType.InternetKO;
+                MessageType = MessageType.NoInternet;
                 IsBusy = false;
             });
         #endregion

@@ -1,4 +1,4 @@
-using Tellador.Mobile.Framework.MVVM;
+using Nexsoft.Mobile.Framework.MVVM;
 using System.Windows.Input;
 
 namespace selvaRex.Mobile.Loader;
@@ -79,14 +79,14 @@ public partial class MessageIndicator : Grid
         bool isBusy = (bool)newValue;
         if (isBusy)
         {
-            SetMessageType(bindable, (bindable as MessageIndicator).MessageType, MessageType.IsBusy);
+            SetMessageType(bindable, (bindable as MessageIndicator).MessageType, MessageType.Busy);
             (bindable as MessageIndicator).IsVisible = true;
         }
         else
         {
-            if ((bindable as MessageIndicator).MessageType == MessageType.IsBusy)
+            if ((bindable as MessageIndicator).MessageType == MessageType.Busy)
             {
-                SetMessageType(bindable, MessageType.IsBusy, MessageType.None);
+                SetMessageType(bindable, MessageType.Busy, MessageType.None);
             }
             else
             {
@@ -142,7 +142,7 @@ public partial class MessageIndicator : Grid
                     break;
                 }
 
-            case MessageType.IsBusy:
+            case MessageType.Busy:
                 {
                     (bindable as MessageIndicator).messageLayout.IsVisible = false;
                     (bindable as MessageIndicator).busyIndicator.IsRunning = true;

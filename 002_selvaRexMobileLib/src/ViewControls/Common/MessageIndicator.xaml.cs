@@ -1,4 +1,4 @@
-using Nexsoft.Mobile.Framework.MVVM;
+using MessageType = Nexsoft.Mobile.Framework.MVVM.MessageType;
 using System.Windows.Input;
 
 namespace selvaRex.Mobile.Lib.ViewControls.Common;
@@ -143,7 +143,7 @@ public partial class MessageIndicator : Grid
 
     private static void SetCustomIcon(BindableObject bindable, object oldValue, object newValue)
     {
-        if ((bindable as MessageIndicator).MessageType == MessageType.Custom)
+        if ((bindable as MessageIndicator).MessageType == MessageType.CustomIcon)
             (bindable as MessageIndicator).icon.Source = (ImageSource)newValue;
     }
 
@@ -181,13 +181,13 @@ public partial class MessageIndicator : Grid
                 (bindable as MessageIndicator).title.IsVisible = false;
                 (bindable as MessageIndicator).messageLayout.IsVisible = true;
 
-                if (msgType != MessageType.Custom)
+                if (msgType != MessageType.CustomIcon)
                 {
                     (bindable as MessageIndicator).icon.Source = msgType switch
                     {
                         MessageType.Info => "icninfo.png",
                         MessageType.Error => "icnerror.png",
-                        MessageType.NoInternetAccess => "icninternetnotavailable.png",
+                        MessageType.NoInternet => "icninternetnotavailable.png",
                         _ => null,
                     };
                 }

@@ -1,0 +1,14 @@
+// Stand-in for the Syncfusion.Maui.PdfViewer package (not served here): keeps the document, renders nothing.
+using Syncfusion.Maui.Core.Internals;
+
+namespace Syncfusion.Maui.PdfViewer;
+
+public static class PdfViewer { }
+
+public class SfPdfViewer : ContentView
+{
+    public static readonly BindableProperty DocumentSourceProperty = Prop.Create<SfPdfViewer, object>(nameof(DocumentSource));
+    public object DocumentSource { get => GetValue(DocumentSourceProperty); set => SetValue(DocumentSourceProperty, value); }
+    public Stream? Document { get; private set; }
+    public void LoadDocument(Stream stream) => Document = stream;
+}
