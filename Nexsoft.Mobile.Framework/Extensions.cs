@@ -1,7 +1,7 @@
 // The maker's helpers: collection and view-model extensions, exceptions.
 namespace Nexsoft.Mobile.Framework.Extensions
 {
-    public static class Extensions
+    public static class FrameworkExtensions
     {
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
         {
@@ -21,7 +21,7 @@ namespace Nexsoft.Mobile.Framework.Extensions
 
 namespace Nexsoft.Mobile.Framework.ViewModels
 {
-    public static class Extensions
+    public static class ViewModelExtensions
     {
         // Not null, and for a Guid not empty.
         public static bool IsAssigned(this object value) => value is Guid g ? g != Guid.Empty : value != null;

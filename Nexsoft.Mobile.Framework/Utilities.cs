@@ -16,9 +16,9 @@ namespace Nexsoft.Core.Utilities
     {
         static readonly (string Latin, string Arabic)[] latin =
         [
-            ("ch", "ش"), ("sh", "ش"), ("kh", "خ"), ("gh", "غ"), ("th", "ث"), ("dh", "ذ"), ("ou", "و"), ("oo", "و"), ("ss", "س"),
-            ("a", "ا"), ("b", "ب"), ("c", "ك"), ("d", "د"), ("e", ""), ("é", "ي"), ("è", ""), ("f", "ف"), ("g", "ج"), ("h", "ه"),
-            ("i", "ي"), ("j", "ج"), ("k", "ك"), ("l", "ل"), ("m", "م"), ("n", "ن"), ("o", "و"), ("p", "ب"), ("q", "ق"), ("r", "ر"),
+            ("ch", "ش"), ("sh", "ش"), ("kh", "خ"), ("gh", "غ"), ("th", "ث"), ("dh", "ذ"), ("ou", "و"), ("oo", "و"),
+            ("a", "ا"), ("b", "ب"), ("c", "ك"), ("d", "د"), ("e", ""), ("é", "ي"), ("è", ""), ("f", "ف"), ("g", "ج"), ("h", "ح"),
+            ("i", "ي"), ("j", "ج"), ("k", "ك"), ("l", "ل"), ("m", "م"), ("n", "ن"), ("o", ""), ("p", "ب"), ("q", "ق"), ("r", "ر"),
             ("s", "س"), ("t", "ت"), ("u", "و"), ("v", "ف"), ("w", "و"), ("x", "كس"), ("y", "ي"), ("z", "ز"),
         ];
 
@@ -30,7 +30,7 @@ namespace Nexsoft.Core.Utilities
             ['ن'] = "n", ['ه'] = "h", ['ة'] = "a", ['و'] = "ou", ['ي'] = "i", ['ى'] = "a", ['ء'] = "", ['ئ'] = "", ['ؤ'] = "",
         };
 
-        // Word by word: a vowel opening a word is written with an alif, "e" is a short vowel and is dropped elsewhere.
+        // A vowel opening a word is written with an alif; inside a word "e" and "o" are short vowels and are dropped, a doubled letter is written once.
         public static string LatinToArabic(string name)
         {
             if (string.IsNullOrEmpty(name)) return name;
@@ -39,6 +39,7 @@ namespace Nexsoft.Core.Utilities
             for (int i = 0; i < s.Length;)
             {
                 bool start = i == 0 || !char.IsLetter(s[i - 1]);
+                if (!start && s[i] == s[i - 1]) { i++; continue; }
                 var m = latin.FirstOrDefault(x => string.CompareOrdinal(s, i, x.Latin, 0, x.Latin.Length) == 0);
                 if (m.Latin is null) { sb.Append(s[i++]); continue; }
                 if (start && "aeéèiou".Contains(m.Latin[0])) sb.Append(m.Latin[0] == 'i' ? "إ" : "ا");
@@ -48,7 +49,7 @@ namespace Nexsoft.Core.Utilities
             return sb.ToString();
         }
 
-        // Letter by letter, short-vowel marks dropped, each word capitalised.
+        // Letter by letter, short-vowel marks dropped, each word capitalised; و and ي open a word as W and Y.
         public static string ArabicToLatin(string name)
         {
             if (string.IsNullOrEmpty(name)) return name;
@@ -56,8 +57,9 @@ namespace Nexsoft.Core.Utilities
             foreach (var c in name)
             {
                 if (c >= '\u064B' && c <= '\u0652') continue;
-                var l = arabic.TryGetValue(c, out var v) ? v : c.ToString();
-                sb.Append(sb.Length == 0 || !char.IsLetter(sb[^1]) ? CultureInfo.InvariantCulture.TextInfo.ToTitleCase(l) : l);
+                bool start = sb.Length == 0 || !char.IsLetter(sb[^1]);
+                var l = start && c == 'و' ? "w" : start && c == 'ي' ? "y" : arabic.TryGetValue(c, out var v) ? v : c.ToString();
+                sb.Append(start ? CultureInfo.InvariantCulture.TextInfo.ToTitleCase(l) : l);
             }
             return sb.ToString();
         }

@@ -1,3 +1,7 @@
+using ViewModelBase = Nexsoft.Mobile.Framework.MVVM.ViewModelBase;
+using Syncfusion.Maui.Core.Localization;
+using Syncfusion.Pdf;
+using Syncfusion.Pdf.Graphics;
 using System.Net;
 using System.Reflection;
 using System.Text;

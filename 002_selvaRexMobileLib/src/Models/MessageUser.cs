@@ -1,5 +1,7 @@
 using selvaRex.Mobile.Lib.Helpers;
 using selvaRex.Mobile.Lib.Views;
+using System.Text;
+using Newtonsoft.Json;
 
 namespace selvaRex.Mobile.Lib.Models;
 

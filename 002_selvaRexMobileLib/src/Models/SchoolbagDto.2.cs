@@ -72,6 +72,8 @@ namespace selvaRex.Mobile.Lib.Models
 
     public record SchoolbagSummaryDto
     {
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+        public SchoolbagSummaryDto() { }
         public required int Matiere { get; init; }
         public required string Teacher { get; init; }
         public required int Count { get; init; }

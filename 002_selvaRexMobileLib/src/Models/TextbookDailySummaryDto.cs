@@ -5,6 +5,8 @@ namespace selvaRex.Mobile.Lib.Models
     /// </summary>
     public record TextbookDailySummaryDto
     {
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+        public TextbookDailySummaryDto() { }
         required public int Matiere { get; init; }
         required public string? Teacher { get; init; }
         required public int Count { get; init; }

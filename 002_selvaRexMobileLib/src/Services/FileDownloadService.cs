@@ -3,6 +3,8 @@ global using HttpClientHandlerType = System.Net.Http.SocketsHttpHandler;
 #else
 global using HttpClientHandlerType = System.Net.Http.HttpClientHandler;
 #endif
+using System.Net;
+using System.Text.Json;
 
 namespace selvaRex.Mobile.Lib.Services;
 

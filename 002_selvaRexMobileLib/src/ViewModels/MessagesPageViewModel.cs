@@ -1,3 +1,4 @@
+using ItemTappedEventArgs = Syncfusion.Maui.ListView.ItemTappedEventArgs;
 using System.Collections.ObjectModel;
 
 using CommunityToolkit.Maui.Core.Extensions;

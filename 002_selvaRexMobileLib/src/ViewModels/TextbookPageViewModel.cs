@@ -1,3 +1,4 @@
+using ItemTappedEventArgs = Syncfusion.Maui.ListView.ItemTappedEventArgs;
 using Syncfusion.Maui.ListView;
 
 namespace selvaRex.Mobile.Lib.ViewModels;

@@ -1,3 +1,5 @@
+using Syncfusion.Maui.ListView;
+using ItemTappedEventArgs = Syncfusion.Maui.ListView.ItemTappedEventArgs;
 namespace selvaRex.Mobile.Lib.ViewModels;
 
 public partial class TranscriptsPageViewModel : AppViewModelBase

@@ -1,3 +1,4 @@
+using SelectionChangedEventArgs = Syncfusion.Maui.Inputs.SelectionChangedEventArgs;
 using CommunityToolkit.Maui.Behaviors;
 using selvaRex.Mobile.Lib.ViewModels;
 using selvaRex.Mobile.Lib.Models;

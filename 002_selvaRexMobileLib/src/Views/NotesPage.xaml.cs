@@ -1,3 +1,4 @@
+using SelectionChangedEventArgs = Syncfusion.Maui.Inputs.SelectionChangedEventArgs;
 using selvaRex.Mobile.Lib.Models;
 using selvaRex.Mobile.Lib.ViewModels;
 using Syncfusion.Maui.Inputs;

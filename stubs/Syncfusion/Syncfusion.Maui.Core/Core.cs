@@ -23,21 +23,15 @@ namespace Syncfusion.Maui.Core
         public static readonly BindableProperty AvatarNameProperty = Prop.Create<SfAvatarView, string>(nameof(AvatarName), changed: v => v.Update());
         public static readonly BindableProperty ContentTypeProperty = Prop.Create<SfAvatarView, ContentType>(nameof(ContentType), changed: v => v.Update());
         public static readonly BindableProperty ImageSourceProperty = Prop.Create<SfAvatarView, ImageSource>(nameof(ImageSource), changed: v => v.Update());
-        public static readonly BindableProperty AvatarShapeProperty = Prop.Create<SfAvatarView, AvatarShape>(nameof(AvatarShape));
-        public static readonly BindableProperty AvatarSizeProperty = Prop.Create<SfAvatarView, AvatarSize>(nameof(AvatarSize));
-        public static readonly BindableProperty CornerRadiusProperty = Prop.Create<SfAvatarView, CornerRadius>(nameof(CornerRadius));
-        public static readonly BindableProperty FontAttributesProperty = Prop.Create<SfAvatarView, FontAttributes>(nameof(FontAttributes));
-        public static readonly BindableProperty FontSizeProperty = Prop.Create<SfAvatarView, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty StrokeThicknessProperty = Prop.Create<SfAvatarView, double>(nameof(StrokeThickness));
         public string AvatarName { get => (string)GetValue(AvatarNameProperty); set => SetValue(AvatarNameProperty, value); }
         public ContentType ContentType { get => (ContentType)GetValue(ContentTypeProperty); set => SetValue(ContentTypeProperty, value); }
         public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }
-        public AvatarShape AvatarShape { get => (AvatarShape)GetValue(AvatarShapeProperty); set => SetValue(AvatarShapeProperty, value); }
-        public AvatarSize AvatarSize { get => (AvatarSize)GetValue(AvatarSizeProperty); set => SetValue(AvatarSizeProperty, value); }
-        public CornerRadius CornerRadius { get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-        public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-        public double StrokeThickness { get => (double)GetValue(StrokeThicknessProperty); set => SetValue(StrokeThicknessProperty, value); }
+        public AvatarShape AvatarShape { get; set; }
+        public AvatarSize AvatarSize { get; set; }
+        public CornerRadius CornerRadius { get; set; }
+        public FontAttributes FontAttributes { get; set; }
+        public double FontSize { get; set; } = 14d;
+        public double StrokeThickness { get; set; }
 
         // Shows the picture when there is one to show, else the initials of AvatarName.
         void Update()
@@ -80,14 +74,11 @@ namespace Syncfusion.Maui.Core
         readonly Label title = new();
         public static readonly BindableProperty IsRunningProperty = Prop.Create<SfBusyIndicator, bool>(nameof(IsRunning), changed: v => v.Update());
         public static readonly BindableProperty TitleProperty = Prop.Create<SfBusyIndicator, string>(nameof(Title), changed: v => v.Update());
-        public static readonly BindableProperty TextColorProperty = Prop.Create<SfBusyIndicator, Color>(nameof(TextColor), Colors.Black);
-        public static readonly BindableProperty AnimationTypeProperty = Prop.Create<SfBusyIndicator, AnimationType>(nameof(AnimationType));
-        public static readonly BindableProperty TitlePlacementProperty = Prop.Create<SfBusyIndicator, BusyIndicatorTitlePlacement>(nameof(TitlePlacement));
         public bool IsRunning { get => (bool)GetValue(IsRunningProperty); set => SetValue(IsRunningProperty, value); }
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public AnimationType AnimationType { get => (AnimationType)GetValue(AnimationTypeProperty); set => SetValue(AnimationTypeProperty, value); }
-        public BusyIndicatorTitlePlacement TitlePlacement { get => (BusyIndicatorTitlePlacement)GetValue(TitlePlacementProperty); set => SetValue(TitlePlacementProperty, value); }
+        public Color TextColor { get; set; } = Colors.Black;
+        public AnimationType AnimationType { get; set; }
+        public BusyIndicatorTitlePlacement TitlePlacement { get; set; }
 
         public SfBusyIndicator() => Content = title;
         void Update() { title.Text = Title; title.IsVisible = IsRunning && !string.IsNullOrEmpty(Title); }
@@ -103,27 +94,19 @@ namespace Syncfusion.Maui.Core
         public static readonly BindableProperty HelperTextProperty = Prop.Create<SfTextInputLayout, string>(nameof(HelperText));
         public static readonly BindableProperty ErrorTextProperty = Prop.Create<SfTextInputLayout, string>(nameof(ErrorText), changed: v => v.Update());
         public static readonly BindableProperty HasErrorProperty = Prop.Create<SfTextInputLayout, bool>(nameof(HasError), changed: v => v.Update());
-        public static readonly BindableProperty ContainerTypeProperty = Prop.Create<SfTextInputLayout, ContainerType>(nameof(ContainerType));
-        public static readonly BindableProperty ContainerBackgroundProperty = Prop.Create<SfTextInputLayout, Brush>(nameof(ContainerBackground));
-        public static readonly BindableProperty FocusedColorProperty = Prop.Create<SfTextInputLayout, Color>(nameof(FocusedColor));
-        public static readonly BindableProperty UnfocusedColorProperty = Prop.Create<SfTextInputLayout, Color>(nameof(UnfocusedColor));
-        public static readonly BindableProperty IsHintAlwaysFloatedProperty = Prop.Create<SfTextInputLayout, bool>(nameof(IsHintAlwaysFloated));
-        public static readonly BindableProperty ShowHintProperty = Prop.Create<SfTextInputLayout, bool>(nameof(ShowHint), true);
-        public static readonly BindableProperty ErrorViewMarginProperty = Prop.Create<SfTextInputLayout, Thickness>(nameof(ErrorViewMargin));
-        public static readonly BindableProperty TrailingIconProperty = Prop.Create<SfTextInputLayout, object>(nameof(TrailingIcon));
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public string Hint { get => (string)GetValue(HintProperty); set => SetValue(HintProperty, value); }
         public string HelperText { get => (string)GetValue(HelperTextProperty); set => SetValue(HelperTextProperty, value); }
         public string ErrorText { get => (string)GetValue(ErrorTextProperty); set => SetValue(ErrorTextProperty, value); }
         public bool HasError { get => (bool)GetValue(HasErrorProperty); set => SetValue(HasErrorProperty, value); }
-        public ContainerType ContainerType { get => (ContainerType)GetValue(ContainerTypeProperty); set => SetValue(ContainerTypeProperty, value); }
-        public Brush ContainerBackground { get => (Brush)GetValue(ContainerBackgroundProperty); set => SetValue(ContainerBackgroundProperty, value); }
-        public Color FocusedColor { get => (Color)GetValue(FocusedColorProperty); set => SetValue(FocusedColorProperty, value); }
-        public Color UnfocusedColor { get => (Color)GetValue(UnfocusedColorProperty); set => SetValue(UnfocusedColorProperty, value); }
-        public bool IsHintAlwaysFloated { get => (bool)GetValue(IsHintAlwaysFloatedProperty); set => SetValue(IsHintAlwaysFloatedProperty, value); }
-        public bool ShowHint { get => (bool)GetValue(ShowHintProperty); set => SetValue(ShowHintProperty, value); }
-        public Thickness ErrorViewMargin { get => (Thickness)GetValue(ErrorViewMarginProperty); set => SetValue(ErrorViewMarginProperty, value); }
-        public object TrailingIcon { get => GetValue(TrailingIconProperty); set => SetValue(TrailingIconProperty, value); }
+        public ContainerType ContainerType { get; set; }
+        public Brush ContainerBackground { get; set; }
+        public Color FocusedColor { get; set; }
+        public Color UnfocusedColor { get; set; }
+        public bool IsHintAlwaysFloated { get; set; }
+        public bool ShowHint { get; set; } = true;
+        public Thickness ErrorViewMargin { get; set; }
+        public object TrailingIcon { get; set; }
 
         void Update()
         {

@@ -24,15 +24,13 @@ public class SfComboBox : ContentView
     public static readonly BindableProperty PlaceholderProperty = Prop.Create<SfComboBox, string>(nameof(Placeholder), changed: v => v.entry.Placeholder = v.Placeholder);
     public static readonly BindableProperty DisplayMemberPathProperty = Prop.Create<SfComboBox, string>(nameof(DisplayMemberPath), changed: v => v.Show());
     public static readonly BindableProperty TextMemberPathProperty = Prop.Create<SfComboBox, string>(nameof(TextMemberPath), changed: v => v.Show());
-    public static readonly BindableProperty IsEditableProperty = Prop.Create<SfComboBox, bool>(nameof(IsEditable));
-    public static readonly BindableProperty IsClearButtonVisibleProperty = Prop.Create<SfComboBox, bool>(nameof(IsClearButtonVisible), true);
     public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
     public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
     public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
     public string DisplayMemberPath { get => (string)GetValue(DisplayMemberPathProperty); set => SetValue(DisplayMemberPathProperty, value); }
     public string TextMemberPath { get => (string)GetValue(TextMemberPathProperty); set => SetValue(TextMemberPathProperty, value); }
-    public bool IsEditable { get => (bool)GetValue(IsEditableProperty); set => SetValue(IsEditableProperty, value); }
-    public bool IsClearButtonVisible { get => (bool)GetValue(IsClearButtonVisibleProperty); set => SetValue(IsClearButtonVisibleProperty, value); }
+    public bool IsEditable { get; set; }
+    public bool IsClearButtonVisible { get; set; } = true;
     public event EventHandler<SelectionChangedEventArgs>? SelectionChanged;
 
     readonly Entry entry = new();

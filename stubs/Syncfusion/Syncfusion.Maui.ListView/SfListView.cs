@@ -81,7 +81,6 @@ namespace Syncfusion.Maui.ListView
         public static readonly BindableProperty LoadMoreCommandProperty = Prop.Create<SfListView, ICommand>(nameof(LoadMoreCommand));
         public static readonly BindableProperty LoadMoreCommandParameterProperty = Prop.Create<SfListView, object>(nameof(LoadMoreCommandParameter));
         public static readonly BindableProperty TapCommandProperty = Prop.Create<SfListView, ICommand>(nameof(TapCommand));
-        public static readonly BindableProperty AllowSwipingProperty = Prop.Create<SfListView, bool>(nameof(AllowSwiping));
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
@@ -98,9 +97,9 @@ namespace Syncfusion.Maui.ListView
         public ICommand LoadMoreCommand { get => (ICommand)GetValue(LoadMoreCommandProperty); set => SetValue(LoadMoreCommandProperty, value); }
         public object LoadMoreCommandParameter { get => GetValue(LoadMoreCommandParameterProperty); set => SetValue(LoadMoreCommandParameterProperty, value); }
         public ICommand TapCommand { get => (ICommand)GetValue(TapCommandProperty); set => SetValue(TapCommandProperty, value); }
-        public bool AllowSwiping { get => (bool)GetValue(AllowSwipingProperty); set => SetValue(AllowSwipingProperty, value); }
 
         public DataTemplate? EndSwipeTemplate { get; set; }
+        public bool AllowSwiping { get; set; }
         public double ItemSize { get; set; }
         public double GroupHeaderSize { get; set; }
         public bool IsStickyHeader { get; set; }
@@ -159,10 +158,12 @@ namespace Syncfusion.Maui.ListView
         // Rows are rebuilt once per dispatcher turn, however many changes came in.
         void Invalidate()
         {
-            if (Dispatcher is null) { Render(); return; }
+            IDispatcher? dispatcher;
+            try { dispatcher = Dispatcher; } catch (InvalidOperationException) { dispatcher = null; }
+            if (dispatcher is null) { Render(); return; }
             if (pending) return;
             pending = true;
-            Dispatcher.Dispatch(Render);
+            dispatcher.Dispatch(Render);
         }
 
         void Render()
