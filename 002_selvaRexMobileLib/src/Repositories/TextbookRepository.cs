@@ -293,7 +293,7 @@ namespace selvaRex.Mobile.Lib.Repositories
 				{
 					if (connectivity.NetworkAccess != Microsoft.Maui.Networking.NetworkAccess.Internet) throw new InternetConnectionException();
 
-					var tb = await this.downloadService.DownloadFileAsObjectAsync<Textbook>(item.DownloadUrl, System.Threading.CancellationToken.None, _isAttachment: true);
+					var tb = await this.downloadService.DownloadFileAsObjectAsync<Textbook>(item.DownloadUrl, System.Threading.CancellationToken.None);
 					if (tb != null)
 					{
 						await StorageService.WriteAllBytesAsync(item.SubscriptionId, FolderName, getContentHtmlFileName(item.UId, item.StudentId), tb.Content);

@@ -97,7 +97,7 @@ public partial class AttendancePageViewModel : AppViewModelBase
                         {
                             if (child.Features.Any(x => x.Enum == FeatureEnum.Attendance))
                             {
-                                var result = absences.Where(x => x.child == child.Id)?.Select(x => new {Absence = x.absence, Retard = x.retard}).SingleOrDefault();
+                                var result = absences.Where(x => x.student == child.Id)?.Select(x => new {Absence = x.absences, Retard = x.retards}).SingleOrDefault();
                                 Children.Add(new TileInfo(child, $"{"absence".ToQuantity(result?.Absence ?? 0)} + {"retard".ToQuantity(result?.Retard ?? 0)}"));
                             }
                         }

@@ -97,7 +97,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
                     return;
                 }
 
-                if (args.Type == MessageType.Circulars)
+                if (args.Type == Models.MessageType.Circulars)
                 {
                     try
                     {

@@ -20,7 +20,7 @@ public partial class EDTPageViewModel : ChildTilesViewModel
 
     async void DataChanged(DataChangedArgs args)
     {
-        if (args.Type == MessageType.EDT)
+        if (args.Type == Models.MessageType.EDT)
             await LoadEDT();
     }
 

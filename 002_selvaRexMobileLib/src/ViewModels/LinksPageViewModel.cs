@@ -54,7 +54,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
 
         private async void DataChanged(DataChangedArgs args)
         {
-            if (args.Type == MessageType.Links)
+            if (args.Type == Models.MessageType.Links)
             {
                 try
                 {

@@ -125,7 +125,7 @@ public partial class MessagesPageViewModel : AppViewModelBase
          }
          else
          {
-            if (args.Type == MessageType.Outbox)
+            if (args.Type == Models.MessageType.Outbox)
             {
                var uid = Guid.Parse(args.Key);
                var modal = await Repositories.Messages.GetOutbox(Session.CurrentSubscription.Id, uid);
@@ -182,7 +182,7 @@ public partial class MessagesPageViewModel : AppViewModelBase
                }
 
             }
-            else if (args.Type == MessageType.Inbox)
+            else if (args.Type == Models.MessageType.Inbox)
             {
                var uid = Guid.Parse(args.Key);
                var modal = await Repositories.Messages.GetInbox(args.Subscription.Value, uid);

@@ -99,12 +99,12 @@ public partial class NewMakeAppointmentPageViewModel : AppViewModelBase
         };
         try
         {
-            if (service.PostMessage(message).Ok)
+            if (service.PostMessage(message) is { Ok: true, Value: true })
             {
                 await Repositories.Messages.AddMessage(Session.CurrentSubscription.Id, message, false);
                 await Toast.Make("Message envoyé", ToastDuration.Short, 14).Show();
                 await NavigateBack();
-                Session.MakeDataChanged(MessageType.Outbox, message.Id.ToString());
+                Session.MakeDataChanged(Models.MessageType.Outbox, message.Id.ToString());
             }
             else
                 await Toast.Make("Message non envoyé", ToastDuration.Short, 14).Show();

@@ -57,12 +57,12 @@ public partial class NewMessagePageViewModel : AppViewModelBase
             {
                 var messageRes = service.PostMessage(message);
 
-                if (messageRes.Ok)
+                if (messageRes is { Ok: true, Value: true })
                 {
                     await Repositories.Messages.AddMessage(Session.CurrentSubscription.Id, message, false);
                     await Toast.Make("Message envoyé", ToastDuration.Short, 14).Show();
                     await NavigateBack();
-                    Session.MakeDataChanged(MessageType.Outbox, message.Id.ToString());
+                    Session.MakeDataChanged(Models.MessageType.Outbox, message.Id.ToString());
                 }
                 else
                 {

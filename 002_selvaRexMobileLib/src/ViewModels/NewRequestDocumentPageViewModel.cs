@@ -91,12 +91,12 @@ namespace selvaRex.Mobile.Lib.ViewModels
             try
             {
                 var response = service.PostMessage(message);
-                if (response.Ok)
+                if (response is { Ok: true, Value: true })
                 {
                     await Repositories.Messages.AddMessage(Session.CurrentSubscription.Id, message, false);
                     await Toast.Make($"Message envoyé", ToastDuration.Long, 14).Show();
                     await NavigateBack();
-                    Session.MakeDataChanged(MessageType.Outbox, message.Id.ToString());
+                    Session.MakeDataChanged(Models.MessageType.Outbox, message.Id.ToString());
                 }
                 else
                     await Toast.Make($"Message non envoyé", ToastDuration.Long, 14).Show();

@@ -59,7 +59,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
         private async void DataChanged(DataChangedArgs args)
         {
 
-            if (args.Type == MessageType.News)
+            if (args.Type == Models.MessageType.News)
             {
                 try
                 {

@@ -25,7 +25,7 @@ public partial class NotesPageViewModel : ChildTilesViewModel
 
     async void DataChanged(DataChangedArgs args)
     {
-        if (args.Type == MessageType.Notes)
+        if (args.Type == Models.MessageType.Notes)
             await LoadNotes(SelectedChild);
     }
 

@@ -20,7 +20,7 @@ public partial class NoticesPageViewModel : ChildTilesViewModel
 
     async void DataChanged(DataChangedArgs args)
     {
-        if (args.Type == MessageType.Notices)
+        if (args.Type == Models.MessageType.Notices)
             await LoadNotices(SelectedChild);
     }
 

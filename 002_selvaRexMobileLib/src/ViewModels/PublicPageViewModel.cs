@@ -104,12 +104,12 @@ namespace selvaRex.Mobile.Lib.ViewModels
         {
             // Only events with no subscription belong to the public feed; events for an account
             // are ignored here.
-            if (args.Type == MessageType.UpdateSettings && args.Subscription == null)
+            if (args.Type == Models.MessageType.UpdateSettings && args.Subscription == null)
             {
                 if (IsBusy)
                     await SetNoneIndicator();
             }
-            else if (args.Type == MessageType.News && args.Subscription == null)
+            else if (args.Type == Models.MessageType.News && args.Subscription == null)
             {
                 try
                 {

@@ -97,7 +97,7 @@ public partial class SchoolbagMatierePageViewModel : AppViewModelBase
                     await LoadData();
                 }
             }
-            else if ((args.Type == MessageType.Schoolbag) && (args.Student == Student.Id) && (int.Parse(args.Tag?.ToString() ?? "0") == Matiere.Code))
+            else if ((args.Type == Models.MessageType.Schoolbag) && (args.Student == Student.Id) && (int.Parse(args.Tag?.ToString() ?? "0") == Matiere.Code))
             {
                 try
                 {

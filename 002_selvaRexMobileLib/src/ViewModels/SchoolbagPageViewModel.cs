@@ -19,7 +19,7 @@ public partial class SchoolbagPageViewModel : ChildTilesViewModel
 
     async void DataChanged(DataChangedArgs args)
     {
-        if (args.Type == MessageType.Schoolbag)
+        if (args.Type == Models.MessageType.Schoolbag)
             await LoadDataChild(SelectedChild);
     }
 

@@ -1,3 +1,6 @@
+using CommunityToolkit.Maui.Alerts;
+using CommunityToolkit.Maui.Core;
+using selvaRex.Mobile.Lib.Resources;
 using selvaRex.Mobile.Lib.Views;
 
 namespace selvaRex.Mobile.Lib.ViewModels

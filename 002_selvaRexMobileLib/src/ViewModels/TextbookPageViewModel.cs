@@ -31,7 +31,7 @@ public partial class TextbookPageViewModel : ChildTilesViewModel
 
     async void DataChanged(DataChangedArgs args)
     {
-        if (args.Type == MessageType.Textbook)
+        if (args.Type == Models.MessageType.Textbook)
             await LoadDaily();
     }
 

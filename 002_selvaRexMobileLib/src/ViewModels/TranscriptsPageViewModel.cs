@@ -1,3 +1,4 @@
+using Humanizer;
 using Syncfusion.Maui.ListView;
 using ItemTappedEventArgs = Syncfusion.Maui.ListView.ItemTappedEventArgs;
 namespace selvaRex.Mobile.Lib.ViewModels;

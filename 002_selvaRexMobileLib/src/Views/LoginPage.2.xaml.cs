@@ -274,11 +274,11 @@ public partial class LoginPage : ContentPage
     private void dataForm_Focused(object sender, FocusEventArgs e)
     {
 
-        if (sender is DataFormTextItem dataFormTextItem && ((LoginPageViewModel)BindingContext).Model.OTP_Code?.Length > 0)
+        if (sender is DataFormTextItem dataFormTextItem && ((LoginPageViewModel)BindingContext).Model.Login?.Length > 0)
         {
             //This code is to workaround the issue where the cursor takes 2 taps to move at the first time.
             //https://df.syncfusion.com/maui/forum/?#!Issues/cursor-takes-two-taps-to-display-in-text-field-of-a-data-form-for-once
-            ((DataFormTextItem)sender).CursorPosition = ((LoginPageViewModel)BindingContext).Model.OTP_Code.Length;
+            ((DataFormTextItem)sender).CursorPosition = ((LoginPageViewModel)BindingContext).Model.Login.Length;
 
         }
     }

@@ -164,6 +164,9 @@ public partial class NewMakeAppointmentPage
 		Content = rootLayout;
 	}
 
+	Syncfusion.Maui.Popup.SfPopup tpopup, spopup, apopup;
+	Syncfusion.Maui.ListView.SfListView lvconcerned, lvavailability;
+	Editor txtBody;
 	NewMakeAppointmentPageViewModel ViewModel => (NewMakeAppointmentPageViewModel)BindingContext;
 	object LoadConcernedTeachersTemplate() => CreateChildTeachersTemplate().CreateContent();
 	object LoadConcernedChildrenTemplate() => CreateChildsSelectionTemplate(CreateCheckedItemTemplate()).CreateContent();
@@ -175,6 +178,7 @@ public partial class NewMakeAppointmentPage
 		((Icon)grid.Children[1]).SetBinding(Icon.TappedProperty, nameof(NewMakeAppointmentPageViewModel.OpenConcernedPopupCommand));
 		return grid;
 	}
+	object LoadAvailabilityHeaderTemplate() => CreateAvailabilityHeaderTemplate().CreateContent();
 	object LoadConcernedItemTemplate() => CreateTextItemTemplate().CreateContent();
 	object LoadAvailabilityItemTemplate() => CreateTextItemTemplate().CreateContent();
 	object LoadConcernedEndSwipeTemplate() => CreateSwipeItemTemplate().CreateContent();
@@ -188,7 +192,7 @@ public partial class NewMakeAppointmentPage
 		return label;
 	});
 
-	void SfComboBox_SelectionChanged(object sender, EventArgs e) => ViewModel.LoadChildTeachers();
+	void SfComboBox_SelectionChanged(object sender, EventArgs e) { if (((Syncfusion.Maui.Inputs.SfComboBox)sender).SelectedItem != null) ViewModel.LoadChildTeachers(); }
 	void adtp_SelectionChanged(object sender, EventArgs e) => ViewModel.SelectedAvaibilityDate = ((Syncfusion.Maui.Picker.SfDateTimePicker)sender).SelectedDate;
 	void lvconcerned_SwipeEnded(object sender, Syncfusion.Maui.ListView.SwipeEndedEventArgs e) => ViewModel.ConcernedList.Remove(e.DataItem as string);
 	void lvavailability_SwipeEnded(object sender, Syncfusion.Maui.ListView.SwipeEndedEventArgs e) => ViewModel.AvailabilityList.Remove(e.DataItem as string);

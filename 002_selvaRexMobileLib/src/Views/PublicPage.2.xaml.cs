@@ -172,9 +172,9 @@ public partial class PublicPage : ContentPage
 
     private static T OnIdiom<T>(T phone, T tablet, T other)
     {
-        if (DeviceInfo.Idiom == DeviceIdiom.Phone)
+        if (Microsoft.Maui.Devices.DeviceInfo.Idiom == DeviceIdiom.Phone)
             return phone;
-        if (DeviceInfo.Idiom == DeviceIdiom.Tablet)
+        if (Microsoft.Maui.Devices.DeviceInfo.Idiom == DeviceIdiom.Tablet)
             return tablet;
         return other;
     }

@@ -28,7 +28,7 @@ public partial class ShowOutboxMessagePage
             }
             catch (Exception)
             {
-                await Toast.Make(Resources.AppResources.ErrorOccurred, ToastDuration.Long).Show();
+                await Toast.Make(Lib.Resources.AppResources.ErrorOccurred, ToastDuration.Long).Show();
             }
         }
     }

@@ -16,7 +16,7 @@ public partial class TeachersPage : ContentPage
     private void InitializeComponent()
     {
         Style = (Style)Application.Current.Resources["PageStatusBarStyle"];
-        SetBinding(Page.TitleProperty, "Title");
+        SetBinding(Page.TitleProperty, new Binding("Title"));
         Shell.SetBackButtonBehavior(this, new BackButtonBehavior());
 
         newMessageBarItem = new BindableToolbarItem

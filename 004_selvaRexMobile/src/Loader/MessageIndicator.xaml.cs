@@ -3,7 +3,6 @@ using System.Windows.Input;
 
 namespace selvaRex.Mobile.Loader;
 
-[XamlFilePath(nameof(MessageIndicator) + ".xaml")]
 public partial class MessageIndicator : Grid
 {
     public MessageIndicator()
