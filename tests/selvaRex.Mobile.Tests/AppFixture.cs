@@ -47,5 +47,25 @@ public sealed class AppFixture : IDisposable
             Assert.True(await TextScreen.ExecuteAsync(command), $"'{command}' matched nothing; screen:\n{Screen}");
     }
 
+    // Opens an account's home from wherever the app is: home of the same account, else log out, then choose the account (added by login the first time).
+    public static async Task SignIn(string name = "Idrissi Rachid", string login = "parent1", string password = "Parent#2026")
+    {
+        if (!Screen.Contains("==== PublicPage"))
+        {
+            await Do("flyout");
+            if (Screen.Contains(name)) { await Do("tap Accueil"); await WaitFor("(e820)"); return; }
+            await Do("tap f02d");
+            await WaitFor("==== PublicPage");
+        }
+        if (Screen.Contains(name)) await Do("tap " + name);
+        else
+        {
+            await Do("tap account_add");
+            await WaitFor("Se connecter");
+            await Do($"type 1 {login}", $"type 2 {password}", "tap switch", "tap Se connecter");
+        }
+        await WaitFor("(e820)");
+    }
+
     public void Dispose() => Server.StopAsync().GetAwaiter().GetResult();
 }
