@@ -17,7 +17,9 @@ public sealed class AppFixture : IDisposable
     public AppFixture()
     {
         Folder = Directory.CreateTempSubdirectory("selvarex").FullName;
-        Server = SchoolServerApp.Build(["--Urls=http://127.0.0.1:0", $"--SchoolServer:DataFile={Folder}/school.json", "--SchoolServer:PublishDelayMs=100"]);
+        var vhost = Environment.GetEnvironmentVariable("SELVAREX_TEST_VHOST") ?? "/";
+        Server = SchoolServerApp.Build(["--Urls=http://127.0.0.1:0", $"--SchoolServer:DataFile={Folder}/school.json", "--SchoolServer:PublishDelayMs=100",
+            $"--SchoolServer:RabbitMQ:VirtualHost={vhost}", $"--SchoolServer:QueueInfo:VirtualHost={vhost}"]);
         Server.StartAsync().GetAwaiter().GetResult();
         Url = Server.Urls.First();
         Admin = new HttpClient { BaseAddress = new Uri(Url) };
