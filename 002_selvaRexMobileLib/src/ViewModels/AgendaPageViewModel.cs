@@ -19,12 +19,12 @@ namespace selvaRex.Mobile.Lib.ViewModels
         public AgendaPageViewModel()
         {
             Events = [];
+            QueryAppointmentsCommand = new Command<object>(LoadMoreAppointments, CanLoadMoreAppointments);
         }
 
         public override async Task OnInitializedAsync()
         {
             Title = Session.CurrentSubscription?.GetFeatureTitle(Models.FeatureEnum.Agenda);
-            QueryAppointmentsCommand = new Command<object>(LoadMoreAppointments, CanLoadMoreAppointments);
         }
 
         [ObservableProperty]
