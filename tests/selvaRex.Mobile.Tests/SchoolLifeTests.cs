@@ -1,0 +1,72 @@
+namespace selvaRex.Mobile.Tests;
+
+[Collection("app")]
+public class SchoolLifeTests(AppFixture app)
+{
+    static async Task Open(string feature)
+    {
+        for (var i = 0; i < 150 && AppFixture.Screen.Contains("Chargement"); i++) await Task.Delay(200);
+        await AppFixture.SignIn();
+        await AppFixture.Do("flyout", "tap " + feature);
+    }
+
+    [Fact]
+    public async Task Attendance_counts_absences_and_delays_per_child_and_lists_them()
+    {
+        await Open("Absences et retards");
+        await AppFixture.WaitFor("Idrissi Yassine | 2 absences + 1 retard");
+        await AppFixture.WaitFor("Idrissi Inès | 1 absence + 1 retard");
+        await AppFixture.Do("tap Idrissi Inès", "tap e815");
+        Assert.Contains("Retard", await AppFixture.WaitFor("vendredi 20 nov. 2026"));
+    }
+
+    [Fact]
+    public async Task Notes_show_the_child_grades_of_the_last_exam()
+    {
+        await Open("Notes");
+        var screen = await AppFixture.WaitFor("Contrôle 2");
+        Assert.Contains("17,25", screen);
+    }
+
+    [Fact]
+    public async Task Report_cards_list_each_child_bulletins()
+    {
+        await Open("Bulletins");
+        await AppFixture.WaitFor("Idrissi Inès | 1 bulletin");
+        await AppFixture.WaitFor("Bulletin du 1er trimestre");
+    }
+
+    [Fact]
+    public async Task Timetable_shows_the_week_of_the_selected_child()
+    {
+        await Open("Emploi du temps");
+        await AppFixture.WaitFor("Mathématiques S1");
+        await AppFixture.Do("tap Idrissi Inès");
+        await AppFixture.WaitFor("Idrissi Inès | 3 matières");
+    }
+
+    [Fact]
+    public async Task Agenda_shows_the_events_of_the_visible_month()
+    {
+        await Open("Agenda");
+        await AppFixture.WaitFor("Fête de fin d'année");
+        await AppFixture.Do("tap >");
+        await AppFixture.WaitFor("Conseil de classe");
+        await AppFixture.Do("tap >");
+        Assert.DoesNotContain("15:00", await AppFixture.WaitFor("février 2027"));
+    }
+
+    [Fact]
+    public async Task Schoolbag_lists_documents_by_subject()
+    {
+        await Open("Cartable");
+        await AppFixture.WaitFor("Mathématiques | Karim Alaoui");
+    }
+
+    [Fact]
+    public async Task Textbook_shows_an_empty_day_as_such()
+    {
+        await Open("Cahier de textes");
+        await AppFixture.WaitFor("Le cahier de texte est vide pour cette journée");
+    }
+}
