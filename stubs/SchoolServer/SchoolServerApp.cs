@@ -113,6 +113,7 @@ public static class SchoolServerApp
             var t = store.IssueToken(d.Id, opt);
             store.Save();
             broker.DeclareDevice(d.Id);
+            foreach (var it in store.Data.Items.Where(Store.IsPublic)) broker.Publish(d.Id, null, it, 1, "");
             return Results.Ok(new RegResponse(d.Id, t.Access, t.Refresh, opt.QueueInfo, store.Data.Client, store.Data.Settings,
                 subsToDelete is null ? d.Subs.ToArray() : null, subsToDelete));
         }

@@ -128,6 +128,9 @@ public class Store
         ? s == a.SubId
         : i.StudentId is not Guid st || StudentsOf(a).Contains(st);
 
+    /// <summary>News for no account nor student: the public news every device shows before any login.</summary>
+    public static bool IsPublic(Item i) => i.Type == Kind.News && i.SubscriptionId is null && i.StudentId is null;
+
     public List<Item> ItemsFor(Account a) => Data.Items.Where(i => Targets(a, i)).ToList();
 
     public static string? DefaultKey(JsonNode? body) => body is JsonObject o
