@@ -145,6 +145,7 @@ public class LibImpl : ILib
         serviceContainer.AddTransientPage<Views.ShowNewsPage, ViewModels.ShowNewsPageViewModel>();
         serviceContainer.AddTransientPage<Views.HtmlViewerPage, ViewModels.HtmlViewerPageViewModel>();
         serviceContainer.AddTransientPage<Views.LoginPage, ViewModels.LoginPageViewModel>();
+        serviceContainer.AddTransientPage<Views.NewAccountPage, ViewModels.NewAccountPageViewModel>();
 
         // Register pages
         serviceContainer.AddTransientPage<Views.AccountPage, ViewModels.AccountPageViewModel>();

@@ -139,5 +139,11 @@ namespace selvaRex.Mobile.Lib.ViewModels
             await popup.ShowAsync();
         }
 
+        [RelayCommand]
+        private async Task CreateNewAccount()
+        {
+            await Shell.Current.ShowPage<NewAccountPage>();
+        }
+
     }
 }

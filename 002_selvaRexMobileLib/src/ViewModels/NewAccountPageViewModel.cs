@@ -290,6 +290,7 @@ public partial class NewAccountPageViewModel : AppViewModelBase
     private string massarCodeMessageError;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(PreviousButtonVisible))]
     [NotifyPropertyChangedFor(nameof(SelectProfileVisible))]
     [NotifyPropertyChangedFor(nameof(ParentEmailVisible))]
     [NotifyPropertyChangedFor(nameof(StudentMassarVisible))]

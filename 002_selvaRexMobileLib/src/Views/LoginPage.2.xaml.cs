@@ -225,6 +225,13 @@ public partial class LoginPage : ContentPage
         border.Content = formGrid;
         contentLayout.Children.Add(border);
 
+        var newAccountLabel = new Label { HorizontalOptions = LayoutOptions.Center, Style = (Style)Resource("LabelLinkStyle") };
+        newAccountLabel.SetBinding(Label.TextProperty, Translate("CreateNewAccount"));
+        var newAccountTap = new TapGestureRecognizer();
+        newAccountTap.SetBinding(TapGestureRecognizer.CommandProperty, "CreateNewAccountCommand");
+        newAccountLabel.GestureRecognizers.Add(newAccountTap);
+        contentLayout.Children.Add(newAccountLabel);
+
         var scrollView = new ScrollView
         {
             Content = contentLayout
