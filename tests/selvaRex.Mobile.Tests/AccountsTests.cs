@@ -1,0 +1,67 @@
+namespace selvaRex.Mobile.Tests;
+
+[Collection("app")]
+public class AccountsTests(AppFixture app)
+{
+    static async Task LogOut()
+    {
+        await AppFixture.SignIn();
+        await AppFixture.Do("flyout", "tap f02d");
+        await AppFixture.WaitFor("==== PublicPage");
+    }
+
+    [Fact]
+    public async Task The_public_page_lists_the_accounts_and_the_public_news()
+    {
+        await LogOut();
+        var screen = await AppFixture.WaitFor("Rentrée scolaire");
+        Assert.Contains("Idrissi Rachid", screen);
+    }
+
+    [Fact]
+    public async Task Adding_by_login_shows_the_servers_message_for_a_wrong_password_and_refuses_an_account_already_there()
+    {
+        await LogOut();
+        await AppFixture.Do("tap account_add");
+        await AppFixture.WaitFor("Se connecter");
+        await AppFixture.Do("type 1 parent1", "type 2 Wrong#1", "tap switch", "tap Se connecter");
+        await AppFixture.WaitFor("Login ou mot de passe incorrect.");
+        await AppFixture.Do("type 2 Parent#2026", "tap switch", "tap Se connecter");
+        await AppFixture.WaitFor("Ce compte existe déjà");
+        await AppFixture.Do("tap Annuler");
+    }
+
+    [Fact]
+    public async Task A_student_creates_an_account_with_the_massar_code_and_the_confidential_code_and_sees_the_teachers()
+    {
+        await LogOut();
+        await AppFixture.Do("tap account_add");
+        await AppFixture.WaitFor("Créer un nouveau compte");
+        await AppFixture.Do("tap Créer un nouveau compte", "tap Élève", "tap Suivant", "type 1 x", "type 1 ", "tap Suivant");
+        await AppFixture.WaitFor("Code Massar requis!");
+        await AppFixture.Do("type 1 K140033920", "tap Suivant");
+        await AppFixture.WaitFor("Code Confidentiel");
+        await AppFixture.Do("type 1 1", "type 2 1", "type 3 1", "type 4 1");
+        await AppFixture.WaitFor("Code confidentiel incorrecte!");
+        await AppFixture.Do("type 1 1", "type 2 1", "type 3 9", "type 4 9");
+        await AppFixture.WaitFor("(e820)");
+        await AppFixture.Do("flyout", "tap Enseignants");
+        await AppFixture.WaitFor("Mathématiques");
+    }
+
+    [Fact]
+    public async Task The_parent_sees_the_profile_refreshed_and_the_children_and_logs_out_keeping_the_account()
+    {
+        await AppFixture.SignIn();
+        await AppFixture.Do("flyout", "tap Profil");
+        await AppFixture.WaitFor("==== Profil");
+        await AppFixture.Do("tap e815");
+        await AppFixture.WaitFor("+212 600 000 001");
+        await AppFixture.Do("flyout", "tap Enfants");
+        var screen = await AppFixture.WaitFor("Idrissi Inès");
+        Assert.Contains("J130045871", screen);
+        await AppFixture.Do("flyout", "tap f02d");
+        await AppFixture.WaitFor("==== PublicPage");
+        Assert.Contains("Idrissi Rachid", AppFixture.Screen);
+    }
+}
