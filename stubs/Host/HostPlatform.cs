@@ -48,6 +48,7 @@ public static class HostPlatform
             DispatcherProvider.SetCurrent(Ui);
             AppAssembly = createMauiApp.Method.DeclaringType?.Assembly ?? AppAssembly;
             Essentials.Install();
+            DependencyService.Register<IFontNamedSizeService, FontSizes>();
             refresh = new Timer(_ => Ui.Post(() => { try { TextScreen.Refresh(); } catch { } }, quiet: true), null, 500, 500);
         }
         InvokeAsync(() =>
@@ -258,4 +259,14 @@ sealed class Dialog
         var d = new Dialog { Title = a.Title, Message = a.Message, Placeholder = a.Placeholder, Text = a.InitialValue, HasField = true, Buttons = [a.Accept, a.Cancel], CancelButton = a.Cancel };
         return await Show(d) == a.Accept ? d.Text ?? "" : null!;
     }
+}
+
+// Android's named font sizes (sp), as the platform's IFontNamedSizeService gives them to XAML's FontSize="Caption"...
+public sealed class FontSizes : IFontNamedSizeService
+{
+    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+    {
+        NamedSize.Micro => 10, NamedSize.Small => 14, NamedSize.Medium => 17, NamedSize.Large => 22, NamedSize.Body => 16,
+        NamedSize.Header => 96, NamedSize.Title => 24, NamedSize.Subtitle => 16, NamedSize.Caption => 12, _ => 14
+    };
 }

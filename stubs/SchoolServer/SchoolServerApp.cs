@@ -15,7 +15,7 @@ public class RabbitOptions
 
 public class QueueInfo
 {
-    public string IPAddress { get; set; } = "127.0.0.1";
+    public string IPAddress { get; set; } = "localhost";
     public string UserName { get; set; } = "guest";
     public string UserPassword { get; set; } = "guest";
     public string VirtualHost { get; set; } = "/";
