@@ -119,7 +119,11 @@ namespace selvaRex.Mobile.Lib.Repositories
                     fileList.Add(new MessageAttachmentInfo(inboxattach, fileName));
                 }
             }
-            return new MessageInboxModel(dto, from, fileList);
+            return new MessageInboxModel(dto, from, fileList)
+            {
+                Appointment = await conn.FindWithQueryAsync<MessageAppointmentDto>("SELECT * FROM Message_Appointment WHERE SubscriptionId = ? AND MessageId = ?", dto.SubscriptionId, dto.Id),
+                DocumentRequest = await conn.FindWithQueryAsync<MessageDocumentRequestDto>("SELECT * FROM Message_DocumentRequest WHERE SubscriptionId = ? AND MessageId = ?", dto.SubscriptionId, dto.Id)
+            };
         }
         public async Task<MessageInboxInfo> GetInbox(Guid sub, Guid Id)
         {
