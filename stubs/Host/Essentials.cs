@@ -112,7 +112,12 @@ sealed class Outside : IClipboard, ILauncher, IBrowser, IShare, IMap, IEmail, IP
 {
     static string ClipFile => Path.Combine(HostPlatform.DataFolder, "clipboard.txt");
     static Task<bool> Show(string what) { HostPlatform.Print("(open " + what + ")"); return Task.FromResult(true); }
-    static FileResult? Picked => Environment.GetEnvironmentVariable("SELVAREX_PICK") is { Length: > 0 } p ? new FileResult(Path.GetFullPath(p)) : null;
+    static FileResult? Picked => Environment.GetEnvironmentVariable("SELVAREX_PICK") is { Length: > 0 } p ? new FileResult(Path.GetFullPath(p), MimeOf(p)) : null;
+    // Android's MimeTypeMap by extension (the portable FileResult has no content type of its own).
+    static string MimeOf(string p) => Path.GetExtension(p).ToLowerInvariant() switch
+    {
+        ".pdf" => "application/pdf", ".png" => "image/png", ".jpg" or ".jpeg" => "image/jpeg", ".txt" => "text/plain", _ => "application/octet-stream"
+    };
 
     public bool HasText => File.Exists(ClipFile);
     public event EventHandler<EventArgs>? ClipboardContentChanged;
