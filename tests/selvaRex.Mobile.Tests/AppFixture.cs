@@ -17,7 +17,7 @@ public sealed class AppFixture : IDisposable
     public AppFixture()
     {
         Folder = Directory.CreateTempSubdirectory("selvarex").FullName;
-        var vhost = Environment.GetEnvironmentVariable("SELVAREX_TEST_VHOST") ?? "/";
+        var vhost = Environment.GetEnvironmentVariable("SELVAREX_TEST_VHOST") is { Length: > 0 } v ? v : "/";
         Server = SchoolServerApp.Build(["--Urls=http://127.0.0.1:0", $"--SchoolServer:DataFile={Folder}/school.json", "--SchoolServer:PublishDelayMs=100",
             $"--SchoolServer:RabbitMQ:VirtualHost={vhost}", $"--SchoolServer:QueueInfo:VirtualHost={vhost}"]);
         Server.StartAsync().GetAwaiter().GetResult();
