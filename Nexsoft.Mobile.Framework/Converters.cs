@@ -11,8 +11,8 @@ public abstract class ValueConverter(Func<object, object> convert, Func<object, 
     object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => this;
 }
 
-public class StringNotEmptyConverter() : ValueConverter(v => !string.IsNullOrEmpty(v as string));
-public class StringEmptyConverter() : ValueConverter(v => string.IsNullOrEmpty(v as string));
+public class StringNotEmptyConverter() : ValueConverter(v => !string.IsNullOrEmpty(v?.ToString()));
+public class StringEmptyConverter() : ValueConverter(v => string.IsNullOrEmpty(v?.ToString()));
 public class BoolNegationConverter() : ValueConverter(v => v is not true, v => v is not true);
 public class InverseBooleanConverter : BoolNegationConverter;
 public class IsNullConverter() : ValueConverter(v => v is null);

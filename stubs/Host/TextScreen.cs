@@ -172,6 +172,7 @@ public static class TextScreen
             case Switch sw: s.Add($"switch {++s.Toggles} {(sw.IsToggled ? "on" : "off")}", sw); return;
             case CheckBox cb: s.Add($"checkbox {++s.Toggles} {(cb.IsChecked ? "[x]" : "[ ]")}", cb); return;
             case RadioButton rb when rb.Content is string text: s.Add($"({(rb.IsChecked ? "x" : " ")}) {text}", rb); return;
+            case WebView wv: s.Add(Clean((wv.Source as HtmlWebViewSource)?.Html ?? (wv.Source as UrlWebViewSource)?.Url), wv); return;
             case ListView lv: Items(lv, lv.ItemsSource, lv.ItemTemplate, s); return;
             case ItemsView items:
                 var structured = items as StructuredItemsView;
@@ -299,8 +300,10 @@ public static class TextScreen
                 case InputView or Picker or DatePicker or TimePicker: ((VisualElement)node.El).Focus(); return true;
             }
         Element? child = null;
+        object? item = null;
         for (var e = node.El; e != null; child = e, e = e.Parent)
         {
+            if (child != null && child.BindingContext != e.BindingContext) item = child.BindingContext;
             if (e is VisualElement { IsEnabled: false }) { HostPlatform.Print("(disabled)"); return true; }
             if (verb == "tap" && e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)
             {
@@ -316,7 +319,7 @@ public static class TextScreen
                         if (cmd.CanExecute(parameter)) cmd.Execute(parameter);
                         return true;
                     }
-            if (Duck(e, char.ToUpperInvariant(verb[0]) + verb[1..], child?.BindingContext)) return true;
+            if (Duck(e, char.ToUpperInvariant(verb[0]) + verb[1..], item)) return true;
             if (verb == "tap" && e == node.List && node.Item != null && Select(e, node.Item, node.Cell)) return true;
             if (e is Page) break;
         }

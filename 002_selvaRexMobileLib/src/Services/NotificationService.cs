@@ -23,6 +23,11 @@ public sealed class NotificationService : INotificationService
         {
             ShowPage(m.Value);
         });
+        Plugin.LocalNotification.LocalNotificationCenter.Current.NotificationActionTapped += e =>
+        {
+            var item = System.Text.Json.JsonSerializer.Deserialize<QueueMessageItem>(e.Request.ReturningData);
+            WeakReferenceMessenger.Default.Send(new PushNotificationReceived(new Dictionary<string, string> { ["reg"] = $"{session.RegistrationId}", ["sub"] = $"{item.SubscriptionId}", ["std"] = $"{item.StudentId}", ["typ"] = $"{(int)item.Type}", ["key"] = item.Key }));
+        };
     }
 
     public async void ShowPage(PushNotificationData? message)

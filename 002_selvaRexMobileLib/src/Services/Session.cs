@@ -403,6 +403,8 @@ public class Session : IDisposable
                     }
                 }
             }
+            if (!Microsoft.Maui.Storage.Preferences.Get(StorageKeys.PermissionNotificationRequested, false))
+                Microsoft.Maui.Storage.Preferences.Set(StorageKeys.PermissionNotificationRequested, await Permissions.RequestAsync<NotificationPermission>() != PermissionStatus.Unknown);
         }
         catch
         { }
@@ -572,7 +574,10 @@ public class Session : IDisposable
                 });
             }
 
-            args.SetResult(new ProcessMessageEventArgs() { Success = true, Text = CurrentSubscription?.GetFeatureTitle(message.Type.GetFeature()) });
+            var done = new ProcessMessageEventArgs() { Success = true, Text = CurrentSubscription?.GetFeatureTitle(message.Type.GetFeature()) };
+            if (result.Ok && message.Notification is { } n)
+                await Plugin.LocalNotification.LocalNotificationCenter.Current.Show(new() { NotificationId = ++notificationId, Title = n.Title?.ToString() ?? done.Text ?? "", Subtitle = n.Subtitle ?? "", Description = n.Description ?? "", ReturningData = message.GetItems(notificationId) });
+            args.SetResult(done);
         }
         catch (Exception ex)
         {

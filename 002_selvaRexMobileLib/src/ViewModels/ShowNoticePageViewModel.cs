@@ -7,7 +7,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
         {
             Title = Session.CurrentSubscription?.GetFeatureTitle(FeatureEnum.Notices);
 
-            if (int.TryParse(Param.ToString(), out var id))
+            if (int.TryParse(Param.ToString().Split('.')[^1], out var id))
             {
                 Model = await Repositories.Notices.Get(id);
                 if (Model != null && Model.Unread)

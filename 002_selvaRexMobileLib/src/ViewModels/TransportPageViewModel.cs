@@ -6,6 +6,6 @@ public class TransportPageViewModel : AppViewModelBase
 {
     public override async Task OnInitializedAsync()
     {
-        Title = Session.CurrentSubscription?.GetFeatureTitle(Models.FeatureEnum.Transcripts);
+        Title = Session.CurrentSubscription?.GetFeatureTitle(Models.FeatureEnum.Transport);
     }
 }

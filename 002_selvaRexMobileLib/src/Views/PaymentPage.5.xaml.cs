@@ -8,6 +8,14 @@ namespace selvaRex.Mobile.Lib.Views;
 
 public partial class PaymentPage : ContentPage
 {
+    private sealed partial class gb { internal PaymentPage root; }
+
+    private sealed class ge
+    {
+        internal PaymentPage root;
+        internal object LoadDataTemplate() => CreatePaymentPeriodeTemplate().CreateContent();
+    }
+
     private static DataTemplate CreatePaymentPeriodeTemplate()
     {
         return new DataTemplate(() =>

@@ -14,9 +14,12 @@ namespace selvaRex.Mobile.Lib.ViewControls.Common
             set { SetValue(IsVisibleProperty, value); }
         }
 
+        ContentPage page;
+
         protected override void OnParentChanged()
         {
             base.OnParentChanged();
+            page ??= Parent as ContentPage;
             RefreshVisibility(IsVisible);
         }
 
@@ -27,9 +30,9 @@ namespace selvaRex.Mobile.Lib.ViewControls.Common
 
         void RefreshVisibility(bool visible)
         {
-            if (Parent == null)
+            if (page == null)
                 return;
-            IList<ToolbarItem> toolbarItems = ((ContentPage)Parent).ToolbarItems;
+            IList<ToolbarItem> toolbarItems = page.ToolbarItems;
             if (visible && !toolbarItems.Contains(this))
             {
                 Application.Current.Dispatcher.Dispatch(() =>
