@@ -81,6 +81,7 @@ public static class TextScreen
             s.Line("tabs: " + string.Join(" ", s.Row));
             s.Row = null;
         }
+        if (shell?.FlyoutIsPresented == true && top != null && Shell.GetFlyoutBehavior(top) == FlyoutBehavior.Disabled) shell.FlyoutIsPresented = false; // a disabled flyout closes, as Android's drawer does
         if (shell?.FlyoutIsPresented == true) WalkFlyout(shell, s);
         else if (root is FlyoutPage { IsPresented: true } fp) { s.Open(FlyoutLayer, "---- menu ----"); Walk(fp.Flyout, s); }
         foreach (var popup in s.Popups.ToList()) { s.Open(PopupLayer, "---- popup ----"); Walk(popup.Content, s); }

@@ -52,6 +52,7 @@ public sealed class AppFixture : IDisposable
     // Opens an account's home from wherever the app is: home of the same account, else log out, then choose the account (added by login the first time).
     public static async Task SignIn(string name = "Idrissi Rachid", string login = "parent1", string password = "Parent#2026")
     {
+        for (var i = 0; i < 150 && !Output.ToString().Contains("==== PublicPage"); i++) await Task.Delay(200);
         if (!Screen.Contains("==== PublicPage"))
         {
             await Do("flyout");

@@ -10,6 +10,8 @@ public partial class HtmlViewerPageViewModel : AppViewModelBase
     public bool IsLocale => !IsUrl;
     public string BaseUrl => IsUrl ? Content : FileSystem.AppDataDirectory;
 
+    public override void OnInitialized() => FlyoutBehavior = Session.CurrentSubscription == null ? FlyoutBehavior.Disabled : FlyoutBehavior.Flyout;
+
     partial void OnContentChanged(string value)
     {
         OnPropertyChanged(nameof(IsUrl));

@@ -14,12 +14,9 @@ namespace selvaRex.Mobile.Lib.ViewControls.Common
             set { SetValue(IsVisibleProperty, value); }
         }
 
-        ContentPage page;
-
         protected override void OnParentChanged()
         {
             base.OnParentChanged();
-            page ??= Parent as ContentPage;
             RefreshVisibility(IsVisible);
         }
 
@@ -30,9 +27,9 @@ namespace selvaRex.Mobile.Lib.ViewControls.Common
 
         void RefreshVisibility(bool visible)
         {
-            if (page == null)
+            if (Parent == null)
                 return;
-            IList<ToolbarItem> toolbarItems = page.ToolbarItems;
+            IList<ToolbarItem> toolbarItems = ((ContentPage)Parent).ToolbarItems;
             if (visible && !toolbarItems.Contains(this))
             {
                 Application.Current.Dispatcher.Dispatch(() =>
