@@ -173,7 +173,7 @@ public static class TextScreen
             case Switch sw: s.Add($"switch {++s.Toggles} {(sw.IsToggled ? "on" : "off")}", sw); return;
             case CheckBox cb: s.Add($"checkbox {++s.Toggles} {(cb.IsChecked ? "[x]" : "[ ]")}", cb); return;
             case RadioButton rb when rb.Content is string text: s.Add($"({(rb.IsChecked ? "x" : " ")}) {text}", rb); return;
-            case WebView { Source: HtmlWebViewSource h }: s.Add(Clean(System.Text.RegularExpressions.Regex.Replace(h.Html ?? "", "<[^>]+>", " ")), e); return;
+            case WebView wv: s.Add(Clean(wv.Source is HtmlWebViewSource h ? System.Text.RegularExpressions.Regex.Replace(h.Html ?? "", "<[^>]+>", " ") : (wv.Source as UrlWebViewSource)?.Url), wv); return;
             case ListView lv: Items(lv, lv.ItemsSource, lv.ItemTemplate, s); return;
             case ItemsView items:
                 var structured = items as StructuredItemsView;

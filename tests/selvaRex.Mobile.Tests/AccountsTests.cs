@@ -39,11 +39,11 @@ public class AccountsTests(AppFixture app)
         await AppFixture.WaitFor("Créer un nouveau compte");
         await AppFixture.Do("tap Créer un nouveau compte", "tap Élève", "tap Suivant", "type 1 x", "type 1 ", "tap Suivant");
         await AppFixture.WaitFor("Code Massar requis!");
-        await AppFixture.Do("type 1 K140033920", "tap Suivant");
+        await AppFixture.Do("type 1 J130045871", "tap Suivant");
         await AppFixture.WaitFor("Code Confidentiel");
         await AppFixture.Do("type 1 1", "type 2 1", "type 3 1", "type 4 1");
         await AppFixture.WaitFor("Code confidentiel incorrecte!");
-        await AppFixture.Do("type 1 1", "type 2 1", "type 3 9", "type 4 9");
+        await AppFixture.Do("type 1 7", "type 2 3", "type 3 0", "type 4 5");
         await AppFixture.WaitFor("(e820)");
         await AppFixture.Do("flyout", "tap Enseignants");
         await AppFixture.WaitFor("Mathématiques");

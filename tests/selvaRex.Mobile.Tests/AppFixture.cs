@@ -55,6 +55,7 @@ public sealed class AppFixture : IDisposable
         for (var i = 0; i < 150 && !Output.ToString().Contains("==== PublicPage"); i++) await Task.Delay(200);
         if (!Screen.Contains("==== PublicPage"))
         {
+            await HostPlatform.InvokeAsync(async () => { Shell.Current.FlyoutIsPresented = false; await Shell.Current.Navigation.PopToRootAsync(); });
             await Do("flyout");
             if (Screen.Contains(name)) { await Do("tap Accueil"); await WaitFor("(e820)"); return; }
             await Do("tap f02d");

@@ -38,6 +38,7 @@ public class MessagesTests(AppFixture app)
         await AppFixture.Do("tap Rendez-vous avec la direction");
         await AppFixture.WaitFor("Rendez-vous confirmé le");
         await AppFixture.WaitFor("Votre rendez-vous est confirmé.");
+        for (var i = 0; i < 50 && !(await app.Admin.GetStringAsync("/admin/data")).Contains("\"Type\": 200"); i++) await Task.Delay(200);
         Assert.Contains("\"Type\": 200", await app.Admin.GetStringAsync("/admin/data"));
     }
 
