@@ -299,8 +299,8 @@ public static class TextScreen
                 case RadioButton rb: rb.IsChecked = true; return true;
                 case InputView or Picker or DatePicker or TimePicker: ((VisualElement)node.El).Focus(); return true;
             }
-        Element? child = null;
-        for (var e = node.El; e != null; child = e, e = e.Parent)
+        Element? child = null, row = null;
+        for (var e = node.El; e != null; row = child, child = e, e = e.Parent)
         {
             if (e is VisualElement { IsEnabled: false }) { HostPlatform.Print("(disabled)"); return true; }
             if (verb == "tap" && e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)
@@ -317,7 +317,7 @@ public static class TextScreen
                         if (cmd.CanExecute(parameter)) cmd.Execute(parameter);
                         return true;
                     }
-            if (Duck(e, char.ToUpperInvariant(verb[0]) + verb[1..], child?.BindingContext)) return true;
+            if (Duck(e, char.ToUpperInvariant(verb[0]) + verb[1..], child?.BindingContext) || Duck(e, char.ToUpperInvariant(verb[0]) + verb[1..], row?.BindingContext)) return true;
             if (verb == "tap" && e == node.List && node.Item != null && Select(e, node.Item, node.Cell)) return true;
             if (e is Page) break;
         }

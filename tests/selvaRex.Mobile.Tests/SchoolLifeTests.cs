@@ -34,6 +34,8 @@ public class SchoolLifeTests(AppFixture app)
         await Open("Bulletins");
         await AppFixture.WaitFor("Idrissi Inès | 1 bulletin");
         await AppFixture.WaitFor("Bulletin du 1er trimestre");
+        await AppFixture.Do("tap Bulletin du 1er");
+        await AppFixture.WaitFor("(document 70 o)");
     }
 
     [Fact]
