@@ -71,4 +71,16 @@ public class SchoolLifeTests(AppFixture app)
         await Open("Cahier de textes");
         await AppFixture.WaitFor("Le cahier de texte est vide pour cette journée");
     }
+
+    [Fact]
+    public async Task Textbook_lists_a_subject_entries_opens_one_and_marks_it_done()
+    {
+        await Open("Cahier de textes");
+        await AppFixture.Do("type 1 Mathématiques");
+        await AppFixture.WaitFor("14/12/2026");
+        await AppFixture.Do("tap Les fractions");
+        await AppFixture.WaitFor("Addition et soustraction");
+        await AppFixture.Do("tap checkbox 1", "back", "tap Les fractions");
+        await AppFixture.WaitFor("checkbox 1 [x]");
+    }
 }
