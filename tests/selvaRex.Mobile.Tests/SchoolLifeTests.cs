@@ -63,6 +63,10 @@ public class SchoolLifeTests(AppFixture app)
     {
         await Open("Cartable");
         await AppFixture.WaitFor("Mathématiques | Karim Alaoui");
+        await AppFixture.Do("tap Mathématiques");
+        await AppFixture.WaitFor("Exercices 1 à 5");
+        await AppFixture.Do("tap Exercices de révision");
+        await AppFixture.WaitFor("Faire les exercices 1 à 5");
     }
 
     [Fact]
