@@ -320,7 +320,7 @@ public static class TextScreen
                         if (cmd.CanExecute(parameter)) cmd.Execute(parameter);
                         return true;
                     }
-            if (Duck(e, char.ToUpperInvariant(verb[0]) + verb[1..], item)) return true;
+            if (Duck(e, char.ToUpperInvariant(verb[0]) + verb[1..], item) || Duck(e, char.ToUpperInvariant(verb[0]) + verb[1..], child?.BindingContext)) return true;
             if (verb == "tap" && e == node.List && node.Item != null && Select(e, node.Item, node.Cell)) return true;
             if (e is Page) break;
         }

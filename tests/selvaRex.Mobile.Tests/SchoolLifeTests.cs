@@ -34,6 +34,8 @@ public class SchoolLifeTests(AppFixture app)
         await Open("Bulletins");
         await AppFixture.WaitFor("Idrissi Inès | 1 bulletin");
         await AppFixture.WaitFor("Bulletin du 1er trimestre");
+        await AppFixture.Do("tap Bulletin du 1er");
+        await AppFixture.WaitFor("(document 70 o)");
     }
 
     [Fact]
@@ -61,6 +63,10 @@ public class SchoolLifeTests(AppFixture app)
     {
         await Open("Cartable");
         await AppFixture.WaitFor("Mathématiques | Karim Alaoui");
+        await AppFixture.Do("tap Mathématiques");
+        await AppFixture.WaitFor("Exercices 1 à 5");
+        await AppFixture.Do("tap Exercices de révision");
+        await AppFixture.WaitFor("Faire les exercices 1 à 5");
     }
 
     [Fact]
@@ -68,5 +74,17 @@ public class SchoolLifeTests(AppFixture app)
     {
         await Open("Cahier de textes");
         await AppFixture.WaitFor("Le cahier de texte est vide pour cette journée");
+    }
+
+    [Fact]
+    public async Task Textbook_lists_a_subject_entries_opens_one_and_marks_it_done()
+    {
+        await Open("Cahier de textes");
+        await AppFixture.Do("type 1 Mathématiques");
+        await AppFixture.WaitFor("14/12/2026");
+        await AppFixture.Do("tap Les fractions");
+        await AppFixture.WaitFor("Addition et soustraction");
+        await AppFixture.Do("tap checkbox 1", "back", "tap Les fractions");
+        await AppFixture.WaitFor("checkbox 1 [x]");
     }
 }
