@@ -64,4 +64,15 @@ public class AccountsTests(AppFixture app)
         await AppFixture.WaitFor("==== PublicPage");
         Assert.Contains("Idrissi Rachid", AppFixture.Screen);
     }
+
+    [Fact]
+    public async Task A_protected_account_refuses_a_wrong_password_and_opens_home_with_the_right_one()
+    {
+        await AppFixture.SignIn("Idrissi Yassine", "eleve1", "Eleve1#2026");
+        await LogOut();
+        await AppFixture.Do("tap Idrissi Yassine", "type 1 Wrong#1", "tap [ Se connecter");
+        await AppFixture.WaitFor("Mot de passe incorrect!");
+        await AppFixture.Do("type 1 Eleve1#2026", "tap [ Se connecter");
+        await AppFixture.WaitFor("(e820)");
+    }
 }

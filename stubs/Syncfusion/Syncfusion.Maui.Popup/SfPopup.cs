@@ -8,7 +8,7 @@ public enum PopupAnimationMode { None, Zoom, Fade, SlideOnLeft, SlideOnRight, Sl
 public enum PopupButtonAppearanceMode { OneButton, TwoButton }
 public enum PopupAutoSizeMode { None, Width, Height, Both }
 
-// Visible only while IsOpen: then its content is PopupView (header title, ContentTemplate or Message, footer buttons).
+// Visible only while IsOpen: then its content is PopupView (header title, ContentTemplate or Message, footer buttons); a button whose command can't execute leaves it open.
 public class SfPopup : ContentView
 {
     public static readonly BindableProperty IsOpenProperty = Prop.Create<SfPopup, bool>(nameof(IsOpen), false, BindingMode.TwoWay, v => v.Update());
@@ -71,8 +71,9 @@ public class SfPopup : ContentView
         Command = new Command(() =>
         {
             var c = command?.Invoke();
+            if (c?.CanExecute(null) == false) return;
             IsOpen = false;
-            if (c?.CanExecute(null) == true) c.Execute(null);
+            c?.Execute(null);
         })
     };
 }
