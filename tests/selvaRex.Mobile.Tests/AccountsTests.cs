@@ -75,4 +75,19 @@ public class AccountsTests(AppFixture app)
         await AppFixture.Do("type 1 Eleve1#2026", "tap [ Se connecter");
         await AppFixture.WaitFor("(e820)");
     }
+
+    [Fact]
+    public async Task A_student_changes_the_password_in_the_settings_then_deletes_the_account()
+    {
+        await LogOut();
+        await AppFixture.SignIn("Chraibi Salma", "eleve2", "Eleve2#2026");
+        await AppFixture.Do("tap e803");
+        await AppFixture.WaitFor("Supprimer mon compte");
+        await AppFixture.Do("tap Changer mon mot de passe", "type 1 Eleve2#2026", "type 2 Salma#2027", "tap [ Oui", "tap Supprimer mon compte", "tap [ Oui");
+        await AppFixture.WaitFor("==== PublicPage");
+        Assert.DoesNotContain("Chraibi Salma", AppFixture.Screen);
+        await AppFixture.Do("tap account_add", "type 1 eleve2", "type 2 Eleve2#2026", "tap switch", "tap Se connecter");
+        await AppFixture.WaitFor("Login ou mot de passe incorrect.");
+        await AppFixture.Do("tap Annuler");
+    }
 }

@@ -122,30 +122,36 @@ public partial class SettingsPageViewModel : AppViewModelBase
 
         CurrentAccountProtected = Session.CurrentSubscription!.Protected;
 
-        var status = PermissionStatus.Unknown;
-
-        status = await Permissions.CheckStatusAsync<Permissions.CalendarRead>();
-
-        // Write status is checked only after read is granted, so one Granted result covers both
-        // permissions.
-        if (status == PermissionStatus.Granted)
+        try
         {
-            status = await Permissions.CheckStatusAsync<Permissions.CalendarWrite>();
+            var status = PermissionStatus.Unknown;
+
+            status = await Permissions.CheckStatusAsync<Permissions.CalendarRead>();
+
+            // Write status is checked only after read is granted, so one Granted result covers both
+            // permissions.
+            if (status == PermissionStatus.Granted)
+            {
+                status = await Permissions.CheckStatusAsync<Permissions.CalendarWrite>();
+            }
+
+            AgendaAutorized = status == PermissionStatus.Granted;
+            // The switch stays enabled only while access is missing.
+            AgendaAutorizedEnabled = AgendaAutorized == false;
+
+            status = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
+
+            if (status == PermissionStatus.Granted)
+            {
+                status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
+            }
+
+            FilesAutorized = status == PermissionStatus.Granted;
+            FilesAutorizedEnabled = FilesAutorized == false;
         }
-
-        AgendaAutorized = status == PermissionStatus.Granted;
-        // The switch stays enabled only while access is missing.
-        AgendaAutorizedEnabled = AgendaAutorized == false;
-
-        status = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
-
-        if (status == PermissionStatus.Granted)
+        catch (NotImplementedException)
         {
-            status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
         }
-
-        FilesAutorized = status == PermissionStatus.Granted;
-        FilesAutorizedEnabled = FilesAutorized == false;
     }
 
     protected override async void OnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
@@ -439,7 +445,7 @@ public partial class SettingsPageViewModel : AppViewModelBase
     {
         if (await ChangselvaRexPassword())
         {
-            await Session.SetPasswordForCurrentSubscription(selvarexPassword!);
+            await Session.SetPasswordForCurrentSubscription(NewPassword!.HashPassword());
 
             await Toast.Make("La modification du mot de passe a été effectuée avec succès.", CommunityToolkit.Maui.Core.ToastDuration.Long, 14).Show();
         }
