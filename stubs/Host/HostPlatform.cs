@@ -82,6 +82,7 @@ public static class HostPlatform
         var window = (Window)app.CreateWindow(null);
         context = new MauiContext(new HostServices(services));
         window.Handler = new StubHandler(context);
+        ((Application)app).Handler = new StubHandler(context);
         Attach(window.Page);
         window.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(Window.Page)) Attach(window.Page); };
         Window = window;
@@ -204,7 +205,7 @@ sealed class StubHandler(IMauiContext context) : IViewHandler, IWindowHandler
     public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
     public void SetVirtualView(IElement view) => VirtualView = view;
     public void UpdateValue(string property) { }
-    public void Invoke(string command, object? args = null) { }
+    public void Invoke(string command, object? args = null) { if (command == "Terminate") Environment.Exit(0); }
     public void DisconnectHandler() => VirtualView = null;
     public Size GetDesiredSize(double widthConstraint, double heightConstraint) => Size.Zero;
     public void PlatformArrange(Rect frame) { }
