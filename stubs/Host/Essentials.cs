@@ -104,7 +104,7 @@ sealed class Device : IAppInfo, IDeviceInfo, IFileSystem, IConnectivity
     public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Path.Combine(AppContext.BaseDirectory, filename)));
 
     public IEnumerable<ConnectionProfile> ConnectionProfiles => [ConnectionProfile.WiFi];
-    public NetworkAccess NetworkAccess => NetworkAccess.Internet;
+    public NetworkAccess NetworkAccess => File.Exists(Path.Combine(HostPlatform.DataFolder, "airplane-mode")) ? NetworkAccess.None : NetworkAccess.Internet;
     public event EventHandler<ConnectivityChangedEventArgs>? ConnectivityChanged { add { } remove { } }
 }
 

@@ -30,7 +30,11 @@ public class StartupTests(AppFixture app)
         readonly StringBuilder output = new();
         public readonly string Folder = Directory.CreateTempSubdirectory("selvarex-app").FullName;
 
-        public AppProcess(string url) => Start(url);
+        public AppProcess(string url, params string[] files)
+        {
+            foreach (var f in files) File.WriteAllText(Path.Combine(Folder, f), "");
+            Start(url);
+        }
 
         public void Start(string url)
         {
@@ -89,6 +93,17 @@ public class StartupTests(AppFixture app)
         using var a = new AppProcess(url);
         await a.WaitFor("Une erreur est survenue");
         await using var server = await Server(app.Folder + "/down", $"--Urls={url}");
+        a.Do("tap Actualiser");
+        await a.WaitFor("==== PublicPage");
+    }
+
+    [Fact]
+    public async Task Without_network_the_no_internet_screen_shows_and_the_retry_reaches_the_shell()
+    {
+        await using var server = await Server(app.Folder + "/offline");
+        using var a = new AppProcess(server.Urls.First(), "airplane-mode");
+        await a.WaitFor("Internet non disponible");
+        File.Delete(a.Folder + "/airplane-mode");
         a.Do("tap Actualiser");
         await a.WaitFor("==== PublicPage");
     }
