@@ -81,8 +81,9 @@ public static class TextScreen
             s.Line("tabs: " + string.Join(" ", s.Row));
             s.Row = null;
         }
-        // As Android's drawer: locked shut while the page on top disables the flyout.
-        if (shell?.FlyoutIsPresented == true && ((IFlyoutView)shell).FlyoutBehavior != FlyoutBehavior.Disabled) WalkFlyout(shell, s);
+        // As Android's drawer: shut (no longer presented) while the page on top disables the flyout.
+        if (shell?.FlyoutIsPresented == true && ((IFlyoutView)shell).FlyoutBehavior == FlyoutBehavior.Disabled) shell.FlyoutIsPresented = false;
+        if (shell?.FlyoutIsPresented == true) WalkFlyout(shell, s);
         else if (root is FlyoutPage { IsPresented: true } fp) { s.Open(FlyoutLayer, "---- menu ----"); Walk(fp.Flyout, s); }
         foreach (var popup in s.Popups.ToList()) { s.Open(PopupLayer, "---- popup ----"); Walk(popup.Content, s); }
         foreach (var d in Dialog.Open.ToList())

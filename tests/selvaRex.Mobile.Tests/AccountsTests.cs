@@ -65,7 +65,7 @@ public class AccountsTests(AppFixture app)
         Assert.Contains("Idrissi Rachid", AppFixture.Screen);
     }
 
-    [Fact(Skip = "Passes alone; in the whole run an earlier test leaves the app in another state (open popup, scrolled shortcut bar)")]
+    [Fact]
     public async Task A_protected_account_refuses_a_wrong_password_and_opens_home_with_the_right_one()
     {
         await AppFixture.SignIn("Idrissi Yassine", "eleve1", "Eleve1#2026");
@@ -76,7 +76,7 @@ public class AccountsTests(AppFixture app)
         await AppFixture.WaitFor("(e820)");
     }
 
-    [Fact(Skip = "Passes alone; in the whole run an earlier test leaves the app in another state (open popup, scrolled shortcut bar)")]
+    [Fact]
     public async Task A_student_changes_the_password_in_the_settings_then_deletes_the_account()
     {
         await LogOut();
@@ -86,8 +86,7 @@ public class AccountsTests(AppFixture app)
         await AppFixture.Do("tap Changer mon mot de passe", "type 1 Eleve2#2026", "type 2 Salma#2027", "tap [ Oui", "tap Supprimer mon compte", "tap [ Oui");
         await AppFixture.WaitFor("==== PublicPage");
         Assert.DoesNotContain("Chraibi Salma", AppFixture.Screen);
-        await AppFixture.Do("tap account_add", "type 1 eleve2", "type 2 Eleve2#2026", "tap switch", "tap Se connecter");
-        await AppFixture.WaitFor("Login ou mot de passe incorrect.");
-        await AppFixture.Do("tap Annuler");
+        await AppFixture.Do("tap account_add", "type 1 eleve2", "type 2 Salma#2027", "tap switch", "tap Se connecter");
+        await AppFixture.WaitFor("(e820)");
     }
 }

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Host;
 using SchoolServer;
 
@@ -53,6 +54,7 @@ public sealed class AppFixture : IDisposable
     public static async Task SignIn(string name = "Idrissi Rachid", string login = "parent1", string password = "Parent#2026")
     {
         for (var i = 0; i < 150 && !Output.ToString().Contains("==== PublicPage"); i++) await Task.Delay(200);
+        for (var i = 0; i < 5 && Regex.IsMatch(Screen, "^---- (?!menu)", RegexOptions.Multiline); i++) await Do("back");
         if (!Screen.Contains("==== PublicPage"))
         {
             await HostPlatform.InvokeAsync(async () => { Shell.Current.FlyoutIsPresented = false; await Shell.Current.Navigation.PopToRootAsync(); });
@@ -68,6 +70,8 @@ public sealed class AppFixture : IDisposable
             await WaitFor("Se connecter");
             await Do($"type 1 {login}", $"type 2 {password}", "tap switch", "tap Se connecter");
         }
+        for (var i = 0; i < 150 && !Regex.IsMatch(Screen, @"\(e820\)|---- popup"); i++) await Task.Delay(200);
+        if (Screen.Contains("---- popup")) await Do($"type 1 {password}", "tap [ Se connecter");
         await WaitFor("(e820)");
     }
 

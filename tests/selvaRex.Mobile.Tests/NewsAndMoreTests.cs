@@ -20,7 +20,7 @@ public class NewsAndMoreTests(AppFixture app)
     async Task<bool> Received(int type, string key) =>
         JsonNode.Parse(await app.Admin.GetStringAsync("/admin/data"))!["Received"]!.AsArray().Any(r => (int)r!["Type"]! == type && (string?)r["Key"] == key);
 
-    [Fact(Skip = "Passes alone; in the whole run an earlier test leaves the app in another state (open popup, scrolled shortcut bar)")]
+    [Fact]
     public async Task News_lists_articles_with_their_category_opens_one_likes_it_and_shares_its_pdf()
     {
         await AppFixture.SignIn();
@@ -32,7 +32,7 @@ public class NewsAndMoreTests(AppFixture app)
         await Printed(@"share file .*Tournoi sportif\.pdf");
     }
 
-    [Fact(Skip = "Passes alone; in the whole run an earlier test leaves the app in another state (open popup, scrolled shortcut bar)")]
+    [Fact]
     public async Task A_circular_opens_with_its_downloaded_html_and_sends_its_read_receipt()
     {
         await AppFixture.SignIn();
@@ -54,7 +54,7 @@ public class NewsAndMoreTests(AppFixture app)
         await AppFixture.WaitFor("il y a");
     }
 
-    [Fact(Skip = "Passes alone; in the whole run an earlier test leaves the shortcut bar scrolled")]
+    [Fact]
     public async Task Links_open_through_the_launcher()
     {
         await AppFixture.SignIn();
@@ -97,7 +97,7 @@ public class NewsAndMoreTests(AppFixture app)
         await Printed(@"\(open https://facebook\.example/school\)");
     }
 
-    [Fact(Skip = "Passes alone; in the whole run an earlier test leaves the app in another state (open popup, scrolled shortcut bar)")]
+    [Fact]
     public async Task About_shows_the_version_and_opens_the_vendor_link()
     {
         await AppFixture.SignIn();
@@ -129,7 +129,7 @@ public class NewsAndMoreTests(AppFixture app)
         await Printed("No notification 999");
     }
 
-    [Fact(Skip = "Passes alone; in the whole run an earlier test leaves the app in another state (open popup, scrolled shortcut bar)")]
+    [Fact]
     public async Task Tapping_a_notice_notification_logs_into_its_account_and_opens_it()
     {
         await AppFixture.SignIn(Salma, "eleve2", "Eleve2#2026");
