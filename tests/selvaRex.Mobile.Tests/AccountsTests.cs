@@ -1,3 +1,6 @@
+using selvaRex.Mobile.Lib.Models;
+using selvaRex.Mobile.Lib.ViewModels;
+
 namespace selvaRex.Mobile.Tests;
 
 [Collection("app")]
@@ -88,5 +91,25 @@ public class AccountsTests(AppFixture app)
         Assert.DoesNotContain("Chraibi Salma", AppFixture.Screen);
         await AppFixture.Do("tap account_add", "type 1 eleve2", "type 2 Salma#2027", "tap switch", "tap Se connecter");
         await AppFixture.WaitFor("(e820)");
+    }
+
+    [Fact]
+    public async Task The_language_and_theme_chosen_in_the_settings_change_the_strings_and_the_theme()
+    {
+        await AppFixture.SignIn();
+        await AppFixture.Do("tap e803");
+        await AppFixture.WaitFor("Supprimer mon compte");
+        // The page builds its language and theme rows hidden, so the choice is set on its view model as their combo boxes would.
+        async Task Choose(Lang lang, AppTheme theme) => await Host.HostPlatform.InvokeAsync(async () =>
+        {
+            var settings = (SettingsPageViewModel)Shell.Current.CurrentPage.BindingContext;
+            settings.CurrentLanguage = lang;
+            settings.CurrentTheme = settings.Themes.Single(t => t.AppTheme == theme);
+        });
+        await Choose(Lang.English, AppTheme.Dark);
+        await AppFixture.WaitFor("Delete my account");
+        Assert.Equal(AppTheme.Dark, Application.Current!.UserAppTheme);
+        await Choose(Lang.French, AppTheme.Light);
+        await AppFixture.WaitFor("Supprimer mon compte");
     }
 }
