@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Devices;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Networking;
@@ -22,6 +23,28 @@ static class Essentials
         Set(typeof(SecureStorage), new Secure(new Store("securestorage.json")));
         foreach (var t in new[] { typeof(AppInfo), typeof(DeviceInfo), typeof(FileSystem), typeof(Connectivity) }) Set(t, device);
         foreach (var t in new[] { typeof(Clipboard), typeof(Launcher), typeof(Browser), typeof(Share), typeof(Map), typeof(Email), typeof(PhoneDialer), typeof(FilePicker), typeof(MediaPicker) }) Set(t, outside);
+        // The portable Essentials throws in these platform members (FilePickerFileType's type initializer, FileResult.OpenReadAsync): Android's in their place.
+        var harmony = new HarmonyLib.Harmony("Host");
+        foreach (var n in new[] { "Image", "Png", "Jpeg", "Video", "Pdf" })
+            harmony.Patch(typeof(FilePickerFileType).GetMethod($"Platform{n}FileType", BindingFlags.NonPublic | BindingFlags.Static), new(typeof(Essentials), nameof(FileTypes)));
+        harmony.Patch(typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.NonPublic | BindingFlags.Instance), new(typeof(Essentials), nameof(OpenRead)));
+    }
+
+    static bool FileTypes(MethodBase __originalMethod, ref FilePickerFileType __result)
+    {
+        string[] types = __originalMethod.Name switch
+        {
+            "PlatformImageFileType" => ["image/png", "image/jpeg"], "PlatformPngFileType" => ["image/png"], "PlatformJpegFileType" => ["image/jpeg"],
+            "PlatformVideoFileType" => ["video/*"], _ => ["application/pdf"]
+        };
+        __result = new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string>> { [DevicePlatform.Android] = types });
+        return false;
+    }
+
+    static bool OpenRead(FileBase __instance, ref Task<Stream> __result)
+    {
+        __result = Task.FromResult<Stream>(File.OpenRead(__instance.FullPath));
+        return false;
     }
 }
 

@@ -46,7 +46,7 @@ public record class MessageOutboxDto : MessageBase
         this.Unread = false;// It's meaningless in Outbox messages.
         this.Status = m.Status;
         this.DownloadUrl = m.DownloadUrl;
-        this.IsDownloaded = this.IsDownloaded;
+        this.IsDownloaded = string.IsNullOrEmpty(m.DownloadUrl);
         this.Unread = unread ?? true;
     }
 }
