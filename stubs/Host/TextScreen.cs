@@ -290,6 +290,8 @@ public static class TextScreen
         var s = Build();
         var node = s.Nodes.FirstOrDefault(n => n.Layer == s.Top && n.Text.Contains(text, StringComparison.OrdinalIgnoreCase));
         if (node == null) return false;
+        // An icon with no command of its own on a tappable panel (a revealed swipe item): the finger presses the panel around it.
+        if (verb == "tap" && node.El is ImageButton { Command: null, Parent: View panel } && panel.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) node = node with { El = panel };
         if (verb == "tap" && node.Run != null) { node.Run(); return true; }
         if (verb == "tap")
             switch (node.El)
