@@ -22,13 +22,35 @@ public class MessagesTests(AppFixture app)
     }
 
     [Fact]
-    public async Task The_lists_filter_by_search_and_a_swiped_outbox_message_shows_its_delete_panel()
+    public async Task The_lists_filter_by_search_and_a_swiped_outbox_message_is_deleted()
     {
         await OpenMessages();
         await AppFixture.Do("type 1 réunion");
         Assert.DoesNotContain("Rendez-vous avec la direction", AppFixture.Screen);
-        await AppFixture.Do("tap Envoyés", "swipe Absence de Yassine");
-        await AppFixture.WaitFor("(e825)");
+        await AppFixture.Do("tap Envoyés", "swipe Absence de Yassine", "tap e825");
+        for (var i = 0; i < 50 && AppFixture.Screen.Contains("Absence de Yassine"); i++) await Task.Delay(200);
+        Assert.DoesNotContain("Absence de Yassine", AppFixture.Screen);
+    }
+
+    [Fact]
+    public async Task A_received_attachment_opens_in_the_viewer()
+    {
+        await OpenMessages();
+        await AppFixture.Do("tap Réunion parents-professeurs", "tap convocation.pdf");
+        await AppFixture.WaitFor("(document 29 o)");
+    }
+
+    [Fact]
+    public async Task A_picked_pdf_is_sent_to_the_server_and_opens_from_the_outbox()
+    {
+        File.WriteAllText(Path.Combine(app.Folder, "bulletin.pdf"), "%PDF-1.4");
+        Environment.SetEnvironmentVariable("SELVAREX_PICK", Path.Combine(app.Folder, "bulletin.pdf"));
+        await OpenNew("Nouveau message");
+        await AppFixture.Do("type 1 Bulletin signé", "type 2 M. Karim Alaoui", "tap PDF", "tap Send");
+        await AppFixture.WaitFor("Bulletin signé");
+        await AppFixture.Do("tap Envoyés", "tap Bulletin signé", "tap bulletin.pdf");
+        await AppFixture.WaitFor("(document 8 o)");
+        Assert.Contains("JVBERi0xLjQ=", await app.Admin.GetStringAsync("/admin/data"));
     }
 
     [Fact]
