@@ -32,7 +32,7 @@ public class SchoolLifeTests(AppFixture app)
     public async Task Report_cards_list_each_child_bulletins()
     {
         await Open("Bulletins");
-        await AppFixture.WaitFor("Idrissi Inès | 1 bulletin");
+        await AppFixture.WaitFor("Idrissi Inès | 2 bulletins");
         await AppFixture.WaitFor("Bulletin du 1er trimestre");
         await AppFixture.Do("tap Bulletin du 1er");
         await AppFixture.WaitFor("(document 70 o)");
@@ -70,10 +70,12 @@ public class SchoolLifeTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Textbook_shows_an_empty_day_as_such()
+    public async Task Textbook_daily_view_lists_the_visible_week_and_an_empty_week_as_such()
     {
         await Open("Cahier de textes");
-        await AppFixture.WaitFor("Le cahier de texte est vide pour cette journée");
+        await AppFixture.WaitFor("Français | 1 élément");
+        await AppFixture.Do("tap >");
+        Assert.DoesNotContain("élément", await AppFixture.WaitFor("Le cahier de texte est vide pour cette journée"));
     }
 
     [Fact]

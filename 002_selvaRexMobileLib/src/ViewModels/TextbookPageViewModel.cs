@@ -10,6 +10,7 @@ public partial class TextbookPageViewModel : ChildTilesViewModel
     [ObservableProperty] private Subject selectedMatiere;
     [ObservableProperty] private bool unraedFilter;
     private bool notDoneFilter;
+    private (DateTime start, DateTime end) week;
 
     public Color AccentColor => Helpers.Styles.StatusBarColorBrush.Color;
     public Color PrimaryLightColor => Colors.White;
@@ -35,11 +36,12 @@ public partial class TextbookPageViewModel : ChildTilesViewModel
             await LoadDaily();
     }
 
+    // The daily view lists the calendar's visible week.
     async Task LoadDaily()
     {
         DataSource.Clear();
         if (SelectedChild.HasValue)
-            DataSource.AddRange(await Repositories.Textbook.GetDailySummary(Sub, SelectedChild.Value, SelectedDate));
+            DataSource.AddRange(await Repositories.Textbook.GetWeeklySummary(Sub, SelectedChild.Value, week.start, week.end));
         MessageEmptyVisible = DataSource.Count == 0;
     }
 
@@ -52,12 +54,10 @@ public partial class TextbookPageViewModel : ChildTilesViewModel
     }
 
     [RelayCommand]
-    async Task FilterDailyLoad((DateTime start, DateTime end) range)
+    Task FilterDailyLoad((DateTime start, DateTime end) range)
     {
-        DataSource.Clear();
-        if (SelectedChild.HasValue)
-            DataSource.AddRange(await Repositories.Textbook.GetWeeklySummary(Sub, SelectedChild.Value, range.start, range.end));
-        MessageEmptyVisible = DataSource.Count == 0;
+        week = range;
+        return LoadDaily();
     }
 
     [RelayCommand]

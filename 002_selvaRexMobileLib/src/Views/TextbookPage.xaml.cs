@@ -13,6 +13,15 @@ public partial class TextbookPage : ContentPage
     public TextbookPage()
     {
         InitializeComponent();
+        dailyList.ItemTemplate = CreateDailySummaryTemplate();
+    }
+
+    protected override void OnBindingContextChanged()
+    {
+        base.OnBindingContextChanged();
+        if (BindingContext is not TextbookPageViewModel vm) return;
+        vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(vm.SelectedView)) OnPropertyChanged(e.PropertyName); };
+        OnPropertyChanged(nameof(vm.SelectedView));
     }
 
     private async void Switch_Toggled(object sender, Syncfusion.Maui.Buttons.SwitchStateChangedEventArgs e)

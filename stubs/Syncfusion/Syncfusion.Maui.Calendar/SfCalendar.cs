@@ -1,4 +1,4 @@
-// Stand-in for the Syncfusion.Maui.Calendar package (not served here): keeps its data and reports the current week as its view.
+// Stand-in for the Syncfusion.Maui.Calendar package (not served here): keeps its data and shows the week view (from the current week), reported through ViewChanged.
 using System.Collections;
 
 namespace Syncfusion.Maui.Calendar;
@@ -35,11 +35,25 @@ public class SfCalendar : ContentView
     public event EventHandler<CalendarHeaderTappedEventArgs>? HeaderTapped;
     public event EventHandler<CalendarViewChangedEventArgs>? ViewChanged;
 
+    DateTime monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+
     public Task SetDataAsync<T>(Func<IEnumerable<T>> source, CalendarEventMappingSettingsCollection<T> mapping, IList<string> fields)
     {
         Data = source();
-        var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
-        ViewChanged?.Invoke(this, new CalendarViewChangedEventArgs { VisibleDates = Enumerable.Range(0, 7).Select(i => monday.AddDays(i)).ToList() });
+        Move(0);
         return Task.CompletedTask;
+    }
+
+    // The week view: the previous/next arrows around the visible week, reported through ViewChanged.
+    void Move(int weeks)
+    {
+        monday = monday.AddDays(7 * weeks);
+        Content = new HorizontalStackLayout
+        {
+            new Button { Text = "<", Command = new Command(() => Move(-1)) },
+            new Label { Text = $"{monday:dd/MM} - {monday.AddDays(6):dd/MM/yyyy}" },
+            new Button { Text = ">", Command = new Command(() => Move(1)) },
+        };
+        ViewChanged?.Invoke(this, new CalendarViewChangedEventArgs { VisibleDates = Enumerable.Range(0, 7).Select(i => monday.AddDays(i)).ToList() });
     }
 }
