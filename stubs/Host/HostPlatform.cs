@@ -48,6 +48,7 @@ public static class HostPlatform
             DispatcherProvider.SetCurrent(Ui);
             AppAssembly = createMauiApp.Method.DeclaringType?.Assembly ?? AppAssembly;
             Essentials.Install();
+            DevicePermissions.Install();
             DependencyService.Register<IFontNamedSizeService, FontSizes>();
             refresh = new Timer(_ => Ui.Post(() => { try { TextScreen.Refresh(); } catch { } }, quiet: true), null, 500, 500);
         }

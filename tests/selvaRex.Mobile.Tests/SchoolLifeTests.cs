@@ -59,6 +59,15 @@ public class SchoolLifeTests(AppFixture app)
     }
 
     [Fact]
+    public async Task Agenda_adds_an_event_to_the_device_calendar_and_shows_it()
+    {
+        await Open("Agenda");
+        await AppFixture.WaitFor("Fête de fin d'année");
+        await AppFixture.Do("tap e80f", "type 1 Réunion de classe", "tap Accept");
+        await AppFixture.WaitFor("00:00 Réunion de classe");
+    }
+
+    [Fact]
     public async Task Schoolbag_lists_documents_by_subject()
     {
         await Open("Cartable");

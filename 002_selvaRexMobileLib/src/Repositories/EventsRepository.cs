@@ -172,13 +172,13 @@ namespace selvaRex.Mobile.Lib.Repositories
 			await InitializeAsync();
 			try
 			{
-				if (elvivelCalendar != null)
+				if (personalCalendar != null)
 				{
 					if (string.IsNullOrEmpty(e.Id))
 					{
 						try
 						{
-							e.Id = await calendarStore.CreateEvent(elvivelCalendar.Id, e.Title, e.Description, string.Empty,
+							e.Id = await calendarStore.CreateEvent(personalCalendar.Id, e.Title, e.Description, string.Empty,
 							e.StartTime, e.EndTime, e.IsAllDay);
 						}
 						catch (Exception)

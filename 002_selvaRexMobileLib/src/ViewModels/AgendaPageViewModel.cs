@@ -42,6 +42,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
 
         public ObservableCollection<SchedulerAppointment> Events { get; init; }
         public ICommand QueryAppointmentsCommand { get; set; }
+        private object visibleDates;
 
         private bool CanLoadMoreAppointments(object obj)
         {
@@ -51,6 +52,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
         private async void LoadMoreAppointments(object obj)
         {
             ShowBusyIndicator = true;
+            visibleDates = obj;
             ReadOnlyCollection<DateTime> dateTimeCollection = (obj as SchedulerQueryAppointmentsEventArgs).VisibleDates;
             var events = await Repositories.Events.GetList(Session.CurrentSubscription.Id, dateTimeCollection).ConfigureAwait(false);
             foreach (var data in events)
@@ -87,10 +89,13 @@ namespace selvaRex.Mobile.Lib.ViewModels
             this.PopupIsOpen = true;
         }
 
+        // Saves the popup's event in the device calendar, then asks again for the visible dates.
         [RelayCommand]
         private async Task UpdateEvent()
         {
-
+            if (!await Repositories.Events.UpdateEvent(Session.CurrentSubscription.Id, Model)) return;
+            Events.Clear();
+            LoadMoreAppointments(visibleDates);
         }
     }
 }
