@@ -32,7 +32,7 @@ public class SchoolLifeTests(AppFixture app)
     public async Task Report_cards_list_each_child_bulletins()
     {
         await Open("Bulletins");
-        await AppFixture.WaitFor("Idrissi Inès | 1 bulletin");
+        await AppFixture.WaitFor("Idrissi Inès | 2 bulletins");
         await AppFixture.WaitFor("Bulletin du 1er trimestre");
         await AppFixture.Do("tap Bulletin du 1er");
         await AppFixture.WaitFor("(document 70 o)");
@@ -59,6 +59,15 @@ public class SchoolLifeTests(AppFixture app)
     }
 
     [Fact]
+    public async Task Agenda_adds_an_event_to_the_device_calendar_and_shows_it()
+    {
+        await Open("Agenda");
+        await AppFixture.WaitFor("Fête de fin d'année");
+        await AppFixture.Do("tap e80f", "type 1 Réunion de classe", "tap Accept");
+        await AppFixture.WaitFor("00:00 Réunion de classe");
+    }
+
+    [Fact]
     public async Task Schoolbag_lists_documents_by_subject()
     {
         await Open("Cartable");
@@ -70,10 +79,12 @@ public class SchoolLifeTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Textbook_shows_an_empty_day_as_such()
+    public async Task Textbook_daily_view_lists_the_visible_week_and_an_empty_week_as_such()
     {
         await Open("Cahier de textes");
-        await AppFixture.WaitFor("Le cahier de texte est vide pour cette journée");
+        await AppFixture.WaitFor("Français | 1 élément");
+        await AppFixture.Do("tap >");
+        Assert.DoesNotContain("élément", await AppFixture.WaitFor("Le cahier de texte est vide pour cette journée"));
     }
 
     [Fact]
