@@ -2,6 +2,9 @@ using System.Diagnostics;
 using System.IO.Compression;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using System.Reflection.PortableExecutable;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -70,17 +73,20 @@ public class StartupTests(AppFixture app)
     }
 
     [Fact]
-    public async Task A_newer_lib_is_downloaded_extracted_and_reported_with_appupdated()
+    public async Task A_newer_lib_is_downloaded_extracted_loaded_and_reported_with_appupdated()
     {
         var updates = Directory.CreateDirectory(app.Folder + "/updates/android").FullName;
+        var dll = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "selvaRex.Mobile.Lib.dll"));
+        using (var pe = new PEReader(new MemoryStream(dll))) // the Lib as version 1.0.1: the Assembly row's BuildNumber
+            dll[pe.PEHeaders.MetadataStartOffset + pe.GetMetadataReader().GetTableMetadataOffset(TableIndex.Assembly) + 8] = 1;
         using (var zip = ZipFile.Open(updates + "/Lib_1.0.1.zip", ZipArchiveMode.Create))
-            zip.CreateEntryFromFile(Path.Combine(AppContext.BaseDirectory, "selvaRex.Mobile.Lib.dll"), "selvaRex.Mobile.Lib.dll");
+        using (var entry = zip.CreateEntry("selvaRex.Mobile.Lib.dll").Open()) entry.Write(dll);
         await using var server = await Server(app.Folder + "/lib", "--SchoolServer:Update:PluginsVersion=1.0.1", $"--SchoolServer:Update:DownloadFolder={app.Folder}/updates");
         using var a = new AppProcess(server.Urls.First());
+        await a.WaitFor("v 1.0.1");
         await a.WaitFor("==== PublicPage");
-        Assert.True(File.Exists(a.Folder + "/files/lib/selvaRex.Mobile.Lib.dll"));
         await Task.Delay(500);
-        Assert.Contains("\"PluginsVersion\": \"1.0.0.0\"", await new HttpClient().GetStringAsync(server.Urls.First() + "/admin/data"));
+        Assert.Contains("\"PluginsVersion\": \"1.0.1.0\"", await new HttpClient().GetStringAsync(server.Urls.First() + "/admin/data"));
     }
 
     [Fact]

@@ -64,11 +64,12 @@ namespace selvaRex.Mobile.Loader
             {
                 try
                 {
-                    var exists = AssemblyLoadContext.Default.Assemblies.Any(x => x.GetName().Name == Path.GetFileNameWithoutExtension(file));
+                    var exists = file != libFilename && AssemblyLoadContext.Default.Assemblies.Any(x => x.GetName().Name == Path.GetFileNameWithoutExtension(file));
                     await logger.LogAsync($"{Path.GetFileNameWithoutExtension(file)} => Exists ({exists}), File => {file}");
                     if (!exists)
                     {
-                        var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(file);
+                        var assembly = (file == libFilename ? new AssemblyLoadContext(file) : AssemblyLoadContext.Default).LoadFromAssemblyPath(file);
+                        AssemblyLoadContext.Default.Resolving += (_, name) => name.FullName == assembly.FullName ? assembly : null;
                         if (file == libFilename)
                             Assembly = assembly;
                     }
