@@ -58,6 +58,8 @@ public class StartupTests(AppFixture app)
 
         public void Do(string command) => p.StandardInput.WriteLine(command);
 
+        public bool Exited => p.WaitForExit(20000);
+
         public override string ToString() { lock (output) return output.ToString(); }
 
         public void Dispose() { p.Kill(true); p.WaitForExit(); }
@@ -154,6 +156,22 @@ public class StartupTests(AppFixture app)
         await a.WaitFor("Se connecter");
         foreach (var c in new[] { "type 1 parent1", "type 2 Parent#2026", "tap switch", "tap Se connecter" }) a.Do(c);
         await a.WaitFor("(e820)");
+    }
+
+    [Fact]
+    public async Task The_settings_say_a_newer_version_is_there_and_quit_closes_the_app()
+    {
+        await using var server = await Server(app.Folder + "/quit", "--SchoolServer:Update:PluginsVersion=9.0.0");
+        using var a = new AppProcess(server.Urls.First());
+        await a.WaitFor("==== PublicPage");
+        a.Do("tap account_add");
+        await a.WaitFor("Se connecter");
+        foreach (var c in new[] { "type 1 parent1", "type 2 Parent#2026", "tap switch", "tap Se connecter" }) a.Do(c);
+        await a.WaitFor("(e820)");
+        a.Do("tap e803");
+        await a.WaitFor("Une nouvelle version de l'application est disponible");
+        a.Do("tap [ Fermer l'application");
+        Assert.True(a.Exited);
     }
 
     [Fact]
