@@ -17,6 +17,7 @@ public static class Extensions
     private const string HtmlPage = "<!DOCTYPE html><html><head><meta name='viewport' content='width=device-width, initial-scale=1' /></head><body>{0}</body></html>";
 
     private static Dictionary<Type, Type> registredPages = [];
+    private static IServiceContainer ServiceContainer => LibImpl.ServiceContainer;
 
     internal static async Task RunAddin(IServiceContainer serviceProvider)
     {
@@ -106,11 +107,11 @@ public static class Extensions
         if (!registredPages.ContainsKey(tPage))
             throw new Exception($"{tPage.Name} not registred!");
 
-        if (LibImpl.ServiceContainer.GetService(tPage) is not Page page)
+        if (ServiceContainer.GetService(tPage) is not Page page)
             throw new Exception($"Name cant be created!");
 
         Type tViewModel = registredPages[tPage];
-        object viewModel = LibImpl.ServiceContainer.GetService(tViewModel);
+        object viewModel = ServiceContainer.GetService(tViewModel);
         if (viewModel == null)
             throw new Exception($"{tViewModel.Name} cant be created!");
 
@@ -118,9 +119,9 @@ public static class Extensions
         viewModel.SetPrivatePropertyValue("Page", page);
         if (viewModel is AppViewModelBase bw)
         {
-            bw.SetPrivatePropertyValue("Session", LibImpl.ServiceContainer.GetService<Session>());
-            bw.SetPrivatePropertyValue("Services", LibImpl.ServiceContainer.GetService<ServicesFactory>());
-            bw.SetPrivatePropertyValue("Repositories", LibImpl.ServiceContainer.GetService<RepositoriesFactory>());
+            bw.SetPrivatePropertyValue("Session", ServiceContainer.GetService<Session>());
+            bw.SetPrivatePropertyValue("Services", ServiceContainer.GetService<ServicesFactory>());
+            bw.SetPrivatePropertyValue("Repositories", ServiceContainer.GetService<RepositoriesFactory>());
         }
         if (clearNavigationHistory)
         {
@@ -140,11 +141,11 @@ public static class Extensions
         if (!registredPages.ContainsKey(typeof(TPage)))
             throw new Exception("TPage not registred!");
 
-        if (LibImpl.ServiceContainer.GetService<TPage>() is not TPage page)
+        if (ServiceContainer.GetService<TPage>() is not TPage page)
             throw new Exception($"TPage cant be created!");
 
         Type tViewModel = registredPages[typeof(TPage)];
-        object viewModel = LibImpl.ServiceContainer.GetService(tViewModel);
+        object viewModel = ServiceContainer.GetService(tViewModel);
         if (viewModel == null)
             throw new Exception($"{tViewModel.Name} cant be created!");
 
@@ -152,9 +153,9 @@ public static class Extensions
         viewModel.SetPrivatePropertyValue("Page", page);
         if (viewModel is AppViewModelBase bw)
         {
-            bw.SetPrivatePropertyValue("Session", LibImpl.ServiceContainer.GetService<Session>());
-            bw.SetPrivatePropertyValue("Services", LibImpl.ServiceContainer.GetService<ServicesFactory>());
-            bw.SetPrivatePropertyValue("Repositories", LibImpl.ServiceContainer.GetService<RepositoriesFactory>());
+            bw.SetPrivatePropertyValue("Session", ServiceContainer.GetService<Session>());
+            bw.SetPrivatePropertyValue("Services", ServiceContainer.GetService<ServicesFactory>());
+            bw.SetPrivatePropertyValue("Repositories", ServiceContainer.GetService<RepositoriesFactory>());
         }
 
         if (clearNavigationHistory)
@@ -175,20 +176,20 @@ public static class Extensions
         if (!registredPages.ContainsKey(typeof(TPage)))
             throw new Exception($"{nameof(TPage)} not registred!");
 
-        if (LibImpl.ServiceContainer.GetService<TPage>() is not TPage page)
+        if (ServiceContainer.GetService<TPage>() is not TPage page)
             throw new Exception($"{nameof(TPage)} cant be created!");
 
         Type tViewModel = registredPages[typeof(TPage)];
-        if (LibImpl.ServiceContainer.GetService(tViewModel) is not AppViewModelBase viewModel)
+        if (ServiceContainer.GetService(tViewModel) is not AppViewModelBase viewModel)
             throw new Exception($"{tViewModel.Name} cant be created!");
 
         page.BindingContext = viewModel;
         viewModel.SetPrivatePropertyValue("Page", page);
         if (viewModel is AppViewModelBase bw)
         {
-            bw.SetPrivatePropertyValue("Session", LibImpl.ServiceContainer.GetService<Session>());
-            bw.SetPrivatePropertyValue("Services", LibImpl.ServiceContainer.GetService<ServicesFactory>());
-            bw.SetPrivatePropertyValue("Repositories", LibImpl.ServiceContainer.GetService<RepositoriesFactory>());
+            bw.SetPrivatePropertyValue("Session", ServiceContainer.GetService<Session>());
+            bw.SetPrivatePropertyValue("Services", ServiceContainer.GetService<ServicesFactory>());
+            bw.SetPrivatePropertyValue("Repositories", ServiceContainer.GetService<RepositoriesFactory>());
         }
 
         if (param is not null)
@@ -216,19 +217,19 @@ public static class Extensions
         if (!registredPages.ContainsKey(typeof(TPage)))
             throw new Exception($"{nameof(TPage)} not registred!");
 
-        if (LibImpl.ServiceContainer.GetService<TPage>() is not TPage page)
+        if (ServiceContainer.GetService<TPage>() is not TPage page)
             throw new Exception($"{nameof(TPage)} cant be created!");
 
         Type tViewModel = registredPages[typeof(TPage)];
-        if (LibImpl.ServiceContainer.GetService(tViewModel) is not AppViewModelBase viewModel)
+        if (ServiceContainer.GetService(tViewModel) is not AppViewModelBase viewModel)
             throw new Exception($"{tViewModel.Name} cant be created!");
 
         page.BindingContext = viewModel;
         if (viewModel is AppViewModelBase bw)
         {
-            bw.SetPrivatePropertyValue("Session", LibImpl.ServiceContainer.GetService<Session>());
-            bw.SetPrivatePropertyValue("Services", LibImpl.ServiceContainer.GetService<ServicesFactory>());
-            bw.SetPrivatePropertyValue("Repositories", LibImpl.ServiceContainer.GetService<RepositoriesFactory>());
+            bw.SetPrivatePropertyValue("Session", ServiceContainer.GetService<Session>());
+            bw.SetPrivatePropertyValue("Services", ServiceContainer.GetService<ServicesFactory>());
+            bw.SetPrivatePropertyValue("Repositories", ServiceContainer.GetService<RepositoriesFactory>());
         }
         viewModel.SetPrivatePropertyValue("Page", page);
 

@@ -122,36 +122,30 @@ public partial class SettingsPageViewModel : AppViewModelBase
 
         CurrentAccountProtected = Session.CurrentSubscription!.Protected;
 
-        try
+        var status = PermissionStatus.Unknown;
+
+        status = await Permissions.CheckStatusAsync<Permissions.CalendarRead>();
+
+        // Write status is checked only after read is granted, so one Granted result covers both
+        // permissions.
+        if (status == PermissionStatus.Granted)
         {
-            var status = PermissionStatus.Unknown;
-
-            status = await Permissions.CheckStatusAsync<Permissions.CalendarRead>();
-
-            // Write status is checked only after read is granted, so one Granted result covers both
-            // permissions.
-            if (status == PermissionStatus.Granted)
-            {
-                status = await Permissions.CheckStatusAsync<Permissions.CalendarWrite>();
-            }
-
-            AgendaAutorized = status == PermissionStatus.Granted;
-            // The switch stays enabled only while access is missing.
-            AgendaAutorizedEnabled = AgendaAutorized == false;
-
-            status = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
-
-            if (status == PermissionStatus.Granted)
-            {
-                status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
-            }
-
-            FilesAutorized = status == PermissionStatus.Granted;
-            FilesAutorizedEnabled = FilesAutorized == false;
+            status = await Permissions.CheckStatusAsync<Permissions.CalendarWrite>();
         }
-        catch (NotImplementedException)
+
+        AgendaAutorized = status == PermissionStatus.Granted;
+        // The switch stays enabled only while access is missing.
+        AgendaAutorizedEnabled = AgendaAutorized == false;
+
+        status = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
+
+        if (status == PermissionStatus.Granted)
         {
+            status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
         }
+
+        FilesAutorized = status == PermissionStatus.Granted;
+        FilesAutorizedEnabled = FilesAutorized == false;
     }
 
     protected override async void OnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
