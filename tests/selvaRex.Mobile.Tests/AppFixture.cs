@@ -44,6 +44,14 @@ public sealed class AppFixture : IDisposable
         return screen;
     }
 
+    // Steps a calendar's arrows from today's month or week until its header shows the seed's, which starts on the given day (the seed is dated around December 2026).
+    public static async Task ShowPeriod(string header, DateTime start)
+    {
+        await WaitFor("[ > ]");
+        for (var i = 0; i < 600 && !Screen.Contains(header); i++) await Do(DateTime.Today < start ? "tap >" : "tap <");
+        await WaitFor(header);
+    }
+
     public static async Task Do(params string[] commands)
     {
         foreach (var command in commands)

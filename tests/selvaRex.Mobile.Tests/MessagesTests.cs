@@ -21,6 +21,10 @@ public class MessagesTests(AppFixture app)
         await AppFixture.Do("type 1 zzz", "tap e82c", "tap " + button);
     }
 
+    // A message the app sent (type 100) that the server took from mobile-queue.
+    async Task<bool> Received(string subject) =>
+        JsonNode.Parse(await app.Admin.GetStringAsync("/admin/data"))!["Received"]!.AsArray().Any(r => (int)r!["Type"]! == 100 && (string?)r["Body"]?["Subject"] == subject);
+
     [Fact]
     public async Task The_lists_filter_by_search_and_a_swiped_outbox_message_is_deleted()
     {
@@ -72,8 +76,8 @@ public class MessagesTests(AppFixture app)
         await AppFixture.WaitFor("==== Nouveau message");
         await AppFixture.Do("type 1 Cahier de texte", "tap Send");
         await AppFixture.WaitFor("Cahier de texte");
-        await Task.Delay(1000);
-        Assert.Contains("Cahier de texte", await app.Admin.GetStringAsync("/admin/data"));
+        for (var i = 0; i < 50 && !await Received("Cahier de texte"); i++) await Task.Delay(200);
+        Assert.True(await Received("Cahier de texte"));
     }
 
     [Fact]

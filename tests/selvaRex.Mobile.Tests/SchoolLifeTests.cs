@@ -51,6 +51,7 @@ public class SchoolLifeTests(AppFixture app)
     public async Task Agenda_shows_the_events_of_the_visible_month()
     {
         await Open("Agenda");
+        await AppFixture.ShowPeriod("décembre 2026", new DateTime(2026, 12, 1));
         await AppFixture.WaitFor("Fête de fin d'année");
         await AppFixture.Do("tap >");
         await AppFixture.WaitFor("Conseil de classe");
@@ -62,7 +63,7 @@ public class SchoolLifeTests(AppFixture app)
     public async Task Agenda_adds_an_event_to_the_device_calendar_and_shows_it()
     {
         await Open("Agenda");
-        await AppFixture.WaitFor("Fête de fin d'année");
+        await AppFixture.WaitFor("[ > ]");
         await AppFixture.Do("tap e80f", "type 1 Réunion de classe", "tap Accept");
         await AppFixture.WaitFor("00:00 Réunion de classe");
     }
@@ -82,6 +83,7 @@ public class SchoolLifeTests(AppFixture app)
     public async Task Textbook_daily_view_lists_the_visible_week_and_an_empty_week_as_such()
     {
         await Open("Cahier de textes");
+        await AppFixture.ShowPeriod("14/12 - 20/12/2026", new DateTime(2026, 12, 14));
         await AppFixture.WaitFor("Français | 1 élément");
         await AppFixture.Do("tap >");
         Assert.DoesNotContain("élément", await AppFixture.WaitFor("Le cahier de texte est vide pour cette journée"));
