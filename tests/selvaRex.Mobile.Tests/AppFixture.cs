@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Host;
 using SchoolServer;
@@ -50,6 +51,14 @@ public sealed class AppFixture : IDisposable
         await WaitFor("[ > ]");
         for (var i = 0; i < 600 && !Screen.Contains(header); i++) await Do(DateTime.Today < start ? "tap >" : "tap <");
         await WaitFor(header);
+    }
+
+    // Waits until the server has taken from mobile-queue a message of the app's (a read receipt, a sent message) that matches.
+    public async Task AssertReceived(Func<JsonNode, bool> match)
+    {
+        async Task<bool> Received() => JsonNode.Parse(await Admin.GetStringAsync("/admin/data"))!["Received"]!.AsArray().Any(r => match(r!));
+        for (var i = 0; i < 50 && !await Received(); i++) await Task.Delay(200);
+        Assert.True(await Received());
     }
 
     public static async Task Do(params string[] commands)

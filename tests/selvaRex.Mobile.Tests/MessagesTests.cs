@@ -21,10 +21,6 @@ public class MessagesTests(AppFixture app)
         await AppFixture.Do("type 1 zzz", "tap e82c", "tap " + button);
     }
 
-    // A message the app sent (type 100) that the server took from mobile-queue.
-    async Task<bool> Received(string subject) =>
-        JsonNode.Parse(await app.Admin.GetStringAsync("/admin/data"))!["Received"]!.AsArray().Any(r => (int)r!["Type"]! == 100 && (string?)r["Body"]?["Subject"] == subject);
-
     [Fact]
     public async Task The_lists_filter_by_search_and_a_swiped_outbox_message_is_deleted()
     {
@@ -76,8 +72,7 @@ public class MessagesTests(AppFixture app)
         await AppFixture.WaitFor("==== Nouveau message");
         await AppFixture.Do("type 1 Cahier de texte", "tap Send");
         await AppFixture.WaitFor("Cahier de texte");
-        for (var i = 0; i < 50 && !await Received("Cahier de texte"); i++) await Task.Delay(200);
-        Assert.True(await Received("Cahier de texte"));
+        await app.AssertReceived(r => (int)r["Type"]! == 100 && (string?)r["Body"]?["Subject"] == "Cahier de texte");
     }
 
     [Fact]

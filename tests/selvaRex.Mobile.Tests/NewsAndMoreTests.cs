@@ -17,9 +17,6 @@ public class NewsAndMoreTests(AppFixture app)
         throw new Xunit.Sdk.XunitException($"'{pattern}' not printed");
     }
 
-    async Task<bool> Received(int type, string key) =>
-        JsonNode.Parse(await app.Admin.GetStringAsync("/admin/data"))!["Received"]!.AsArray().Any(r => (int)r!["Type"]! == type && (string?)r["Key"] == key);
-
     [Fact]
     public async Task News_lists_articles_with_their_category_opens_one_likes_it_and_shares_its_pdf()
     {
@@ -40,8 +37,7 @@ public class NewsAndMoreTests(AppFixture app)
         await AppFixture.WaitFor("Menu de la cantine");
         await AppFixture.Do("tap Vacances d'hiver");
         await AppFixture.WaitFor("<h2>Vacances d'hiver</h2>");
-        for (var i = 0; i < 50 && !await Received(201, "1"); i++) await Task.Delay(200);
-        Assert.True(await Received(201, "1"));
+        await app.AssertReceived(r => (int)r["Type"]! == 201 && (string?)r["Key"] == "1");
     }
 
     [Fact]
@@ -142,7 +138,6 @@ public class NewsAndMoreTests(AppFixture app)
         await AppFixture.Do("flyout");
         await AppFixture.WaitFor(Salma);
         await AppFixture.Do("flyout");
-        for (var i = 0; i < 50 && !await Received(202, "1060"); i++) await Task.Delay(200);
-        Assert.True(await Received(202, "1060"));
+        await app.AssertReceived(r => (int)r["Type"]! == 202 && (string?)r["Key"] == "1060");
     }
 }
