@@ -12,6 +12,15 @@ namespace Android.OS
     public interface IBinder { }
 }
 
+namespace Android.Util
+{
+    // Android's log: written to the host's error output.
+    public static class Log
+    {
+        public static int Error(string tag, string msg) { Console.Error.WriteLine($"E/{tag}: {msg}"); return 0; }
+    }
+}
+
 namespace Android.Runtime
 {
     [AttributeUsage(AttributeTargets.ReturnValue | AttributeTargets.Parameter)]

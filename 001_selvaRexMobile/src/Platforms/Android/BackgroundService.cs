@@ -27,7 +27,19 @@ public class BackgroundService : global::Android.App.Service, IBackgroudService
     {
         if (intent?.Action == "START_SERVICE")
         {
-            Task.Factory.StartNew(async () => { await MainActivity.ActivityCurrent.Service.StartListeningAsync(MainActivity.ActivityCurrent.QueueInfo, MainActivity.ActivityCurrent.RegistrationId); });
+            Task.Factory.StartNew(async () =>
+            {
+                try
+                {
+                    await MainActivity.ActivityCurrent.Service.StartListeningAsync(MainActivity.ActivityCurrent.QueueInfo, MainActivity.ActivityCurrent.RegistrationId);
+                }
+                catch (Exception ex)
+                {
+                    global::Android.Util.Log.Error(nameof(BackgroundService), ex.ToString());
+                    this.StopForeground(true);
+                    this.StopSelfResult(startId);
+                }
+            });
         }
         else if (intent?.Action == "STOP_SERVICE")
         {
