@@ -375,9 +375,9 @@ public static class Extensions
     public static string ToStr(this DateTime dt)
     {
         var d = DateTime.Now - dt;
-        if (d.Seconds >= 0)
+        if (d.TotalSeconds >= 0)
         {
-            if (d.Days == 0)
+            if (dt.Date == DateTime.Now.Date)
                 return dt.ToString("HH:mm");
             if (d.Days <= 7)
                 return dt.ToString("dddd");
@@ -935,9 +935,9 @@ public static class Extensions
         // If the brightness is low, darken the color
         if (brightness <= 1.7)
         {
-            color = Microsoft.Maui.Graphics.Color.FromRgb((int)((color.Red / 100f) * 50),
-                                                          (int)((color.Green / 100f) * 50),
-                                                          (int)((color.Blue / 100f) * 50));
+            color = Microsoft.Maui.Graphics.Color.FromRgb((color.Red / 100f) * 50,
+                                                          (color.Green / 100f) * 50,
+                                                          (color.Blue / 100f) * 50);
         }
 
         return color;
@@ -1058,7 +1058,7 @@ public static class Extensions
     {
         for (int i = 0; i < value.Length; i++)
         {
-            if (char.IsControl(value[i]))
+            if (char.IsControl(value[i]) && !char.IsWhiteSpace(value[i]))
                 return i;
         }
         return -1;
