@@ -42,7 +42,7 @@ public static class LauncherHelper
             if (Email.Default.IsComposeSupported)
             {
                 // Strips "mailto:". Several recipients can be given, separated by ';'.
-                string[] recipients = link.Substring(7).Split(';');
+                string[] recipients = link.Substring(7).Split('?')[0].Split(';');
                 if (recipients.Any())
                 {
                     var message = new EmailMessage
@@ -53,7 +53,14 @@ public static class LauncherHelper
 
                     Task.Run(async () =>
                     {
-                        await Email.Default.ComposeAsync(message);
+                        try
+                        {
+                            await Email.Default.ComposeAsync(message);
+                        }
+                        catch (Exception)
+                        {
+                            await Toast.Make(AppResources.ErrorOccurred, ToastDuration.Long).Show();
+                        }
                     });
 
                     return true;
