@@ -8,7 +8,7 @@ namespace selvaRex.Mobile.Lib.Helpers
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return string.Join("; ", (value as IEnumerable<MessageUser>).Select(x => $"<{x.Name}>").ToArray());
+            return string.Join("; ", (value as IEnumerable<MessageUser>)?.Select(x => $"<{x.Name}>").ToArray() ?? Array.Empty<string>());
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
