@@ -46,7 +46,7 @@ public record Language
     /// Reads and writes the current culture's slot; unsupported cultures use French.
     /// </summary>
     public string? Value { get => this[Current]; set => dic[Current] = value; }
-    public override string ToString() => this[System.Globalization.CultureInfo.CurrentCulture?.TwoLetterISOLanguageName]!;
+    public override string ToString() => this[Current]!;
     public static Language Parent => new("Parent", "ولي أمر", "Parent", "Padre");
     public static Language Student => new("Étudiant", "تلميذ", "Student", "Alumno");
 
