@@ -101,7 +101,7 @@ internal static class ModelsExtensions
             "fr" => f,
             "ar" => a,
             "en" => e,
-            "sp" => s,
+            "es" => s,
             _ => f,
         };
         // For example, culture "ar" with only French and English texts gives a null r, so the
@@ -122,7 +122,7 @@ internal static class ModelsExtensions
             "fr" => f,
             "ar" => a,
             "en" => e,
-            "sp" => s,
+            "es" => s,
             _ => f,
         };
         return r ?? o;
@@ -141,7 +141,7 @@ internal static class ModelsExtensions
             "fr" => f,
             "ar" => a,
             "en" => e,
-            "sp" => s,
+            "es" => s,
             _ => f,
         };
         return r ?? o;
