@@ -20,7 +20,7 @@ public record NewsDto
     {
         UId = data.UId;
         // Only the category code is stored; it matches NewsCategoryDto.Code.
-        Category = data.Category.Code;
+        Category = data.Category?.Code ?? default;
         Date = data.Date;
         Url = data.Url;
     }
