@@ -15,8 +15,7 @@ public record Person : IEquatable<Person>
     private ImageSource? picture;
     private ContentType contentType;
     /// <summary>
-    /// Display names, picture and content type are derived once here from the constructor
-    /// arguments.
+    /// Picture and content type are derived once here from the constructor arguments.
     /// </summary>
     public Person(Guid id, string firstName, string lastName, string arabicFirstName, string arabicLastName, byte[] photo, IEnumerable<ExtraData> extraData)
     {
@@ -28,14 +27,10 @@ public record Person : IEquatable<Person>
         Photo = photo;
         ExtraData = extraData;
 
-        // Last name comes first, so "Doe" and "Jane" give "Doe Jane". A with-expression that
-        // changes the names copies this field unchanged.
-        fullName = lastName + ' ' + firstName;
-        arabicFullName = arabicLastName + ' ' + arabicFirstName;
         picture = Photo.ToImage();
         // A photo that IsNullOrEmpty reports as empty falls back to initials; any other photo is
-        // shown as an avatar.
-        contentType = Photo.IsNullOrEmpty() ? ContentType.Initials : ContentType.AvatarCharacter;
+        // shown as custom image content.
+        contentType = Photo.IsNullOrEmpty() ? ContentType.Initials : ContentType.Custom;
     }
 
     /// <summary>
@@ -64,14 +59,12 @@ public record Person : IEquatable<Person>
     public byte[] Photo { get; init; }
     public IEnumerable<ExtraData> ExtraData { get; set; }
 
-    private string fullName;
     /// <summary>
-    /// Full name (LastName FirstName)
+    /// Full name (LastName FirstName): last name first, so "Doe" and "Jane" give "Doe Jane"
     /// </summary>
-	public string FullName => fullName;
+	public string FullName => LastName + ' ' + FirstName;
 
-    private string arabicFullName;
-    public string ArabicFullName => arabicFullName;
+    public string ArabicFullName => ArabicLastName + ' ' + ArabicFirstName;
 
     /// <summary>
     /// Picture Db or initials 
