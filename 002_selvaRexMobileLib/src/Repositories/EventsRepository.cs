@@ -217,7 +217,7 @@ namespace selvaRex.Mobile.Lib.Repositories
 				return true;
 			}
 			await InitializeAsync();
-			var dto = events.Select(x => new EventDto(sub, x));
+			var dto = events.Select(x => new EventDto(sub, x)).ToList();
 			var dtoL = events.Select(x => new EventLangDto(x));
 			try
 			{
@@ -237,11 +237,8 @@ namespace selvaRex.Mobile.Lib.Repositories
 						}
 					}
 				}
-				else
-				{
-					await conn.InsertAllAsync(dto, true);
-					await conn.InsertAllAsync(dtoL, true);
-				}
+				await conn.InsertAllAsync(dto, true);
+				await conn.InsertAllAsync(dtoL, true);
 
 
 				return true;
@@ -265,8 +262,9 @@ namespace selvaRex.Mobile.Lib.Repositories
 				var ids = string.Join(",", uIdList.Select(_ => "?"));
 				var dto = await this.conn.QueryAsync<EventDto>(@$"SELECT * FROM Event WHERE Id IN ({ids})", uIdList);
 				var dtoL = await this.conn.QueryAsync<EventLangDto>(@$"SELECT * FROM Event_Lang WHERE EventId IN ({ids})", uIdList);
-				dto.ForEach(async x =>
+				foreach (var x in dto)
 				{
+					x.Update(events.Where(i => i.UId == x.Id.ToString()).Single());
 					if (elvivelCalendar != null)
 					{
 						var evtInfo = events.Where(y => y.UId == x.UId).Single();
@@ -296,23 +294,19 @@ namespace selvaRex.Mobile.Lib.Repositories
 						}
 
 					}
-					else
-					{
-						x.Update(events.Where(i => i.UId == x.Id.ToString()).Single());
-					}
-				});
+				}
 				dtoL.ForEach(x =>
 				{
 					x.Update(events.Where(i => i.UId == x.EventId.ToString()).Single());
 				});
-				dto.ForEach(async x =>
+				foreach (var x in dto)
 				{
 					await conn.UpdateAsync(x);
-				});
-				dtoL.ForEach(async x =>
+				}
+				foreach (var x in dtoL)
 				{
 					await conn.UpdateAsync(x);
-				});
+				}
 
 				return true;
 			}
@@ -331,7 +325,7 @@ namespace selvaRex.Mobile.Lib.Repositories
 
 			var uIdList = events.Select(x => x.UId).Distinct().Cast<object>().ToArray();
 			var ids = string.Join(",", uIdList.Select(_ => "?"));
-			await this.conn.QueryScalarsAsync<string>(@$"SELECT DISTINCT CalendarEventId FROM Event WHERE Id IN ({ids}) AND CalendarEventId IS NOT NULL", uIdList);
+			var evtIds = await this.conn.QueryScalarsAsync<string>(@$"SELECT DISTINCT CalendarEventId FROM Event WHERE Id IN ({ids}) AND CalendarEventId IS NOT NULL", uIdList);
 
 			try
 			{
@@ -343,6 +337,17 @@ namespace selvaRex.Mobile.Lib.Repositories
 					try
 					{
 						await calendarStore.DeleteEvent(item.Id);
+					}
+					catch (Exception)
+					{
+						System.Diagnostics.Debugger.Break();
+					}
+				}
+				foreach (var item in evtIds)
+				{
+					try
+					{
+						await calendarStore.DeleteEvent(item);
 					}
 					catch (Exception)
 					{
@@ -361,7 +366,7 @@ namespace selvaRex.Mobile.Lib.Repositories
 		public async Task<MessageProcessResult> DeleteAll(Guid sub)
 		{
 			await InitializeAsync();
-			var evtIds = await this.conn.QueryScalarsAsync<string>(@"SELECT DISTINCT CalendarEventId FROM Event WHERE SubscriptionId = ? AND CalendarEventId IS NOT NULL", sub);
+			var evtIds = await this.conn.QueryScalarsAsync<string>(@"SELECT DISTINCT CalendarEventId FROM Event WHERE SubscriptionId = ? AND CalendarEventId IS NOT NULL AND IsReadonly = true", sub);
 			try
 			{
 				await conn.ExecuteAsync(@"DELETE FROM  Event_Lang 
@@ -531,9 +536,10 @@ namespace selvaRex.Mobile.Lib.Repositories
 						}
 					}
 				}
-				events.ForEach(async x =>
-				{ x.CalendarEventId = evtId; await conn.InsertOrReplaceAsync(x); });
-				langs.ForEach(async x => await conn.InsertOrReplaceAsync(x));
+				foreach (var x in events)
+				{ x.CalendarEventId = evtId; await conn.InsertOrReplaceAsync(x); }
+				foreach (var x in langs)
+					await conn.InsertOrReplaceAsync(x);
 				return unreads > 0 ? Models.MessageProcessResult.Changes(unreads) : Models.MessageProcessResult.NoChanges;
 			}
 			catch (Exception)
@@ -644,8 +650,10 @@ namespace selvaRex.Mobile.Lib.Repositories
 							}
 						}
 					}
-					events.ForEach(async x => await conn.InsertOrReplaceAsync(x));
-					langs.ForEach(async x => await conn.InsertOrReplaceAsync(x));
+					foreach (var x in events)
+						await conn.InsertOrReplaceAsync(x);
+					foreach (var x in langs)
+						await conn.InsertOrReplaceAsync(x);
 				}
 				if (deleteItems != null && deleteItems.Any())
 				{
