@@ -82,8 +82,9 @@ namespace selvaRex.Mobile.Lib.Repositories
                         await conn.InsertOrReplaceAsync(adto);
                         await StorageService.WriteAllBytesAsync(dto.SubscriptionId, "inboxmessages", GetAttachmentFileName(adto.Id), attachment.Content);
                     }
-                    await conn.ExecuteAsync("update Message_Inbox set IsDownloaded=true where Key = ?", key);
                 }
+                if (message != null)
+                    await conn.ExecuteAsync("update Message_Inbox set IsDownloaded=true where Key = ?", key);
 
             }
 
@@ -99,13 +100,13 @@ namespace selvaRex.Mobile.Lib.Repositories
 
             if (string.IsNullOrEmpty(value))
             {
-                from = await conn.FindWithQueryAsync<MessageUser>("SELECT * FROM Message_User WHERE Type = ? and Value is null"
-                                    , type);
+                from = await conn.FindWithQueryAsync<MessageUser>("SELECT * FROM Message_User WHERE SubscriptionId = ? and Type = ? and Value is null"
+                                    , dto.SubscriptionId, type);
             }
             else
             {
-                from = await conn.FindWithQueryAsync<MessageUser>("SELECT * FROM Message_User WHERE Type = ? and Value = ?"
-                                    , type, value);
+                from = await conn.FindWithQueryAsync<MessageUser>("SELECT * FROM Message_User WHERE SubscriptionId = ? and Type = ? and Value = ?"
+                                    , dto.SubscriptionId, type, value);
             }
 
             var attachments = await conn.QueryAsync<MessageInboxAttachmentDto>("SELECT * FROM Message_Inbox_Attachment WHERE MessageKey = ?", key);
@@ -137,13 +138,13 @@ namespace selvaRex.Mobile.Lib.Repositories
 
             if (string.IsNullOrEmpty(value))
             {
-                from = await conn.FindWithQueryAsync<MessageUser>("SELECT * FROM Message_User WHERE Type = ? and Value is null"
-                                    , type);
+                from = await conn.FindWithQueryAsync<MessageUser>("SELECT * FROM Message_User WHERE SubscriptionId = ? and Type = ? and Value is null"
+                                    , sub, type);
             }
             else
             {
-                from = await conn.FindWithQueryAsync<MessageUser>("SELECT * FROM Message_User WHERE Type = ? and Value = ?"
-                                    , type, value);
+                from = await conn.FindWithQueryAsync<MessageUser>("SELECT * FROM Message_User WHERE SubscriptionId = ? and Type = ? and Value = ?"
+                                    , sub, type, value);
             }
             return new MessageInboxInfo(dto, from);
         }
@@ -182,8 +183,9 @@ namespace selvaRex.Mobile.Lib.Repositories
                         await conn.InsertOrReplaceAsync(adto);
                         await StorageService.WriteAllBytesAsync(dto.SubscriptionId, "outboxmessages", GetAttachmentFileName(adto.Id), attachment.Content);
                     }
-                    await conn.ExecuteAsync("update Message_Outbox set IsDownloaded=true where Key = ?", key);
                 }
+                if (message != null)
+                    await conn.ExecuteAsync("update Message_Outbox set IsDownloaded=true where Key = ?", key);
             }
 
             var tolist = new List<MessageUser>();
@@ -205,7 +207,7 @@ namespace selvaRex.Mobile.Lib.Repositories
 
             var allusers  = await conn.QueryAsync<MessageUser>("SELECT * FROM Message_User where SubscriptionId = ?", sub);
 
-            return new MessageOutboxInfo(dto, allusers.Where(x => dto.MessageTo.Contains(x.Type + x.Value)).ToList());
+            return new MessageOutboxInfo(dto, allusers.Where(x => dto.MessageTo.Contains($"[{x.Type}{x.Value}]")).ToList());
         }
 
         public async Task<int> UnreadCount(Guid sub){
@@ -349,7 +351,7 @@ namespace selvaRex.Mobile.Lib.Repositories
                 var items = await conn.QueryAsync<MessageOutboxDto>("SELECT * FROM Message_Outbox WHERE (SubscriptionId = ?) AND (Subject LIKE ? OR Body LIKE ?)  ORDER BY Date DESC LIMIT ?,?", sub, like, like, @params.StartIndex, @params.Limit);
 
                 var allusers = await conn.QueryAsync<MessageUser>("SELECT * FROM Message_User where SubscriptionId = ?", sub);
-                return new VirtualizeResponse<MessageOutboxInfo>(items.Select(m => new MessageOutboxInfo(m, allusers.Where(x => m.MessageTo.Contains(x.Type + x.Value)).ToList())), count);
+                return new VirtualizeResponse<MessageOutboxInfo>(items.Select(m => new MessageOutboxInfo(m, allusers.Where(x => m.MessageTo.Contains($"[{x.Type}{x.Value}]")).ToList())), count);
             }
             else
             {
@@ -357,7 +359,7 @@ namespace selvaRex.Mobile.Lib.Repositories
                 var items = await conn.QueryAsync<MessageOutboxDto>("SELECT * FROM Message_Outbox WHERE (SubscriptionId = ?) ORDER BY Date DESC LIMIT ?,?", sub, @params.StartIndex, @params.Limit);
                 var allusers = await conn.QueryAsync<MessageUser>("SELECT * FROM Message_User where SubscriptionId = ?", sub);
 
-                return new VirtualizeResponse<MessageOutboxInfo>(items.Select(m => new MessageOutboxInfo(m, allusers.Where(x => m.MessageTo.Contains(x.Type + x.Value)).ToList())), count);
+                return new VirtualizeResponse<MessageOutboxInfo>(items.Select(m => new MessageOutboxInfo(m, allusers.Where(x => m.MessageTo.Contains($"[{x.Type}{x.Value}]")).ToList())), count);
             }
         }
         public async Task<bool> CanSendMessages(Guid sub)
@@ -414,9 +416,9 @@ namespace selvaRex.Mobile.Lib.Repositories
         {
             try
             {
-                await conn.ExecuteAsync("DELETE FROM Message_Reregistration WHERE SubscriptionId = ?", sub);
-                await conn.ExecuteAsync("DELETE FROM Message_Appointment WHERE SubscriptionId = ?", sub);
-                await conn.ExecuteAsync("DELETE FROM Message_DocumentRequest WHERE SubscriptionId = ?", sub);
+                await conn.ExecuteAsync("DELETE FROM Message_Reregistration WHERE SubscriptionId = ? AND MessageId IN (SELECT Id FROM Message_Inbox WHERE SubscriptionId = ?)", sub, sub);
+                await conn.ExecuteAsync("DELETE FROM Message_Appointment WHERE SubscriptionId = ? AND MessageId IN (SELECT Id FROM Message_Inbox WHERE SubscriptionId = ?)", sub, sub);
+                await conn.ExecuteAsync("DELETE FROM Message_DocumentRequest WHERE SubscriptionId = ? AND MessageId IN (SELECT Id FROM Message_Inbox WHERE SubscriptionId = ?)", sub, sub);
                 await conn.ExecuteAsync("DELETE FROM Message_Inbox_Attachment WHERE  SubscriptionId = ?", sub);
                 await conn.ExecuteAsync("DELETE FROM Message_Inbox WHERE  SubscriptionId = ?", sub);
                 await StorageService.DeleteAllFiles(sub, "inboxmessages");
@@ -432,9 +434,9 @@ namespace selvaRex.Mobile.Lib.Repositories
         {
             try
             {
-                await conn.ExecuteAsync("DELETE FROM Message_Reregistration WHERE SubscriptionId = ?", sub);
-                await conn.ExecuteAsync("DELETE FROM Message_Appointment WHERE SubscriptionId = ?", sub);
-                await conn.ExecuteAsync("DELETE FROM Message_DocumentRequest WHERE SubscriptionId = ?", sub);
+                await conn.ExecuteAsync("DELETE FROM Message_Reregistration WHERE SubscriptionId = ? AND MessageId IN (SELECT Id FROM Message_Outbox WHERE SubscriptionId = ?)", sub, sub);
+                await conn.ExecuteAsync("DELETE FROM Message_Appointment WHERE SubscriptionId = ? AND MessageId IN (SELECT Id FROM Message_Outbox WHERE SubscriptionId = ?)", sub, sub);
+                await conn.ExecuteAsync("DELETE FROM Message_DocumentRequest WHERE SubscriptionId = ? AND MessageId IN (SELECT Id FROM Message_Outbox WHERE SubscriptionId = ?)", sub, sub);
                 await conn.ExecuteAsync("DELETE FROM Message_Outbox_Attachment WHERE  SubscriptionId = ?", sub);
                 await conn.ExecuteAsync("DELETE FROM Message_Outbox WHERE  SubscriptionId = ?", sub);
                 await StorageService.DeleteAllFiles(sub, "outboxmessages");
@@ -596,16 +598,20 @@ namespace selvaRex.Mobile.Lib.Repositories
                 }
                 if (message.Type == MessageCategory.CertificateRequest && message.DocumentRequest != null)
                 {
+                    await conn.ExecuteAsync("DELETE FROM Message_DocumentRequest WHERE SubscriptionId = ? And MessageId = ?", sub, dto.Id);
                     var adto = new MessageDocumentRequestDto(sub, dto.Id, message.DocumentRequest);
                     await conn.InsertAsync(adto);
                 }
                 if (message.Type == MessageCategory.Appointment && message.Appointment != null)
                 {
+                    await conn.ExecuteAsync("DELETE FROM Message_Appointment WHERE SubscriptionId = ? And MessageId = ?", sub, dto.Id);
                     var adto = new MessageAppointmentDto(sub, dto.Id, message.Appointment);
                     await conn.InsertAsync(adto);
                 }
                 if (message.Type == MessageCategory.Reregistration && message.Reregistration != null && studentReregistrations != null)
                 {
+                    await conn.ExecuteAsync("DELETE FROM Message_Reregistration WHERE SubscriptionId = ? And MessageId = ?", sub, dto.Id);
+                    await conn.ExecuteAsync("DELETE FROM Student_Reregistration WHERE SubscriptionId = ? And MessageId = ?", sub, dto.Id);
                     var rdto = new MessageReregistrationDto(sub, dto.Id, message.Reregistration);
                     await conn.InsertAsync(rdto);
                     foreach (var student in studentReregistrations)
