@@ -45,7 +45,7 @@ namespace selvaRex.Mobile.Lib.Repositories
             {
                 if (userNews.Unread)
                 {
-                    await conn.ExecuteAsync("UPDATE News_Sub Set Unread = false WHERE SubscriptionId = ? AND UId = ?", sub, uId);
+                    await conn.ExecuteAsync("UPDATE News_Sub Set Unread = false WHERE SubscriptionId IS ? AND UId = ?", sub, uId);
                 }
             }
             var category = await conn.FindAsync<NewsCategoryDto>(news.Category);
@@ -82,7 +82,7 @@ namespace selvaRex.Mobile.Lib.Repositories
             {
                 return null;
             }
-            var cat = await conn.GetAsync<NewsCategoryDto>(news.Category);
+            var cat = await conn.FindAsync<NewsCategoryDto>(news.Category);
             var category = new NewsCategory(cat);
 
             var languageList = await conn.QueryAsync<NewsLangDto>("SELECT * FROM  News_Lang WHERE UId = ?", uid);
@@ -107,7 +107,7 @@ namespace selvaRex.Mobile.Lib.Repositories
            
             int count = 0;
             var unread = "";
-            int lang = (int)Lang.Get(CultureInfo.CurrentCulture.TwoLetterISOLanguageName).Value;
+            int lang = (int)Language.Current;
             if (@params != null && @params.Params != null && @params.Params.Unread)
             {
                unread = " AND (s.Unread = true)";
@@ -119,7 +119,7 @@ namespace selvaRex.Mobile.Lib.Repositories
                 var search = "%" + @params.Params.Search.Trim() + "%";
 
                 count = await conn.ExecuteScalarAsync<int>(
-                    "SELECT COUNT(distinct s.UId) FROM News_Sub as s INNER JOIN News_Lang as l ON s.UId = l.UId AND l.Lang=? WHERE (s.SubscriptionId = ?)  "+ unread + " AND (l.Title LIKE ? OR l.Description LIKE ?)" ,lang, sub, search, search);
+                    "SELECT COUNT(distinct s.UId) FROM News_Sub as s INNER JOIN News_Lang as l ON s.UId = l.UId AND l.Lang=? WHERE (s.SubscriptionId is null or s.SubscriptionId = ?)  "+ unread + " AND (l.Title LIKE ? OR l.Description LIKE ?)" ,lang, sub, search, search);
 
                 news = await conn.QueryAsync<NewsInfoDto>(
                                     "SELECT DISTINCT n.UId, n.Category, n.Date, s.Unread, s.Likeit, n.Url FROM News as n INNER JOIN News_Sub as s ON n.UId = s.UId INNER JOIN News_Lang as l ON n.UId = l.UId AND l.Lang=?  WHERE (s.SubscriptionId is null or s.SubscriptionId = ?) " + unread + " AND (l.Title LIKE ? OR l.Description LIKE ?)" +
@@ -129,15 +129,15 @@ namespace selvaRex.Mobile.Lib.Repositories
             if (sub == null)
             {
                 count = await conn.ExecuteScalarAsync<int>(
-                    "SELECT COUNT(*) FROM News_Sub as s WHERE s.SubscriptionId IS NULL");
+                    "SELECT COUNT(*) FROM News_Sub as s WHERE s.SubscriptionId IS NULL" + unread);
                 news = await conn.QueryAsync<NewsInfoDto>(
-                                "SELECT DISTINCT n.UId, n.Category, n.Date, s.Unread, s.Likeit, n.Url FROM News as n INNER JOIN News_Sub as s ON n.UId = s.UId WHERE (s.SubscriptionId IS NULL) " +
-                                "ORDER BY Date DESC LIMIT ?,?", @params.StartIndex, @params.Limit);
+                                "SELECT DISTINCT n.UId, n.Category, n.Date, s.Unread, s.Likeit, n.Url FROM News as n INNER JOIN News_Sub as s ON n.UId = s.UId WHERE (s.SubscriptionId IS NULL) " + unread +
+                                " ORDER BY Date DESC LIMIT ?,?", @params.StartIndex, @params.Limit);
             }
             else
             {
                 count = await conn.ExecuteScalarAsync<int>(
-                   "SELECT COUNT(*) FROM News_Sub as s WHERE (s.SubscriptionId is null or s.SubscriptionId = ?) "+ unread, sub);
+                   "SELECT COUNT(DISTINCT s.UId) FROM News_Sub as s WHERE (s.SubscriptionId is null or s.SubscriptionId = ?) "+ unread, sub);
 
                 news = await conn.QueryAsync<NewsInfoDto>(
                                     "SELECT DISTINCT n.UId, n.Category, n.Date, s.Unread, s.Likeit, n.Url FROM News as n INNER JOIN News_Sub as s ON n.UId = s.UId WHERE (s.SubscriptionId is null or s.SubscriptionId = ?) "+unread +
@@ -151,7 +151,7 @@ namespace selvaRex.Mobile.Lib.Repositories
             var cats = await conn.QueryAsync<NewsCategoryDto>("SELECT * FROM News_Category");
             var categories = cats.Select(x=>new NewsCategory(x));
 
-            var emptyCategory = new NewsCategory();
+            var emptyCategory = new NewsCategory((NewsCategoryDto)null);
             Func<int, NewsCategory> getCategory = (code) =>
             {
                 return categories.FirstOrDefault(x => x.Code == code) ?? emptyCategory;
@@ -215,7 +215,7 @@ namespace selvaRex.Mobile.Lib.Repositories
         {
             var result =
                 await conn.ExecuteScalarAsync<int>(
-                    "SELECT COUNT(*) FROM News WHERE  SubscriptionId = ? AND  Unread = true", sub);
+                    "SELECT COUNT(*) FROM News_Sub WHERE  SubscriptionId = ? AND  Unread = true", sub);
             return result;
         }
 
