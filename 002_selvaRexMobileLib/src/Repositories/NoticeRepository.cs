@@ -133,7 +133,7 @@ namespace selvaRex.Mobile.Lib.Repositories
                 {
                     m.Unread = unreadId.Unread;
                     var dto = new NoticeDto(unreadId.Id, sub, m);
-                    await conn.ExecuteAsync("update Notice set Date=?, Category=?, Content=? where Id = ?", m.Date, m.Category.Code, m.Content, unreadId.Id);
+                    await conn.ExecuteAsync("update Notice set Date=?, Category=?, Content=? where Id = ?", m.Date, m.Category?.Code ?? 0, m.Content, unreadId.Id);
                 }
 
                 return m.Unread ? MessageProcessResult.Changes(1) : MessageProcessResult.NoChanges; ;
@@ -162,7 +162,7 @@ namespace selvaRex.Mobile.Lib.Repositories
                 {
                     if (studPair.Value == null) continue;
 
-                    foreach (var cat in studPair.Value.Select(x => x.Category))
+                    foreach (var cat in studPair.Value.Select(x => x.Category).Where(c => c != null))
                     {
                         if (!categories.ContainsKey(cat.Code))
                         {
