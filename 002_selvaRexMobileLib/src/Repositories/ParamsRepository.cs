@@ -58,7 +58,14 @@ namespace selvaRex.Mobile.Lib.Repositories
                     return (T)(object)value;
                 }
 
-                val = JsonSerializer.Deserialize<T>(value);
+                try
+                {
+                    val = JsonSerializer.Deserialize<T>(value);
+                }
+                catch (JsonException)
+                {
+                    val = JsonSerializer.Deserialize<T>("\"" + value + "\"");
+                }
             }
             return val;
         }
