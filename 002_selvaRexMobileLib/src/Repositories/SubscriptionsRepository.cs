@@ -333,6 +333,16 @@ public class SubscriptionsRepository
         {
             if (sub == null) return true;
 
+            // keep the current records so they can be put back if re-adding fails
+            var oldSub = await conn.FindAsync<SubscriptionDto>(sub.Id);
+            var oldStudents = await GetStudentsAsync(sub.Id);
+            var oldTeachers = await GetTeachersAsync(sub.Id);
+            var oldSubExtraData = await GetSubscriptionExtraDataAsync(sub.Id);
+            var oldChildExtraData = await GetChildExtraDataAsync(sub.Id);
+            var oldTeacherExtraData = await GetTeacherExtraDataAsync(sub.Id);
+            var oldMatieres = await GetMatieresAsync(sub.Id);
+            var oldFeatures = await GetFeaturesAsync(sub.Id);
+
             // delete the subscription record
             _ = await conn.DeleteAsync<SubscriptionDto>(sub.Id);
 
@@ -358,7 +368,31 @@ public class SubscriptionsRepository
             _ = await conn.ExecuteAsync("DELETE FROM Feature WHERE SubscriptionId = ?", sub.Id);
 
             // add all records
-            return await AddSubscriptionAsync(sub);
+            if (await AddSubscriptionAsync(sub)) return true;
+
+            // put the previous records back
+            var addMessage = StatusMessage;
+            _ = await conn.DeleteAsync<SubscriptionDto>(sub.Id);
+            _ = await conn.ExecuteAsync("DELETE FROM Student WHERE SubscriptionId = ?", sub.Id);
+            _ = await conn.ExecuteAsync("DELETE FROM Teacher WHERE SubscriptionId = ?", sub.Id);
+            _ = await conn.ExecuteAsync("DELETE FROM SubscriptionExtraData WHERE SubscriptionId = ?", sub.Id);
+            _ = await conn.ExecuteAsync("DELETE FROM ChildExtraData WHERE SubscriptionId = ?", sub.Id);
+            _ = await conn.ExecuteAsync("DELETE FROM TeacherExtraData WHERE SubscriptionId = ?", sub.Id);
+            _ = await conn.ExecuteAsync("DELETE FROM TeacherMatiere WHERE SubscriptionId = ?", sub.Id);
+            _ = await conn.ExecuteAsync("DELETE FROM Feature WHERE SubscriptionId = ?", sub.Id);
+            if (oldSub != null)
+            {
+                await conn.InsertAsync(oldSub);
+            }
+            await conn.InsertAllAsync(oldStudents, true);
+            await conn.InsertAllAsync(oldTeachers, true);
+            await conn.InsertAllAsync(oldSubExtraData, true);
+            await conn.InsertAllAsync(oldChildExtraData, true);
+            await conn.InsertAllAsync(oldTeacherExtraData, true);
+            await conn.InsertAllAsync(oldMatieres, true);
+            await conn.InsertAllAsync(oldFeatures, true);
+            StatusMessage = addMessage;
+            return false;
         }
         catch (Exception ex)
         {
@@ -1296,7 +1330,7 @@ public class SubscriptionsRepository
     {
         try
         {
-            Guid id = await conn.ExecuteScalarAsync<Guid>("Select Id From Subscription Limit 1");
+            Guid? id = await conn.ExecuteScalarAsync<Guid?>("Select Id From Subscription Limit 1");
             return id;
         }
         catch (Exception ex)
