@@ -48,7 +48,7 @@ namespace selvaRex.Mobile.Lib.Repositories
 				{
 					var b = await StorageService.FileExists(sub, FolderName, doc.Type == "h" ? getAttachmentFileName(doc.DownloadId, doc.StudentId) : getAttachmentShareFileName(doc.DownloadId, doc.StudentId));
 
-					if (b)
+					if (!b)
 					{
 						result.Add(doc);
 					}
@@ -78,9 +78,9 @@ namespace selvaRex.Mobile.Lib.Repositories
 		}
 		private async Task<IEnumerable<TextbookDocumentsCount>> GetDocumentsCount(Guid sub, Guid studentId)
 		{
-			var sql = "SELECT  d.TextbookId, Count(*) as Count " +
+			var sql = "SELECT  t.UId, Count(*) as Count " +
 				" FROM Textbook_Document AS d INNER JOIN Textbook AS t ON d.TextbookId = t.Id " +
-				" WHERE t.SubscriptionId = ? AND t.StudentId = ? GROUP BY d.TextbookId ";
+				" WHERE t.SubscriptionId = ? AND t.StudentId = ? GROUP BY t.UId ";
 
 			return await conn.QueryAsync<TextbookDocumentsCount>(sql, sub, studentId);
 		}
