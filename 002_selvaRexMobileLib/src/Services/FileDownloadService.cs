@@ -22,7 +22,7 @@ public class FileDownloadService : IDownloadFileService
     {
         try
         {
-            HttpClient client = new();
+            HttpClient client = Client;
 
             HttpResponseMessage response =
                         await client.GetAsync($"{fileUrl}?v={Random.Shared.Next(9999)}",
@@ -53,7 +53,7 @@ public class FileDownloadService : IDownloadFileService
 
                     totalRead += read;
 
-                    progress?.Report((totalRead * 1d) / (totalData * 1d));
+                    if (totalData > 0) progress?.Report((totalRead * 1d) / (totalData * 1d));
                 }
             } while (isMoreDataToRead);
 
@@ -69,9 +69,11 @@ public class FileDownloadService : IDownloadFileService
     public async Task<string> DownloadFileAsync(string fileUrl, IProgress<double> progress,
                                                 CancellationToken token)
     {
+        string filePath = null;
+
         try
         {
-            HttpClient client = new();
+            HttpClient client = Client;
 
             HttpResponseMessage response =
                         await client.GetAsync($"{fileUrl}?v={Random.Shared.Next(9999)}",
@@ -82,7 +84,7 @@ public class FileDownloadService : IDownloadFileService
 
             long totalData = response.Content.Headers.ContentLength ?? -1;
 
-            string filePath = Path.GetTempFileName();
+            filePath = Path.GetTempFileName();
 
             using FileStream fileStream = new(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None, bufferSize);
             using Stream stream = await response.Content.ReadAsStreamAsync(token);
@@ -104,7 +106,7 @@ public class FileDownloadService : IDownloadFileService
 
                     totalRead += read;
 
-                    progress?.Report((totalRead * 1d) / (totalData * 1d));
+                    if (totalData > 0) progress?.Report((totalRead * 1d) / (totalData * 1d));
                 }
             } while (isMoreDataToRead);
 
@@ -112,6 +114,7 @@ public class FileDownloadService : IDownloadFileService
         }
         catch (Exception)
         {
+            if (filePath is not null) File.Delete(filePath);
             return null;
         }
     }
