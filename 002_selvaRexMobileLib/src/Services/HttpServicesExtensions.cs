@@ -20,7 +20,7 @@ internal static class HttpServicesExtensions
         }
         catch (Exception ex)
         {
-            return default;
+            throw;
         }
     }
 
