@@ -115,6 +115,10 @@ public sealed class NotificationService : INotificationService
 
             return;
         }
+        catch (Exception ex)
+        {
+            System.Diagnostics.Debug.WriteLine(ex);
+        }
         finally
         {
             _semaphore.Release(); // Release the semaphore in finally block to ensure it's always released
