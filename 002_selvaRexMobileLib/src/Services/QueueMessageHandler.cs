@@ -11,6 +11,7 @@ public class QueueMessageHandlerService
     private EventingBasicConsumer consumer;
     private static string consumerTag;
 
+    private readonly object connectLock = new();
     private bool isRunning;
     private bool isPaused;
     private bool isStopped;
@@ -62,11 +63,13 @@ public class QueueMessageHandlerService
 
     private void ConnectAndConsume() 
     {
-        if (isRunning) return;
+        lock (connectLock)
+        {
+            if (isRunning) return;
+            isRunning = true;
+        }
 
         var backgroundTask = Task.Run(async () => {
-            isRunning = true;
-
             while (isRunning && !isStopped)
             {
                 try {
@@ -81,12 +84,14 @@ public class QueueMessageHandlerService
                     break;
                 }
                 catch (Exception) {
+                    try { connection?.Dispose(); } catch { }
+                    connection = null;
                     await Task.Delay(TimeSpan.FromSeconds(10));
                 }
             }
             return;
         }).ContinueWith(_ => { 
-            connection.ConnectionShutdown += OnConnectionShutdown;
+            if (connection is not null) connection.ConnectionShutdown += OnConnectionShutdown;
             isRunning = false;
         });
     }
@@ -148,7 +153,9 @@ public class QueueMessageHandlerService
     {
         TaskCompletionSource<ProcessMessageEventArgs> processMessageTask = new();
 
-        ProcessMessageHandler?.Invoke(message, processMessageTask);
+        var handler = ProcessMessageHandler;
+        if (handler is null) processMessageTask.TrySetResult(new ProcessMessageEventArgs { Success = false });
+        else handler.Invoke(message, processMessageTask);
 
         var processMessageEventArgs = await processMessageTask.Task;
 
@@ -174,10 +181,14 @@ public class QueueMessageHandlerService
 
         if (consumer is not null) consumer.Received -= ConsumeMessageAsync;
 
-        channel?.Close();
-        channel?.Dispose();
-        connection?.Close();
-        connection?.Dispose();
+        try
+        {
+            channel?.Close();
+            channel?.Dispose();
+            connection?.Close();
+            connection?.Dispose();
+        }
+        catch { }
     }
 }
 
