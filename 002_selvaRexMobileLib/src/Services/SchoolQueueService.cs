@@ -35,6 +35,8 @@ public class SchoolQueueService
 
     IModel channel;
 
+    IConnection connection;
+
     public IModel GetChannel()
     {
         try
@@ -52,12 +54,15 @@ public class SchoolQueueService
                     RequestedHeartbeat = TimeSpan.FromSeconds(30)
                 }.CreateConnection();
 
+                this.connection = connection;
                 this.channel = connection.CreateModel();
                 return channel;
             }
 
             if (!this.channel.IsOpen)
             {
+                this.channel.Dispose();
+                this.connection?.Dispose();
                 IConnection connection = new ConnectionFactory()
                 {
                     ClientProvidedName = $"Mobile {this.Session.RegistrationId:N}",
@@ -69,6 +74,7 @@ public class SchoolQueueService
                     RequestedHeartbeat = TimeSpan.FromSeconds(30)
                 }.CreateConnection();
 
+                this.connection = connection;
                 this.channel = connection.CreateModel();
             }
 
