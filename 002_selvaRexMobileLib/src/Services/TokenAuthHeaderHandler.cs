@@ -37,13 +37,13 @@ public class TokenAuthHeaderHandler : DelegatingHandler
             request.Headers.Add("x-sub", session.CurrentSubscription.Id.ToString());
         }
 
+        var requestClone = await CloneHttpRequestMessageAsync(request);
         try
         {
             return await base.SendAsync(request, cancellationToken);
         }
         catch (ObjectDisposedException)
         {
-            var requestClone = await CloneHttpRequestMessageAsync(request);
             return await base.SendAsync(requestClone, cancellationToken);
         }
         catch (Exception ex)
@@ -60,6 +60,7 @@ public class TokenAuthHeaderHandler : DelegatingHandler
 
         if (req.Content is not null)
         {
+            await req.Content.LoadIntoBufferAsync().ConfigureAwait(false);
             await req.Content.CopyToAsync(ms).ConfigureAwait(false);
             ms.Position = 0;
             clone.Content = new StreamContent(ms);
