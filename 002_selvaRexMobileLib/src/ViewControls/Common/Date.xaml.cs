@@ -6,10 +6,10 @@ namespace selvaRex.Mobile.Lib.ViewControls.Common;
 public partial class Date : VerticalStackLayout
 {
     public static readonly BindableProperty TextColorProperty
-            = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(ButtonEx));
+            = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Date));
 
     public static readonly BindableProperty ValueProperty
-           = BindableProperty.Create(nameof(Value), typeof(DateTime), typeof(Date), null, BindingMode.TwoWay, propertyChanged: ValueChanged);
+           = BindableProperty.Create(nameof(Value), typeof(DateTime?), typeof(Date), null, BindingMode.TwoWay, propertyChanged: ValueChanged);
     public Date()
 	{
 		InitializeComponent();
