@@ -1,5 +1,6 @@
 using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Extensions;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Platform;
 using System;
 using System.Runtime.CompilerServices;
@@ -56,7 +57,7 @@ public partial class EntryStepper : StackLayout
         step2.Text = string.Empty;
         step2.IsEnabled = true;
 
-        await Task.Run(() =>
+        await MainThread.InvokeOnMainThreadAsync(() =>
         {
             step2.Focus();
 
@@ -76,7 +77,7 @@ public partial class EntryStepper : StackLayout
         step3.IsEnabled = false;
         step4.IsEnabled = false;
 
-        await Task.Run(() =>
+        await MainThread.InvokeOnMainThreadAsync(() =>
         {
             step1.Focus();
 
@@ -88,7 +89,7 @@ public partial class EntryStepper : StackLayout
         step3.Text = string.Empty;
         step3.IsEnabled = true;
 
-        await Task.Run(() =>
+        await MainThread.InvokeOnMainThreadAsync(() =>
         {
             step3.Focus();
         });
@@ -105,7 +106,7 @@ public partial class EntryStepper : StackLayout
         step3.IsEnabled = false;
         step4.IsEnabled = false;
 
-        await Task.Run(() =>
+        await MainThread.InvokeOnMainThreadAsync(() =>
         {
             step2.Focus();
 
@@ -117,7 +118,7 @@ public partial class EntryStepper : StackLayout
         step4.Text = string.Empty;
         step4.IsEnabled = true;
 
-        await Task.Run(() =>
+        await MainThread.InvokeOnMainThreadAsync(() =>
         {
             step4.Focus();
 
@@ -132,7 +133,7 @@ public partial class EntryStepper : StackLayout
         step3.IsEnabled = true;
         step4.IsEnabled = false;
 
-        await Task.Run(() =>
+        await MainThread.InvokeOnMainThreadAsync(() =>
         {
             step3.Focus();
 
@@ -150,7 +151,7 @@ public partial class EntryStepper : StackLayout
     {
         step4.Text = string.Empty;
 
-        await Task.Run(() =>
+        await MainThread.InvokeOnMainThreadAsync(() =>
         {
             step4.Focus();
 
