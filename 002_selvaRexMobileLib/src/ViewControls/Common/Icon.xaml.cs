@@ -82,7 +82,7 @@ public partial class Icon : ImageButton
     }
 
     public static readonly BindableProperty TappedProperty =
-        BindableProperty.Create(nameof(Tapped), typeof(ICommand), typeof(MessageIndicator), null);
+        BindableProperty.Create(nameof(Tapped), typeof(ICommand), typeof(Icon), null);
 
     public ICommand Tapped
     {
