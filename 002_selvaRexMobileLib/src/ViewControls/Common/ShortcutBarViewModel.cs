@@ -22,6 +22,8 @@ namespace selvaRex.Mobile.Lib.ViewControls.Common
         private readonly ShortcutItem rightArrow;
         private ItemsShown itemsShown;
         private bool publicItemsVisible = true;
+        private bool contactVisible = true;
+        private bool linksVisible = true;
 
         [ObservableProperty]
         private bool barVisible;
@@ -126,7 +128,7 @@ namespace selvaRex.Mobile.Lib.ViewControls.Common
         internal async Task Initialize()
         {
             var item = this.publicItems.ElementAt(0);
-            item.Visible = await StorageService.FileExists("contact", $"contact.{Helpers.LocalizationResourceManager.Instance.CurrentLanguage}.html");
+            item.Visible = this.contactVisible && await StorageService.FileExists("contact", $"contact.{Helpers.LocalizationResourceManager.Instance.CurrentLanguage}.html");
             item = this.publicItems.ElementAt(1);
             item.Visible = await this.repositories.Params.ExistsAndNotEmpty("location");
             item = this.publicItems.ElementAt(2);
@@ -141,39 +143,47 @@ namespace selvaRex.Mobile.Lib.ViewControls.Common
             this.BarVisible = this.session.CurrentSubscription == null && this.publicItemsVisible || this.session.CurrentSubscription != null;
             this.itemsShown = this.session.CurrentSubscription == null ? ItemsShown.Public : ItemsShown.Private;
             item = this.privateItems.ElementAt(2);
-            item.Visible = this.session.CurrentSubscription != null && await this.repositories.Links.HasLinks(this.session.CurrentSubscription.Id);
+            item.Visible = this.linksVisible && this.session.CurrentSubscription != null && await this.repositories.Links.HasLinks(this.session.CurrentSubscription.Id);
             this.UpdateButtonVisibility();
             this.OnPropertyChanged(nameof(this.VisibleItems));
         }
 
         internal void SetContactVisible(bool visible)
         {
+            this.contactVisible = visible;
             this.publicItems.ElementAt(0).Visible = visible;
+            this.OnPropertyChanged(nameof(this.VisibleItems));
         }
 
         internal void SetMenuVisible(bool visible)
         {
             this.privateItems.ElementAt(0).Visible = visible;
+            this.OnPropertyChanged(nameof(this.VisibleItems));
         }
 
         internal void SetNewsVisible(bool visible)
         {
             this.privateItems.ElementAt(1).Visible = visible;
+            this.OnPropertyChanged(nameof(this.VisibleItems));
         }
 
         internal void SetLinksVisible(bool visible)
         {
+            this.linksVisible = visible;
             this.privateItems.ElementAt(2).Visible = visible;
+            this.OnPropertyChanged(nameof(this.VisibleItems));
         }
 
         internal void SetSettingsVisible(bool visible)
         {
             this.privateItems.ElementAt(3).Visible = visible;
+            this.OnPropertyChanged(nameof(this.VisibleItems));
         }
 
         internal void SetAboutVisible(bool visible)
         {
             this.privateItems.ElementAt(4).Visible = visible;
+            this.OnPropertyChanged(nameof(this.VisibleItems));
         }
 
         private void UpdateButtonVisibility()
