@@ -54,7 +54,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
             ShowBusyIndicator = true;
             visibleDates = obj;
             ReadOnlyCollection<DateTime> dateTimeCollection = (obj as SchedulerQueryAppointmentsEventArgs).VisibleDates;
-            var events = await Repositories.Events.GetList(Session.CurrentSubscription.Id, dateTimeCollection).ConfigureAwait(false);
+            var events = await Repositories.Events.GetList(Session.CurrentSubscription.Id, dateTimeCollection);
             foreach (var data in events)
             {
                 if (!Events.Any(x => Equals(x.Id, data.Id)))
