@@ -138,9 +138,6 @@ public partial class AttendancePageViewModel : AppViewModelBase
                 }
             }
         }
-        catch (Exception)
-        {
-        }
         finally
         {
             MessageEmptyVisible = Datasource?.Count == 0;
@@ -204,6 +201,7 @@ public partial class AttendancePageViewModel : AppViewModelBase
     [RelayCommand]
     private async Task Refresh()
     {
+        var failed = false;
         try
         {
             if (Session.CurrentSubscription != null && connectivity.NetworkAccess == NetworkAccess.Internet)
@@ -222,10 +220,18 @@ public partial class AttendancePageViewModel : AppViewModelBase
         }
         catch (Exception)
         {
+            failed = true;
         }
         finally
         {
-            await SetNoneIndicator();
+            if (failed)
+            {
+                await SetErrorIndicator(Language.Resources("ErrorOccurred").ToString());
+            }
+            else
+            {
+                await SetNoneIndicator();
+            }
         }
     }
 }
