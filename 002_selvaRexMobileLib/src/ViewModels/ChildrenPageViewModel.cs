@@ -1,3 +1,4 @@
+using Microsoft.Maui.Controls;
 using Microsoft.Maui.Networking;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.Input;
@@ -51,8 +52,13 @@ public partial class ChildrenPageViewModel : AppViewModelBase
                 }
             }       
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            var page = Application.Current?.MainPage;
+            if (page != null)
+            {
+                await page.DisplayAlert("Error", ex.Message, "OK");
+            }
         }
         finally
         {
