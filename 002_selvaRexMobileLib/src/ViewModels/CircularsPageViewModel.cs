@@ -149,6 +149,10 @@ namespace selvaRex.Mobile.Lib.ViewModels
                     }
                     catch (Exception ex)
                     {
+#if DEBUG
+                        Debugger.Break();
+#endif
+                        await LoadData();
                     }
                 }
             }
