@@ -105,7 +105,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
                                 return;
                             }
 
-                            Message = response1.Message;
+                            Message = reslt?.Message ?? response1.Message;
                             return;
                         }
 
@@ -115,6 +115,10 @@ namespace selvaRex.Mobile.Lib.ViewModels
                     {
                         Message = checkResponse.Message;
                     }
+                }
+                else
+                {
+                    await SetNoneIndicator();
                 }
             }
             catch (Exception)
@@ -127,7 +131,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
             finally
             {
                 if (!string.IsNullOrEmpty(Message))
-                    SetNoneIndicator();
+                    await SetNoneIndicator();
 
                 inProcess = false;
             }
