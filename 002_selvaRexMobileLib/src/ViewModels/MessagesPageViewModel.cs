@@ -72,9 +72,12 @@ public partial class MessagesPageViewModel : AppViewModelBase
       newMessageBarItem = GetControleValue<BindableToolbarItem>("newMessageBarItem");
 
       Title = Session.CurrentSubscription?.GetFeatureTitle(FeatureEnum.Messages);
-      NewMessageIsVisible = await Repositories.Messages.CanSendMessages(Session.CurrentSubscription.Id);
-      RequestDocumentsIsVisible = await Repositories.Messages.CanRequestDocuments(Session.CurrentSubscription.Id);
-      MakeAppointmentsBarIsVisible = await Repositories.Messages.CanMakeAppointments(Session.CurrentSubscription.Id);
+      if (Session.CurrentSubscription is not null)
+      {
+         NewMessageIsVisible = await Repositories.Messages.CanSendMessages(Session.CurrentSubscription.Id);
+         RequestDocumentsIsVisible = await Repositories.Messages.CanRequestDocuments(Session.CurrentSubscription.Id);
+         MakeAppointmentsBarIsVisible = await Repositories.Messages.CanMakeAppointments(Session.CurrentSubscription.Id);
+      }
       newMessageBarItem.IsVisible = NewMessageIsVisible || RequestDocumentsIsVisible || MakeAppointmentsBarIsVisible;
 
       Session.StatusChanged += StatusChanged;
