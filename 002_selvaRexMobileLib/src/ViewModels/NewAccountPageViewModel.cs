@@ -79,7 +79,7 @@ public partial class NewAccountPageViewModel : AppViewModelBase
                         }
                         else
                         {
-                            await SetErrorIndicator(response.Message);
+                            await SetErrorIndicator(subscItem.Message);
                         }
                     }
                 }
@@ -128,7 +128,7 @@ public partial class NewAccountPageViewModel : AppViewModelBase
                         }
                         else
                         {
-                            await SetErrorIndicator(response.Message);
+                            await SetErrorIndicator(subscItem.Message);
                         }
                     }
                 }
