@@ -92,11 +92,12 @@ public partial class NewMessagePageViewModel : AppViewModelBase
 
         if (file != null)
         {
+            using var stream = await file.OpenReadAsync();
             var attachment = new MessageAttachment()
             {
                 Name = file.FileName,
                 ContentType = file.ContentType,
-                Content = (await file.OpenReadAsync()).ReadToEnd(),
+                Content = stream.ReadToEnd(),
             };
             Attachments.Add(attachment);
         }
@@ -113,11 +114,12 @@ public partial class NewMessagePageViewModel : AppViewModelBase
 
         if (file != null)
         {
+            using var stream = await file.OpenReadAsync();
             var attachment = new MessageAttachment()
             {
                 Name = file.FileName,
                 ContentType = file.ContentType,
-                Content = (await file.OpenReadAsync()).ReadToEnd(),
+                Content = stream.ReadToEnd(),
             };
             Attachments.Add(attachment);
         }
@@ -133,11 +135,12 @@ public partial class NewMessagePageViewModel : AppViewModelBase
 
         if (file != null)
         {
+            using var stream = await file.OpenReadAsync();
             var attachment = new MessageAttachment()
             {
                 Name = file.FileName,
                 ContentType = file.ContentType,
-                Content = (await file.OpenReadAsync()).ReadToEnd(),
+                Content = stream.ReadToEnd(),
             };
             Attachments.Add(attachment);
         }
