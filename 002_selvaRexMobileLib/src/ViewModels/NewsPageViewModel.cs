@@ -48,7 +48,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
 
 
             await SetLoadingIndicator(Loading);
-            await AddItems(0, PageSize);
+            await ReloadItems();
             await SetNoneIndicator();
 
 
@@ -67,7 +67,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
                     {
                         if (args.Batch.Index == args.Batch.Count)
                         {
-                            await AddItems(0, PageSize);
+                            await ReloadItems();
                             await SetNoneIndicator();
 
                             return;
@@ -125,13 +125,13 @@ namespace selvaRex.Mobile.Lib.ViewModels
                         }
                     }
                     else
-                        await AddItems(0, PageSize);
+                        await ReloadItems();
 
                 }
                 catch (Exception ex)
                 {
                     System.Diagnostics.Debugger.Break();
-                    await AddItems(0, PageSize);
+                    await ReloadItems();
                 }
             }
         }
@@ -164,7 +164,7 @@ namespace selvaRex.Mobile.Lib.ViewModels
         private async void StatusChanged(bool status)
         {
             if (status)
-                await AddItems(0, PageSize);
+                await ReloadItems();
 
         }
 
@@ -183,13 +183,27 @@ namespace selvaRex.Mobile.Lib.ViewModels
                 }
                     
             }
-            catch
+            catch (Exception ex)
             {
-
+                System.Diagnostics.Debug.WriteLine(ex);
+                isFooterLoaded = false;
             }
             finally
             {
                 IsBusy = false;
+                loadingSemaphore.Release();
+            }
+        }
+
+        private async Task ReloadItems()
+        {
+            await loadingSemaphore.WaitAsync();
+            try
+            {
+                await AddItems(0, PageSize);
+            }
+            finally
+            {
                 loadingSemaphore.Release();
             }
         }
