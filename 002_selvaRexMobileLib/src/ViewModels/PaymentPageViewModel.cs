@@ -139,7 +139,7 @@ public partial class PaymentPageViewModel : AppViewModelBase
 
                 var response = await Services.DataService.GetPayments();
 
-                if (response != null && response.Ok && response.Value != null)
+                if (response != null && response.Ok && response.Value != null && Session.CurrentSubscription != null)
                 {
                     await Repositories.Invoices.Update(Session.CurrentSubscription.Id, response.Value);
                     await LoadData();
