@@ -23,9 +23,16 @@ namespace selvaRex.Mobile.Lib.ViewModels
         {
             if (Guid.TryParse(Param.ToString(), out Guid id))
             {
-                Model = await Repositories.News.Get(Session.CurrentSubscription?.Id, id);
-                IsLikeIt = Model?.Likeit == true;
-                Title = Model?.Title?.ToString();
+                try
+                {
+                    Model = await Repositories.News.Get(Session.CurrentSubscription?.Id, id);
+                    IsLikeIt = Model?.Likeit == true;
+                    Title = Model?.Title?.ToString();
+                }
+                catch (Exception)
+                {
+                    Title = "Article introuvable!";
+                }
             }
             else
             {
@@ -113,15 +120,15 @@ namespace selvaRex.Mobile.Lib.ViewModels
             {
                 pdfDocument.Save(fs);
                 pdfDocument.Close();
-
-                ShareFile shareFile = new ShareFile(filename, "application/pdf") { FileName = Path.GetFileName(filename) };
-
-                await Share.Default.RequestAsync(new ShareFileRequest
-                {
-                    Title = Model.ToString(),
-                    File = shareFile
-                });
             }
+
+            ShareFile shareFile = new ShareFile(filename, "application/pdf") { FileName = Path.GetFileName(filename) };
+
+            await Share.Default.RequestAsync(new ShareFileRequest
+            {
+                Title = Model.ToString(),
+                File = shareFile
+            });
         }
     }
 }
