@@ -138,13 +138,11 @@ public partial class TeachersPageViewModel : AppViewModelBase
 					this.UpdateSelection();
 				}
 			}
+			await this.SetNoneIndicator();
 		}
 		catch (Exception ex)
 		{
-		}
-		finally
-		{
-			await this.SetNoneIndicator();
+			await this.SetErrorIndicator(Language.Resources("ErrorOccurred").ToString());
 		}
 	}
 
