@@ -63,6 +63,8 @@ public partial class FileViewerPage : ContentPage
             {
                 _loadingIndicator.IsRunning = false;
                 _loadingIndicator.IsVisible = false;
+                if (t.IsFaulted)
+                    _ = Toast.Make("Impossible d'afficher le fichier", ToastDuration.Long).Show();
             });
         });
     }
@@ -76,7 +78,7 @@ public partial class FileViewerPage : ContentPage
             if (!string.IsNullOrEmpty(fileExtension) && ".pdf.jpg.jpeg.png.webp.docx".Contains(fileExtension))
             {
                 // Téléchargez le fichier depuis l'URL
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
 
                 try
                 {
@@ -160,7 +162,7 @@ public partial class FileViewerPage : ContentPage
         catch (Exception)
         {
 
-            await Shell.Current.Navigation.PopAsync();
+            await MainThread.InvokeOnMainThreadAsync(async () => await Shell.Current.Navigation.PopAsync());
         }
 
     }
@@ -203,11 +205,11 @@ public partial class FileViewerPage : ContentPage
         using (FileStream inputFileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
         {
             // Charge le document Word depuis le fichier
-            WordDocument wordDocument = new WordDocument(inputFileStream, FormatType.Docx);
+            using WordDocument wordDocument = new WordDocument(inputFileStream, FormatType.Automatic);
 
             // Convertir le document Word en PDF
-            DocIORenderer renderer = new DocIORenderer();
-            PdfDocument pdfDocument = renderer.ConvertToPDF(wordDocument);
+            using DocIORenderer renderer = new DocIORenderer();
+            using PdfDocument pdfDocument = renderer.ConvertToPDF(wordDocument);
             var pdfStream = new MemoryStream();
             pdfDocument.Save(pdfStream);
             pdfStream.Position = 0;

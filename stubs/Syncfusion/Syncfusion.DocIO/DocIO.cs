@@ -142,7 +142,7 @@ namespace Syncfusion.Pdf
     }
 
     // Writes a PDF 1.4 file: one page per PdfPage, its lines in Helvetica.
-    public class PdfDocument
+    public class PdfDocument : IDisposable
     {
         public PdfPageCollection Pages { get; } = new();
 
@@ -179,5 +179,6 @@ namespace Syncfusion.Pdf
 
         public void Close() { }
         public void Close(bool completely) { }
+        public void Dispose() { }
     }
 }
