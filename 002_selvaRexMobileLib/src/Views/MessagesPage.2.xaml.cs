@@ -23,7 +23,7 @@ public partial class MessagesPage : ContentPage
             catch (Exception ex)
             {
                 Debug.SendError($"LoadMessagesAction : {ex}");
-                throw new Exception($"Impossible de charger les messages : {ex.Message}", ex);
+                await DisplayAlert("Erreur", $"Impossible de charger les messages : {ex.Message}", "OK");
             }
 
         });
