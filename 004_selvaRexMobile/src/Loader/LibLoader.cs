@@ -91,7 +91,7 @@ namespace selvaRex.Mobile.Loader
             await logger.LogAsync("Start Loading Lib");
             serviceContainer.Reset();
 
-            if (new Version(VersionTracking.CurrentVersion) < GetLibVersion())
+            if (GetLibVersion() == null || new Version(VersionTracking.CurrentVersion) < GetLibVersion())
             {
                 if (LibExists(libPath))
                 {
@@ -159,8 +159,16 @@ namespace selvaRex.Mobile.Loader
             var rnd = new Random();
             using var response = await client.GetAsync($"{url}?v={rnd.Next(100)}");
             response.EnsureSuccessStatusCode();
-            using (var fileStream = new FileStream(tempFilePath, FileMode.Create))
-                await response.Content.CopyToAsync(fileStream);
+            try
+            {
+                using (var fileStream = new FileStream(tempFilePath, FileMode.Create))
+                    await response.Content.CopyToAsync(fileStream);
+            }
+            catch (Exception)
+            {
+                File.Delete(tempFilePath);
+                throw;
+            }
             await ExtractLibFile(tempFilePath);
             await logger.LogAsync("ExtractLibFile Ok");
         }
@@ -265,7 +273,7 @@ namespace selvaRex.Mobile.Loader
                     client.BaseAddress = new Uri($"{url}api/update/");
                     client.DefaultRequestHeaders.Add("api-version", "1.0");
                     client.DefaultRequestHeaders.Add("x-api-key", settings.ApiKey);
-                    HttpResponseMessage response = await client.PostAsJsonAsync($"checkupdate", request);
+                    using HttpResponseMessage response = await client.PostAsJsonAsync($"checkupdate", request);
                     if (response.IsSuccessStatusCode)
                     {
                         UpdateInfoResponse result = await response.Content.ReadAsAsync<UpdateInfoResponse>();
@@ -371,6 +379,7 @@ namespace selvaRex.Mobile.Loader
                     ClearDirectory(libPath);
                     CopyDirectory(libtmpPath, libPath);
                     ClearDirectory(libtmpPath);
+                    throw;
                 }
                 finally
                 {
