@@ -23,6 +23,7 @@ namespace selvaRex.Mobile.Loader
         public void Reset()
         {
             serviceCollection.Clear();
+            (libServiceProvider as IDisposable)?.Dispose();
             libServiceProvider = null;
         }
 
@@ -70,6 +71,8 @@ namespace selvaRex.Mobile.Loader
 
         public void BuildContainer()
         {
+            (primaryProvider as IDisposable)?.Dispose();
+            (libServiceProvider as IDisposable)?.Dispose();
             primaryProvider = builder.Services.BuildServiceProvider();
             libServiceProvider = serviceCollection.BuildServiceProvider();
         }
