@@ -191,6 +191,10 @@ public partial class MessageIndicator : Grid
                         _ => null,
                     };
                 }
+                else
+                {
+                    (bindable as MessageIndicator).icon.Source = (bindable as MessageIndicator).CustomIcon;
+                }
             }
         }
     }
