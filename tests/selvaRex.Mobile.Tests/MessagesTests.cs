@@ -62,6 +62,20 @@ public class MessagesTests(AppFixture app)
         await AppFixture.WaitFor("Votre rendez-vous est confirmé.");
         for (var i = 0; i < 50 && !(await app.Admin.GetStringAsync("/admin/data")).Contains("\"Type\": 200"); i++) await Task.Delay(200);
         Assert.Contains("\"Type\": 200", await app.Admin.GetStringAsync("/admin/data"));
+
+        // Read once, a message without attachments opens again offline.
+        await AppFixture.Do("back");
+        var offline = Path.Combine(app.Folder, "app", "airplane-mode");
+        File.WriteAllText(offline, "");
+        try
+        {
+            await AppFixture.Do("tap Rendez-vous avec la direction");
+            await AppFixture.WaitFor("Rendez-vous confirmé le");
+        }
+        finally
+        {
+            File.Delete(offline);
+        }
     }
 
     [Fact]

@@ -27,6 +27,12 @@ public class NewsAndMoreTests(AppFixture app)
         await AppFixture.WaitFor("remportent le tournoi");
         await AppFixture.Do("tap J'aime", "tap e804");
         await Printed(@"share file .*Tournoi sportif\.pdf");
+        // A news item pushed without a category is stored and listed.
+        var uid = Guid.NewGuid();
+        await app.Admin.PostAsJsonAsync("/admin/items/News", new { Key = uid.ToString(), Body = new { UId = uid, Date = DateTime.Now, Unread = true,
+            Content = new[] { new { Lang = 1, Title = "Sortie au musée", Description = "Visite", Author = "Direction", Content = "<p>Visite</p>" } } } }, Pascal);
+        await AppFixture.Do("back");
+        await AppFixture.WaitFor("Sortie au musée");
     }
 
     [Fact]
