@@ -71,22 +71,16 @@ public record EventType
 
     public EventType(int code, Language name, string color)
     {
-        var _code = code;
-        var _name = name;
-        var _color = color;
-        Code = _code;
-        Name = _name;
-        Color = _color;
+        Code = code;
+        Name = name;
+        Color = color;
     }
 
     public EventType(EventTypeDto m)
     {
-        var code = m.Code;
+        Code = m.Code;
         // Language takes the names by position, in the order Fr, Ar, En, Sp.
-        var name = new Language(m.NameFr, m.NameAr, m.NameEn, m.NameSp);
-        var color = m.Color;
-        Code = code;
-        Name = name;
-        Color = color;
+        Name = new Language(m.NameFr, m.NameAr, m.NameEn, m.NameSp);
+        Color = m.Color;
     }
 }

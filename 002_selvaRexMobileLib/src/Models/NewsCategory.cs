@@ -35,12 +35,9 @@ namespace selvaRex.Mobile.Lib.Models
 
         public NewsCategory(int code, Language name, string color)
         {
-            var intCode = code;
-            var lName = name;
-            var strColor = color;
-            Code = intCode;
-            Name = lName;
-            Color = strColor;
+            Code = code;
+            Name = name;
+            Color = color;
         }
 
         /// <summary>
@@ -48,12 +45,9 @@ namespace selvaRex.Mobile.Lib.Models
         /// </summary>
         public NewsCategory(NewsCategoryDto m)
         {
-            var code = m?.Code ?? default;
-            var nameLanguage = m is null ? new() : new Language(m.Fr, m.Ar, m.En, m.Sp);
-            var color = m is null ? "#000" : m.Color;
-            Code = code;
-            Name = nameLanguage;
-            Color = color;
+            Code = m?.Code ?? default;
+            Name = m is null ? new() : new Language(m.Fr, m.Ar, m.En, m.Sp);
+            Color = m is null ? "#000" : m.Color;
         }
 
         /// <summary>

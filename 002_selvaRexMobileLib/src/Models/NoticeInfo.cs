@@ -25,21 +25,13 @@ namespace selvaRex.Mobile.Lib.Models
         /// </summary>
         public NoticeInfo(NoticeDto m, NoticeCategoryDto c)
         {
-            var id = m.Id;
-            var studentId = m.StudentId;
-            var code = m.Code;
-            var date = m.Date;
-            var category = new NoticeCategory(c);
-            var content = m.Content;
-            var unread = m.Unread;
-
-            Id = id;
-            StudentId = studentId;
-            Code = code;
-            Date = date;
-            Category = category;
-            Content = content;
-            Unread = unread;
+            Id = m.Id;
+            StudentId = m.StudentId;
+            Code = m.Code;
+            Date = m.Date;
+            Category = new NoticeCategory(c);
+            Content = m.Content;
+            Unread = m.Unread;
         }
 
         public override string ToString()
@@ -124,13 +116,9 @@ namespace selvaRex.Mobile.Lib.Models
         /// </summary>
         public NoticeCategory(NoticeCategoryDto m)
         {
-            var code = m?.Code ?? 0;
-            var name = m?.Name ?? new Language();
-            var color = m?.Color ?? "#000";
-
-            Code = code;
-            Name = name;
-            Color = color;
+            Code = m?.Code ?? 0;
+            Name = m?.Name ?? new Language();
+            Color = m?.Color ?? "#000";
         }
 
         public override string ToString()

@@ -174,12 +174,11 @@ namespace selvaRex.Mobile.Lib.Repositories
                 {
                     return await Task.Run<NewsInfo>(async() =>
                     {
-                        var n = x;
                         var c = getCategory(x.Category);
                         var l = langs.Where(i => i.UId == x.UId).Select(i => new LanguageItem(i.Lang, i.Title));
                         var d = langs.Where(i => i.UId == x.UId).Select(i => new LanguageItem(i.Lang, i.Description));
                         var hasPic = await this.HasPicture(x.UId);
-                        return new NewsInfo(n, c, l, d, hasPic, pictures[x.UId]);
+                        return new NewsInfo(x, c, l, d, hasPic, pictures[x.UId]);
                     });
                 })), count);
 
