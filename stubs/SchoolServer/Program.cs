@@ -1,2 +1,2 @@
-// Stand-in for the school back-end the app talks to (HTTP API and RabbitMQ pushes, see shared/inventory/api.md).
+// Stand-in for the school back-end the app talks to (HTTP API and RabbitMQ pushes).
 SchoolServer.SchoolServerApp.Build(args).Run();

@@ -1,4 +1,4 @@
-// Stand-in for the school back-end's HTTP API: every route of shared/inventory/api.md, answered from the Store.
+// Stand-in for the school back-end's HTTP API: every route the app calls, answered from the Store.
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.FileProviders;
 
