@@ -5,7 +5,7 @@ using Microsoft.Maui.Graphics;
 
 public partial class NewMakeAppointmentPage : ContentPage
 {
-	private sealed partial class ft
+	private sealed partial class SwipeItemTemplate
 	{
 		internal object LoadDataTemplate()
 		{

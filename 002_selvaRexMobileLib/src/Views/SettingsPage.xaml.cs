@@ -20,11 +20,11 @@ public partial class SettingsPage : ContentPage
         InitializeComponent();
     }
 
-    private object LoadUnprotectAccountTemplate() => new gs().LoadDataTemplate();
+    private object LoadUnprotectAccountTemplate() => new UnprotectAccountTemplate().LoadDataTemplate();
 
     private object LoadProtectAccountTemplate()
     {
-        var grid = (Grid)new gs().LoadDataTemplate();
+        var grid = (Grid)new UnprotectAccountTemplate().LoadDataTemplate();
         ((Label)grid.Children[0]).Text = "Souhaitez-vous sécuriser votre compte en activant la protection par mot de passe selvaRex ?";
         return grid;
     }

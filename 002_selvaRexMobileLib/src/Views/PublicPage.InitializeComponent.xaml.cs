@@ -54,7 +54,7 @@ public partial class PublicPage : ContentPage
         pwdPopup.SetBinding(SfPopup.DeclineButtonTextProperty, Translate("Cancel"));
         pwdPopup.SetBinding(SfPopup.AcceptCommandProperty, "SubConnectCommand");
         pwdPopup.SetBinding(SfPopup.DeclineCommandProperty, "SubConnectCancelCommand");
-        pwdPopup.ContentTemplate = new DataTemplate(new gi().LoadDataTemplate);
+        pwdPopup.ContentTemplate = new DataTemplate(new PasswordPopupTemplate().LoadDataTemplate);
         rootGrid.Children.Add(pwdPopup);
 
         // Background
@@ -125,7 +125,7 @@ public partial class PublicPage : ContentPage
             IsScrollingEnabled = true,
             ScrollBarVisibility = ScrollBarVisibility.Never,
             AutoFitMode = AutoFitMode.DynamicHeight,
-            ItemTemplate = new DataTemplate(new gk().LoadDataTemplate)
+            ItemTemplate = new DataTemplate(new NewsItemTemplate().LoadDataTemplate)
         };
         Grid.SetRow(listView, 2);
         listView.SetBinding(SfListView.LoadMoreCommandProperty, "LoadMoreItemsCommand");

@@ -2,7 +2,7 @@ namespace selvaRex.Mobile.Lib.Views;
 
 public partial class PublicPage : global::Microsoft.Maui.Controls.ContentPage
 {
-    private sealed partial class gk
+    private sealed partial class NewsItemTemplate
     {
         internal object LoadDataTemplate()
         {

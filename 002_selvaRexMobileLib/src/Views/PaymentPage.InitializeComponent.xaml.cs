@@ -131,7 +131,7 @@ namespace selvaRex.Mobile.Lib.Views
             {
                 VerticalOptions = LayoutOptions.Fill,
                 HorizontalOptions = LayoutOptions.Fill,
-                ItemTemplate = new DataTemplate(new gb { root = this }.LoadDataTemplate),
+                ItemTemplate = new DataTemplate(new SummaryTemplate { root = this }.LoadDataTemplate),
             };
             periodsCollection.SetBinding(ItemsView.ItemsSourceProperty, "Summaries");
             periodsCollection.SetBinding(VisualElement.IsVisibleProperty, "IsNotBusy");

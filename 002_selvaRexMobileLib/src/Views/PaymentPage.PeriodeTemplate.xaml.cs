@@ -8,9 +8,9 @@ namespace selvaRex.Mobile.Lib.Views;
 
 public partial class PaymentPage : ContentPage
 {
-    private sealed partial class gb { internal PaymentPage root; }
+    private sealed partial class SummaryTemplate { internal PaymentPage root; }
 
-    private sealed class ge
+    private sealed class PeriodeTemplate
     {
         internal PaymentPage root;
         internal object LoadDataTemplate() => CreatePaymentPeriodeTemplate().CreateContent();

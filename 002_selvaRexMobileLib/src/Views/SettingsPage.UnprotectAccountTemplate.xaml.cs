@@ -7,7 +7,7 @@ namespace selvaRex.Mobile.Lib.Views
 {
     public partial class SettingsPage : ContentPage
     {
-        private sealed partial class gs
+        private sealed partial class UnprotectAccountTemplate
         {
             internal object LoadDataTemplate()
             {

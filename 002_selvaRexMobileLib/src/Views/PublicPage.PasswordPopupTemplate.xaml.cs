@@ -8,7 +8,7 @@ namespace selvaRex.Mobile.Lib.Views;
 
 public partial class PublicPage : ContentPage
 {
-    private sealed partial class gi
+    private sealed partial class PasswordPopupTemplate
     {
         internal object LoadDataTemplate()
         {

@@ -5,7 +5,7 @@ using Microsoft.Maui.Controls;
 using selvaRex.Mobile.Lib.ViewModels;
 
 public partial class PaymentPage : global::Microsoft.Maui.Controls.ContentPage {
-	private sealed partial class gb {
+	private sealed partial class SummaryTemplate {
 		internal object LoadDataTemplate() {
 			var itemGrid = new Grid();
 			itemGrid.RowDefinitions = new RowDefinitionCollection(new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Star));
@@ -56,7 +56,7 @@ public partial class PaymentPage : global::Microsoft.Maui.Controls.ContentPage {
 			Grid.SetRow(periodsLayout, 1);
 			var periodsView = new CollectionView();
 			periodsView.SetBinding(ItemsView.ItemsSourceProperty, "Periodes");
-			var periodTemplate = new ge();
+			var periodTemplate = new PeriodeTemplate();
 			periodTemplate.root = root;
 			periodsView.ItemTemplate = new DataTemplate(periodTemplate.LoadDataTemplate);
 			periodsLayout.Children.Add(periodsView);
