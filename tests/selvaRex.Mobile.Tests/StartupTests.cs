@@ -41,7 +41,7 @@ public class StartupTests(AppFixture app)
 
         public void Start(string url)
         {
-            p = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory.Replace("tests/selvaRex.Mobile.Tests", "001_selvaRexMobile"), "selvaRex.Mobile.dll"))
+            p = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory.Replace("tests/selvaRex.Mobile.Tests", "selvaRex.Mobile"), "selvaRex.Mobile.dll"))
                 { RedirectStandardInput = true, RedirectStandardOutput = true, Environment = { ["SELVAREX_API_URL"] = url, ["SELVAREX_DATA"] = Folder } })!;
             lock (output) output.Clear();
             p.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
