@@ -332,18 +332,7 @@ namespace selvaRex.Mobile.Lib.Repositories
 				await conn.ExecuteAsync(@$"DELETE FROM Event WHERE Id IN ({ids})", uIdList);
 				await conn.ExecuteAsync(@$"DELETE FROM Event_Lang WHERE EventId IN ({ids})", uIdList);
 
-				foreach (var item in events)
-				{
-					try
-					{
-						await calendarStore.DeleteEvent(item.Id);
-					}
-					catch (Exception)
-					{
-						System.Diagnostics.Debugger.Break();
-					}
-				}
-				foreach (var item in evtIds)
+				foreach (var item in events.Select(x => x.Id).Concat(evtIds))
 				{
 					try
 					{

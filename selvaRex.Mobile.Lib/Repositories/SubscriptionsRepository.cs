@@ -343,43 +343,41 @@ public class SubscriptionsRepository
             var oldMatieres = await GetMatieresAsync(sub.Id);
             var oldFeatures = await GetFeaturesAsync(sub.Id);
 
-            // delete the subscription record
-            _ = await conn.DeleteAsync<SubscriptionDto>(sub.Id);
+            async Task DeleteRecords()
+            {
+                // delete the subscription record
+                _ = await conn.DeleteAsync<SubscriptionDto>(sub.Id);
 
-            // delete students of the subscription
-            _ = await conn.ExecuteAsync("DELETE FROM Student WHERE SubscriptionId = ?", sub.Id);
+                // delete students of the subscription
+                _ = await conn.ExecuteAsync("DELETE FROM Student WHERE SubscriptionId = ?", sub.Id);
 
-            // delete teachers of the subscription
-            _ = await conn.ExecuteAsync("DELETE FROM Teacher WHERE SubscriptionId = ?", sub.Id);
+                // delete teachers of the subscription
+                _ = await conn.ExecuteAsync("DELETE FROM Teacher WHERE SubscriptionId = ?", sub.Id);
 
-            // delete subscription extra data of the subscription
-            _ = await conn.ExecuteAsync("DELETE FROM SubscriptionExtraData WHERE SubscriptionId = ?", sub.Id);
+                // delete subscription extra data of the subscription
+                _ = await conn.ExecuteAsync("DELETE FROM SubscriptionExtraData WHERE SubscriptionId = ?", sub.Id);
 
-            // delete child extra data of the subscription
-            _ = await conn.ExecuteAsync("DELETE FROM ChildExtraData WHERE SubscriptionId = ?", sub.Id);
+                // delete child extra data of the subscription
+                _ = await conn.ExecuteAsync("DELETE FROM ChildExtraData WHERE SubscriptionId = ?", sub.Id);
 
-            // delete teacher extra data of the subscription
-            _ = await conn.ExecuteAsync("DELETE FROM TeacherExtraData WHERE SubscriptionId = ?", sub.Id);
+                // delete teacher extra data of the subscription
+                _ = await conn.ExecuteAsync("DELETE FROM TeacherExtraData WHERE SubscriptionId = ?", sub.Id);
 
-            // delete matieres of the subscription
-            _ = await conn.ExecuteAsync("DELETE FROM TeacherMatiere WHERE SubscriptionId = ?", sub.Id);
+                // delete matieres of the subscription
+                _ = await conn.ExecuteAsync("DELETE FROM TeacherMatiere WHERE SubscriptionId = ?", sub.Id);
 
-            // delete features of the subscription
-            _ = await conn.ExecuteAsync("DELETE FROM Feature WHERE SubscriptionId = ?", sub.Id);
+                // delete features of the subscription
+                _ = await conn.ExecuteAsync("DELETE FROM Feature WHERE SubscriptionId = ?", sub.Id);
+            }
+
+            await DeleteRecords();
 
             // add all records
             if (await AddSubscriptionAsync(sub)) return true;
 
             // put the previous records back
             var addMessage = StatusMessage;
-            _ = await conn.DeleteAsync<SubscriptionDto>(sub.Id);
-            _ = await conn.ExecuteAsync("DELETE FROM Student WHERE SubscriptionId = ?", sub.Id);
-            _ = await conn.ExecuteAsync("DELETE FROM Teacher WHERE SubscriptionId = ?", sub.Id);
-            _ = await conn.ExecuteAsync("DELETE FROM SubscriptionExtraData WHERE SubscriptionId = ?", sub.Id);
-            _ = await conn.ExecuteAsync("DELETE FROM ChildExtraData WHERE SubscriptionId = ?", sub.Id);
-            _ = await conn.ExecuteAsync("DELETE FROM TeacherExtraData WHERE SubscriptionId = ?", sub.Id);
-            _ = await conn.ExecuteAsync("DELETE FROM TeacherMatiere WHERE SubscriptionId = ?", sub.Id);
-            _ = await conn.ExecuteAsync("DELETE FROM Feature WHERE SubscriptionId = ?", sub.Id);
+            await DeleteRecords();
             if (oldSub != null)
             {
                 await conn.InsertAsync(oldSub);

@@ -201,7 +201,6 @@ public partial class AttendancePageViewModel : AppViewModelBase
     [RelayCommand]
     private async Task Refresh()
     {
-        var failed = false;
         try
         {
             if (Session.CurrentSubscription != null && connectivity.NetworkAccess == NetworkAccess.Internet)
@@ -217,21 +216,11 @@ public partial class AttendancePageViewModel : AppViewModelBase
                     UpdateSelection();
                 }
             }       
+            await SetNoneIndicator();
         }
         catch (Exception)
         {
-            failed = true;
-        }
-        finally
-        {
-            if (failed)
-            {
-                await SetErrorIndicator(Language.Resources("ErrorOccurred").ToString());
-            }
-            else
-            {
-                await SetNoneIndicator();
-            }
+            await SetErrorIndicator(Language.Resources("ErrorOccurred").ToString());
         }
     }
 }
