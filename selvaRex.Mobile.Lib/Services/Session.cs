@@ -1363,14 +1363,14 @@ public class Session : IDisposable
         {
             case Operation.DeleteAll:
 
+                return await repositories.Notices.DeleteAll(message.SubscriptionId.Value, message.StudentId.Value);
+
+            case Operation.Delete:
+
                 if (string.IsNullOrEmpty(message.Key))
                 {
                     return await Task.FromResult(MessageProcessResult.NoChanges);
                 }
-
-                return await repositories.Notices.DeleteAll(message.SubscriptionId.Value, message.StudentId.Value);
-
-            case Operation.Delete:
 
                 var ks = message.Key.Split('.');
                 var noticeId = int.Parse(ks[1]);
@@ -1624,7 +1624,7 @@ public class Session : IDisposable
 
                 await repositories.Params.Delete(message.Key);
 
-                if (settings.Key == ClientSettings.ShowTeacherName || settings.Key == ClientSettings.ShowPhotoTeacher || settings.Key== ClientSettings.ShowPhotoStudent)
+                if (message.Key == ClientSettings.ShowTeacherName || message.Key == ClientSettings.ShowPhotoTeacher || message.Key== ClientSettings.ShowPhotoStudent)
                 {
                     await LoadClientSettings();
                 }

@@ -54,6 +54,12 @@ public class NewsAndMoreTests(AppFixture app)
         await AppFixture.WaitFor("Comportement");
         await AppFixture.Do("tap Bon comportement");
         await AppFixture.WaitFor("il y a");
+        // A pushed delete-all, which carries no key, empties the child's list on the open page.
+        await AppFixture.SignIn();
+        await AppFixture.Do("flyout", "tap Avis", "tap Idrissi Inès");
+        await AppFixture.WaitFor("Bon comportement");
+        await app.Admin.PostAsJsonAsync("/admin/items/Notices", new { StudentId = "000003ea-0000-0000-0000-000000000000", Operation = 5 }, Pascal);
+        await AppFixture.WaitFor("Aucune notice");
     }
 
     [Fact]

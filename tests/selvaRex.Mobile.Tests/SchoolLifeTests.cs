@@ -1,3 +1,5 @@
+using System.Net.Http.Json;
+
 namespace selvaRex.Mobile.Tests;
 
 [Collection("app")]
@@ -18,6 +20,19 @@ public class SchoolLifeTests(AppFixture app)
         await AppFixture.WaitFor("Idrissi Inès | 1 absence + 1 retard");
         await AppFixture.Do("tap Idrissi Inès", "tap e815");
         Assert.Contains("Retard", await AppFixture.WaitFor("vendredi 20 nov. 2026"));
+        // A pushed setting hides the teachers' names; a pushed delete of it brings back the default, shown.
+        async Task<bool> TeacherShown()
+        {
+            await AppFixture.Do("flyout", "tap Absences et retards", "tap Idrissi Inès", "tap e815");
+            return (await AppFixture.WaitFor("vendredi 20 nov. 2026")).Contains("Nadia Bennani");
+        }
+        foreach (var (operation, shown) in new[] { (2, false), (3, true) })
+        {
+            await app.Admin.PostAsJsonAsync("/admin/items/UpdateSettings", new { Key = "ShowTeacherName", Operation = operation,
+                Body = shown ? null : new { Key = "ShowTeacherName", Value = "false" } }, System.Text.Json.JsonSerializerOptions.Default);
+            for (var i = 0; i < 20 && await TeacherShown() != shown; i++) await Task.Delay(500);
+            Assert.Equal(shown, await TeacherShown());
+        }
     }
 
     [Fact]
