@@ -86,8 +86,8 @@ public partial class TranscriptsPageViewModel : AppViewModelBase
                     }
                 }
 
-                SelectedChildName = SelectedChild.HasValue ? Children.Where(x => x.Id == SelectedChild.Value)?.SingleOrDefault()?.Title : string.Empty;
                 SelectedChild = Session.CurrentChildId;
+                SelectedChildName = SelectedChild.HasValue ? Children.Where(x => x.Id == SelectedChild.Value)?.SingleOrDefault()?.Title : string.Empty;
                 await LoadTranscripts();
             }
 

@@ -47,7 +47,7 @@ public class SchoolLifeTests(AppFixture app)
     public async Task Report_cards_list_each_child_bulletins()
     {
         await Open("Bulletins");
-        await AppFixture.WaitFor("Idrissi Inès | 2 bulletins");
+        Assert.Matches(@"(?m)^Idrissi (Yassine|Inès)$", await AppFixture.WaitFor("Idrissi Inès | 2 bulletins"));
         await AppFixture.WaitFor("Bulletin du 1er trimestre");
         await AppFixture.Do("tap Bulletin du 1er");
         await AppFixture.WaitFor("(document 70 o)");
