@@ -253,15 +253,9 @@ public partial class SettingsPageViewModel : AppViewModelBase
 
                         status = await Permissions.CheckStatusAsync<Permissions.CalendarRead>();
 
-                        // A permission is requested only when the platform says a rationale should
-                        // be shown. Otherwise the checked status is kept, and the switch falls
-                        // back to off.
                         if (status != PermissionStatus.Granted)
                         {
-                            if (Permissions.ShouldShowRationale<Permissions.CalendarRead>())
-                            {
-                                status = await Permissions.RequestAsync<Permissions.CalendarRead>();
-                            }
+                            status = await Permissions.RequestAsync<Permissions.CalendarRead>();
                         }
 
                         // Write access is checked only after read access is granted. Because
@@ -271,10 +265,7 @@ public partial class SettingsPageViewModel : AppViewModelBase
                             status = await Permissions.CheckStatusAsync<Permissions.CalendarWrite>();
                             if (status != PermissionStatus.Granted)
                             {
-                                if (Permissions.ShouldShowRationale<Permissions.CalendarWrite>())
-                                {
-                                    status = await Permissions.RequestAsync<Permissions.CalendarWrite>();
-                                }
+                                status = await Permissions.RequestAsync<Permissions.CalendarWrite>();
                             }
                         }
 
@@ -299,10 +290,7 @@ public partial class SettingsPageViewModel : AppViewModelBase
 
                         if (status != PermissionStatus.Granted)
                         {
-                            if (Permissions.ShouldShowRationale<Permissions.StorageRead>())
-                            {
-                                status = await Permissions.RequestAsync<Permissions.StorageRead>();
-                            }
+                            status = await Permissions.RequestAsync<Permissions.StorageRead>();
                         }
 
                         // Same read-then-write rule as the calendar: Granted at the end means both
@@ -312,10 +300,7 @@ public partial class SettingsPageViewModel : AppViewModelBase
                             status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
                             if (status != PermissionStatus.Granted)
                             {
-                                if (Permissions.ShouldShowRationale<Permissions.StorageWrite>())
-                                {
-                                    status = await Permissions.RequestAsync<Permissions.StorageWrite>();
-                                }
+                                status = await Permissions.RequestAsync<Permissions.StorageWrite>();
                             }
                         }
 
